@@ -77,8 +77,8 @@ public class BearData
                 if(stageData.CheckGridFlag(x, y, GridFlag.Ice) || 
 					stageData.CheckGridFlag(x, y, GridFlag.IceDouble) || 
 					stageData.CreamMap[x, y] > 0 || 
-					(stageData.PowerDownData[x, y] >= TPower.DownToBottom && 
-						stageData.PowerDownData[x, y] <= TPower.Straight))
+					(stageData.PowerDownData[x, y] >= (int)PowerDownEnum.Stone1 && 
+						stageData.PowerDownData[x, y] <= (int)PowerDownEnum.RoundStone2))
                 {
                     LeftUpsideBlock.Add(Position.ToInt(x, y));
                 }

@@ -157,7 +157,7 @@ public class BlockAreaGameMain:BlockAreaGame
         }
 
         List<FtueItem> ftueList = FtueManager.Instance.CurrentFtue.GetGameFtue(step);
-        if (FtueManager.Instance.CurrentFtue.ftueType == FtueType.General && 
+        if (FtueManager.Instance.CurrentFtue.ftueType == FtueType.Game && 
             !FtueManager.Instance.CurrentFtue.finished && 
             ftueList.Count > 0)
         {
@@ -238,7 +238,7 @@ public class BlockAreaGameMain:BlockAreaGame
         if (UIStageEditor.EditState == GameEditState.EditTerrain)
         {
             //edit
-            if (GlobalVars.EditingGrid == GridFlag.Free)
+            if (GlobalVars.EditingGrid == GridFlag.None)
             {
                 PlayingStageData.RemoveAllFlags(p.x, p.y);
                 MakeSpriteFree(p);
@@ -645,7 +645,7 @@ public class BlockAreaGameMain:BlockAreaGame
             UIStageEditor e = UIWindowManager.Singleton.GetUIWindow<UIStageEditor>();
             e.ResetStageData(PlayingStageData);
 
-            CapBlock oldBlock;
+            BlockData oldBlock;
             for (int i = 0; i < GameUtil.BlockCountX; i++)
             {
                 for (int j = 0; j < GameUtil.BlockCountY; j++)
@@ -1338,7 +1338,7 @@ public class BlockAreaGameMain:BlockAreaGame
             return;
         }
 
-        if (GlobalVars.EditingGrid == GridFlag.Free)
+        if (GlobalVars.EditingGrid == GridFlag.None)
         {
             PlayingStageData.RemoveFlag(p.x, p.y, GridFlag.Birth);
             PlayingStageData.RemoveFlag(p.x, p.y, GridFlag.GiftExit);
@@ -1365,7 +1365,7 @@ public class BlockAreaGameMain:BlockAreaGame
             }
         }
 
-        if (GlobalVars.EditingGrid == GridFlag.TransExit)
+        if (GlobalVars.EditingGrid == GridFlag.GiftExit)
         {
             DestoryFruitExitSprites();
             InitFruitExitSprites();

@@ -36,7 +36,7 @@ public class BuildingManager : SingletonClass<BuildingManager>
             GroupSelect[i] = -1;
         }
 
-        int[] select = Util.ParseStringToIntArray(DB.GetString("BuildingGroupSelect"), "|");
+        int[] select = Util.ParseStringToIntArray(DB.GetString("BuildingGroupSelect"), new string[] { "|" });
         for (int i = 0; i < GroupSelect.Length && i < select.Length; i++)
         {
             GroupSelect[i] = select[i];

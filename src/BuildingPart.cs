@@ -51,7 +51,7 @@ public class BuildingPart : PressableObject {
         if (active == true)
         {
 			MapGlobal.BuildingUpgrade.gameObject.SetActive(false);
-			UIChangeBuilding.Pop(buildingComponent);
+			UIChangeBuilding.Pop(buildingComponent, null);
 		}
     }
 	

@@ -210,7 +210,7 @@ public class CastleFlyEffectManager : SingletonClass<CastleFlyEffectManager>
         {
             // Only UIGameElement sprites are pooled; other sprite kinds are destroyed, and their
             // FlyEffectData is dropped.
-            if (data.effectCase == EffectSprite.UIGameElementSprite)
+            if (data.effectCase == EffectSprite.GameElemSprite)
             {
                 data.sprite.gameObject.SetActive(false);
                 m_freeSpriteEffectList.Add(data);
@@ -272,7 +272,7 @@ public class CastleFlyEffectManager : SingletonClass<CastleFlyEffectManager>
         data.sprite.width = (int)GameUtil.BlockWidth;
         data.sprite.height = (int)GameUtil.BlockHeight;
         data.sprite.transform.localPosition = new Vector3(attractor.fromPos.x, attractor.fromPos.y, 0);
-        if (flyEffectCase == EffectSprite.UIGameElementSprite || flyEffectCase == EffectSprite.UISIngleSprite)
+        if (flyEffectCase == EffectSprite.GameElemSprite || flyEffectCase == EffectSprite.UISIngleSprite)
         {
             data.sprite.width = (int)GameUtil.BlockWidth;
             data.sprite.height = (int)GameUtil.BlockHeight;
@@ -390,7 +390,7 @@ public class CastleFlyEffectManager : SingletonClass<CastleFlyEffectManager>
                 return data;
             }
         }
-        else if (flyCase == EffectSprite.UIGameElementSprite)
+        else if (flyCase == EffectSprite.GameElemSprite)
         {
             if(m_freeSpriteEffectList.Count > 0)
             {
@@ -412,7 +412,7 @@ public class CastleFlyEffectManager : SingletonClass<CastleFlyEffectManager>
         else
         {
             GameObject go;
-            if (flyCase == EffectSprite.UIGameElementSprite)
+            if (flyCase == EffectSprite.GameElemSprite)
             {
                 go = GameObject.Instantiate<GameObject>(m_gameElemSprite.gameObject);
                 go.transform.parent = m_flyPanel;

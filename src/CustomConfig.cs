@@ -26,6 +26,12 @@ public class CustomConfig
     public static int OpenQuitGameSecondConfirmStage;
 
     /// <summary>
+    /// The most collect targets a stage has: the stage info, head and end windows hold one
+    /// layout for each count from 1 to 4.
+    /// </summary>
+    public const int MaxStageItemTypeNum = 4;
+
+    /// <summary>
     /// Reads tuning values from the passed config; every key parsed below must be present, since
     /// the split and parse calls throw on a missing or malformed entry.
     /// </summary>

@@ -442,7 +442,7 @@ public class DropLogic
         {
             // Only empty birth cells with no PowerDown spawn blocks. They fill from the lowest
             // reachable cell k up to j, all entering from row j-1.
-            if (m_blockArea.PlayingStageData.CheckGridFlag(x, j, GridFlag.Birth) && m_blockArea.PlayingStageData.GetPowerDown(x, j) == TPower.None && m_blockArea.GetBlock(x, j) == null)
+            if (m_blockArea.PlayingStageData.CheckGridFlag(x, j, GridFlag.Birth) && m_blockArea.PlayingStageData.GetPowerDown(x, j) == PowerDownEnum.None && m_blockArea.GetBlock(x, j) == null)
             {
                 m_blockArea.createYPoint = j;
                 var k = j;

@@ -72,6 +72,14 @@ public class FtueItem
     /// </summary>
     public int windowAction { get; set; }
     /// <summary>
+    /// The values of windowAction.
+    /// </summary>
+    public enum PopupWindowTriggerType
+    {
+        open = 0,
+        close = 1
+    }
+    /// <summary>
     /// 原点是否显示
     /// </summary>
     public bool displayPoint { get; set; }

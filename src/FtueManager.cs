@@ -65,7 +65,7 @@ public class FtueManager : BaseManager
             loadingProgress = LoadingProgress.Finished;
             return true;
         }
-        else if (loadingProgress == LoadingProgress.NotStarted)
+        else if (loadingProgress == LoadingProgress.Start)
         {
             loadingProgress = LoadingProgress.Loading;
             m_config.ReadAsyncAs<Dictionary<string, FtueProgress>>((obj) =>

@@ -200,7 +200,7 @@ public class GameEffect
                 }
 
                 // Any non-NULL power-down, Flower included, sets hasPowerDown.
-                if (m_blockArea.PlayingStageData.GetPowerDown(i, j) != PowerDownEnum.NULL)
+                if (m_blockArea.PlayingStageData.GetPowerDown(i, j) != PowerDownEnum.None)
                 {
                     hasPowerDown = true;
                 }
@@ -283,13 +283,13 @@ public class GameEffect
     {
         // Plain pieces whose colour lies strictly between EatAColor and BlueBird get the
         // per-colour eat effect, numbered from Red as 1.
-        if (block.special == TBlockSpecial.None 
-            && block.color > TBlockColor.EatAColor
-            && block.color < TBlockColor.BlueBird)
+        if (block.special == TSpecialBlock.Normal 
+            && block.color > TBlockColor.None
+            && block.color < TBlockColor.MaxColor)
         {
             if (!block.Exploded)
             {
-                FlyEffectManager.Singleton.AddPartileWithScale(CustomConfig.EatEffect + ((int)block.color - (int)TBlockColor.Red + 1), 
+                FlyEffectManager.Singleton.AddPartileWithScale(CustomConfig.EatEffect + ((int)block.color - (int)TBlockColor.Block1 + 1), 
                     string.Empty, m_blockArea.GetXPos(i), m_blockArea.GetYPos(i, j), m_effectsPool, 0, 0, Vector3.one);
             }
         }

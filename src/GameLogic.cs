@@ -194,7 +194,7 @@ public class GameLogic : BlockAreaGameMain
         m_hasinitLogic = false;
         ReleaseAll();
         GameFlyEffect.Instance.Clear();
-        ClearLogic();
+        ClearLogic(false);
         m_gameTransporter.Clear();
         m_failReason = TGameFailReason.None;
         // Clearing this stops Update, FixedUpdate, PauseGame and ResumeGame until the next Init.
@@ -264,7 +264,7 @@ public class GameLogic : BlockAreaGameMain
         Transform toTrans = null;
         bool bCanCollect = true;
 
-        if (stageType == StageType.StageTarget)
+        if (stageType == StageType.Normal)
         {
             bCanCollect = CanCollect(collectIndex);
             toTrans = m_gameHead.GetCollectTrans(collectIndex);
@@ -300,7 +300,7 @@ public class GameLogic : BlockAreaGameMain
             attractor.startAttractWaitTime += Mathf.Abs(dy * 0.12f + dx * 0.15f);
         }
 
-        if (stageType == StageType.StageTarget)
+        if (stageType == StageType.Normal)
         {
             // CollectCount counts pieces launched. UICount counts pieces that have arrived, and
             // only that drives the Collected state in OnCollectFinished.
@@ -343,12 +343,12 @@ public class GameLogic : BlockAreaGameMain
     protected override void OnCollectFinished(int collectIndex, StageType stageType, string spriteName)
     {
         
-        if (stageType == StageType.StageTarget)
+        if (stageType == StageType.Normal)
         {
             PlayingStageData.CollectTargets[collectIndex].UICount += 1;
             // The target becomes Collected only once the arrived count reaches the stage's
             // required CollectCount, and only once, from NotCollected.
-            if (Singleton.PlayingStageData.CollectTargets[collectIndex].State == CollectState.NotCollected &&
+            if (Singleton.PlayingStageData.CollectTargets[collectIndex].State == CollectState.Collecting &&
                 Singleton.PlayingStageData.CollectTargets[collectIndex].UICount >=
                 GlobalVars.CurStageData.CollectTargets[collectIndex].CollectCount)
             {

@@ -246,7 +246,7 @@ public class GameState : State
         CastleFlyEffectManager.Singleton.RemoveAll();
         // The state switch happens on the next frame, so the map items and the scene load below
         // run before it.
-        BaseApplication.BaseSingleton.ChangeStateNextFrame((byte)TStateUI.Map);
+        BaseApplication.BaseSingleton.ChangeStateNextFrame((byte)StateEnum.Login);
         HudManager.Instance.ShowMapItems();
 
         MapGlobal.LoadLastScene();

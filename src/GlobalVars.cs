@@ -110,7 +110,7 @@ public class GlobalVars
 
   public static TBlockColor EditingColor;
   public static TSpecialBlock EditingSpecial;
-  public static int EditingGrid;
+  public static GridFlag EditingGrid;
   /// <summary>
   /// The number of days in the game
   /// </summary>
@@ -213,7 +213,7 @@ public class GlobalVars
   {
     // StepOne is handled on its own. The first time, with no saved StarterStep key, it draws the
     // test group. On later launches it only restores the saved step.
-    if (step == StarterStep.StepOne)
+    if (step == StarterStep.GameInited)
     {
       if(!DB.HasKey("StarterStep"))
       {
@@ -267,10 +267,10 @@ public class GlobalVars
   /// </summary>
   public static void FinishAllStarterStep()
   {
-    if (m_curStarterStep < StarterStep.StepEnd)
+    if (m_curStarterStep < StarterStep.StartChallenge)
     {
       StarterStep step = m_curStarterStep + 1;
-      while (m_curStarterStep <= StarterStep.StepEnd)
+      while (m_curStarterStep <= StarterStep.StartChallenge)
       {
         InvokeStarterStep(step);
         m_curStarterStep = m_curStarterStep + 1;

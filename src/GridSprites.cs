@@ -422,7 +422,7 @@ public class GridSprites
         }
 
         /// 3、Create PowerDown
-        if (powerDown >= PowerDownEnum.StoneBegin && powerDown <= PowerDownEnum.StoneEnd)
+        if (powerDown >= PowerDownEnum.Stone1 && powerDown <= PowerDownEnum.Stone6)
         {
             layer1 = new GridSpriteLayer(m_gridSpriteInstance.powerDownInstance, "Stone(" + m_x + "," + m_y + ")");
             string spriteName = "Stone1HP" + m_gridData.HP;

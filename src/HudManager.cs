@@ -441,7 +441,7 @@ public class HudManager : SingletonClass<HudManager>
 					endCb.Invoke();
 				}
 			});
-            CastleFlyEffectManager.Singleton.AddFlyPartileWithAttractor(attractor, "CoinsFly");
+            CastleFlyEffectManager.Singleton.AddFlyPartileWithAttractor(attractor, "CoinsFly", null);
 		}
 	}
 

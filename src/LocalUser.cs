@@ -148,7 +148,7 @@ public class LocalUser
 	{
 		// Once more than 12 stages are available, reasons in the range RemoveScore..GetPropScore
 		// are ignored; this relies on the numeric order of the HardScores enum.
-		if (StageAvailableCount > 12 && reason >= HardScores.RemoveScore && reason <= HardScores.GetPropScore) {
+		if (StageAvailableCount > 12 && reason >= HardScores.WrongCollectColor && reason <= HardScores.PassLevelDown) {
 			return;
 		}
 		try {

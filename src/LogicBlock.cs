@@ -221,7 +221,7 @@ public class LogicBlock : BlockData
 
     public bool IsBomb()
     {
-        return this.color >= TBlockColor.Bomb4Left && this.color <= TBlockColor.BombArea;
+        return this.color >= TBlockColor.Bomb1 && this.color <= TBlockColor.Bomb4;
     }
 
     public bool IsBombOrRainbow()
@@ -234,12 +234,12 @@ public class LogicBlock : BlockData
     /// </summary>
     public bool IsNest()
     {     
-        return !this.HasSpecialLayer() && this.color >= TBlockColor.NestA && this.color <= TBlockColor.NestF;
+        return !this.HasSpecialLayer() && this.color >= TBlockColor.Nest1 && this.color <= TBlockColor.Nest6;
     }
 
     public bool IsNormalBlock()
     {
-        return this.special == TSpecialBlock.Normal && this.color > TBlockColor.None && this.color < TBlockColor.NormalBlockEnd;
+        return this.special == TSpecialBlock.Normal && this.color > TBlockColor.None && this.color < TBlockColor.MaxColor;
     }
 
     public bool IsNormalBlockNoSpecialState()
@@ -247,7 +247,7 @@ public class LogicBlock : BlockData
         return (!this.HasSpecialLayer())
             && this.special == TSpecialBlock.Normal
             && this.color > TBlockColor.None
-            && this.color < TBlockColor.NormalBlockEnd;
+            && this.color < TBlockColor.MaxColor;
     }
 
     public bool IsEatAColorExchange()

@@ -50,7 +50,7 @@ public class LoginState : State
 		}
 		pWindow.SetShowWindowCallback (delegate {
 			if (FtueManager.Instance != null && FtueManager.Instance.HasFtue ()) {
-				var ftueItems = FtueManager.Instance.CurrentFtue.GetWindowFtue (pWindow.prefabName, FtueWindowShowType.PopUp);
+				var ftueItems = FtueManager.Instance.CurrentFtue.GetWindowFtue (pWindow.prefabName, (int)FtueItem.PopupWindowTriggerType.open);
 				if (ftueItems.Count > 0) {
 					FtueManager.Instance.ChangeUIParent (true);
 					UIFTUENew ftueUI = UIWindowManager.Singleton.GetUIWindow<UIFTUENew> ();
@@ -87,7 +87,7 @@ public class LoginState : State
 			m_popUpWindow.SetHideWindowCallback (() => {
 				#region 弹窗先开启,引导是窗口show出来之后才开始
 				if (FtueManager.Instance != null && FtueManager.Instance.HasFtue ()) {
-					var ftueItems = FtueManager.Instance.CurrentFtue.GetWindowFtue (tmpwindow.prefabName, FtueWindowShowType.PopDown);
+					var ftueItems = FtueManager.Instance.CurrentFtue.GetWindowFtue (tmpwindow.prefabName, (int)FtueItem.PopupWindowTriggerType.close);
 					if (ftueItems.Count > 0) {
 						FtueManager.Instance.ChangeUIParent (true);
 						UIFTUENew ftueUI = UIWindowManager.Singleton.GetUIWindow<UIFTUENew> ();
@@ -277,7 +277,7 @@ public class LoginState : State
 		// unload map resource
 		MapGlobal.UnloadMap ();
 		Resources.UnloadUnusedAssets ();
-		CastleApplication.Singleton.ChangeState ((int)TGameState_Castle.GameState_Level);
+		CastleApplication.Singleton.ChangeState ((int)StateEnum.Game);
 	}
 
 

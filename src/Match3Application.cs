@@ -677,7 +677,7 @@ public abstract class Match3Application : BaseApplication
         SubmitUserDescribe();
         SetLoadingProgress(65);
         yield return 0;
-        ChangeState(new AppIdleState());
+        ChangeState((int)StateEnum.Login);
         SetLoadingProgress(70);
         yield return 0;
         GlobalVars.CurAppFlow = TAppFlow.LoginScreen;

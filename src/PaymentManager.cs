@@ -283,13 +283,13 @@ public class PaymentManager
     {
         if (GameEnviroment.Instance.HideStore == 1)
         {
-            UIMessageBox.Show(Localization.Get("StoreHided"), worried: true, title: "UIMessageTitle");
+            UIMessageBox.Show(Localization.Get("StoreHided"), issub: true, title: "UIMessageTitle");
             return;
         }
 
         if (InitPaymentSDKResult == false)
         {
-            UIMessageBox.Show(Localization.Get("PaymentNotReady"), worried: true, confirm: delegate()
+            UIMessageBox.Show(Localization.Get("PaymentNotReady"), issub: true, func: delegate()
                 {
                     if (GlobalVars.CurAppFlow == TAppFlow.GameMode_Normal
                         || GlobalVars.CurAppFlow == TAppFlow.GameMode_Challenge
@@ -316,13 +316,13 @@ public class PaymentManager
     {
         if (GameEnviroment.Instance.HideStore == 1)
         {
-            UIMessageBox.Show(Localization.Get("StoreHided"), worried: true, title: "UIMessageTitle");
+            UIMessageBox.Show(Localization.Get("StoreHided"), issub: true, title: "UIMessageTitle");
             return;
         }
 
         if (InitPaymentSDKResult == false)
         {
-            UIMessageBox.Show(Localization.Get("PaymentNotReady"), worried: true, confirm: delegate()
+            UIMessageBox.Show(Localization.Get("PaymentNotReady"), issub: true, func: delegate()
                 {
                     if (GlobalVars.CurAppFlow == TAppFlow.GameMode_Normal
                         || GlobalVars.CurAppFlow == TAppFlow.GameMode_Challenge
@@ -347,13 +347,13 @@ public class PaymentManager
     {
         if (GameEnviroment.Instance.HideStore == 1)
         {
-            UIMessageBox.Show(Localization.Get("StoreHided"), worried: true, title: "UIMessageTitle");
+            UIMessageBox.Show(Localization.Get("StoreHided"), issub: true, title: "UIMessageTitle");
             return;
         }
 
         if (InitPaymentSDKResult == false)
         {
-            UIMessageBox.Show(Localization.Get("PaymentNotReady"), worried: true, confirm: delegate()
+            UIMessageBox.Show(Localization.Get("PaymentNotReady"), issub: true, func: delegate()
                 {
                     if (GlobalVars.CurAppFlow == TAppFlow.GameMode_Normal
                         || GlobalVars.CurAppFlow == TAppFlow.GameMode_Challenge
@@ -479,7 +479,7 @@ public class PaymentManager
     public void OnPurchaseFailed(string productID, string receipt = "")
     {
         UIWindowManager.Singleton.GetUIWindow<UIWait>().EndWait();
-        UIMessageBox.Show(Localization.Get("PurchaseFailed"), worried: true, confirm: delegate()
+        UIMessageBox.Show(Localization.Get("PurchaseFailed"), issub: true, func: delegate()
         {
             if(GlobalVars.CurAppFlow == TAppFlow.GameMode_Normal
                 || GlobalVars.CurAppFlow == TAppFlow.GameMode_Challenge
@@ -500,7 +500,7 @@ public class PaymentManager
     public void OnPurchaseCanceled()
     {
         UIWindowManager.Singleton.GetUIWindow<UIWait>().EndWait();
-        UIMessageBox.Show(Localization.Get("PurchaseCancelled"), worried: true, title: "UIMessageTitle");
+        UIMessageBox.Show(Localization.Get("PurchaseCancelled"), issub: true, title: "UIMessageTitle");
         if (GlobalVars.CurAppFlow == TAppFlow.GameMode_Normal
             || GlobalVars.CurAppFlow == TAppFlow.GameMode_Challenge
             || GlobalVars.CurAppFlow == TAppFlow.GameMode_Riddle)

@@ -10,6 +10,10 @@ using UnityEngine;
 public class ServerFlag
 {
     public static ServerFlag Instance;
+    /// <summary>
+    /// Set once the saved data is loaded: the cap config is to be refreshed from the server.
+    /// </summary>
+    public static bool NeedRefreshCapConfig;
     Dictionary<string, string> m_serverExtend = new Dictionary<string, string>();
 
     public ServerFlag()

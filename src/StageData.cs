@@ -637,7 +637,7 @@ public class StageData
         PowerDownEnum pd = (PowerDownEnum) PowerDownData[x, y];
         // Cells with a seed or nest code from SeedBoxH through NestBox are not cleared by matches
         // next to them.
-        if (pd >= PowerDownEnum.SeedBoxH && pd <= PowerDownEnum.NestBox)
+        if (pd >= PowerDownEnum.Nest1 && pd <= PowerDownEnum.Nest6)
         {
             return false;
         }
@@ -740,11 +740,11 @@ public class StageData
             for (int y = 0; y < GameUtil.BlockCountY; y++)
             {
                 PowerDownEnum powerDown = GetPowerDown(x, y);
-                if (powerDown >= PowerDownEnum.StoneA1 && powerDown <= PowerDownEnum.StoneA6)
+                if (powerDown >= PowerDownEnum.Stone1 && powerDown <= PowerDownEnum.Stone6)
                 {
                     // Stone codes add their level as a count: StoneA1 adds 1 and StoneA6 adds 6. A
                     // MultiColor cell adds 3.
-                    StoneCount += (int) (powerDown - PowerDownEnum.StoneA1 + 1);
+                    StoneCount += (int) (powerDown - PowerDownEnum.Stone1 + 1);
                 }
 
                 if (powerDown == PowerDownEnum.MultiColor)
@@ -767,8 +767,8 @@ public class StageData
             {
                 PowerDownEnum powerDown = GetPowerDown(x, y);
                 if (powerDown == PowerDownEnum.Flower ||
-                    powerDown >= PowerDownEnum.SeedBoxH &&
-                    powerDown <= PowerDownEnum.NestBox)
+                    powerDown >= PowerDownEnum.Nest1 &&
+                    powerDown <= PowerDownEnum.Nest6)
                 {
                     SeedAndNestCount++;
                 }

@@ -463,13 +463,13 @@ public class UIGameEnd : UIWindow
 						PopRecommendUseItem();
 					}catch(Exception e){
 						Debug.LogError(e);
-						UIStageInfo.ShowExtension();
+						UIStageInfo.ShowExtension(true, false);
 
 					}
 				}
 				else
 				{
-					UIStageInfo.ShowExtension();
+					UIStageInfo.ShowExtension(true, false);
 				}
 			}
 		}

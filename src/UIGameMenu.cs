@@ -72,7 +72,7 @@ public class UIGameMenu : UIWindow
             {
                 return;
             }
-            if (FtueManager.Instance.CurrentFtue.ftueType == TFtueType.FTUE_NA)
+            if (FtueManager.Instance.CurrentFtue.ftueType == FtueType.Game)
             {
                 return;
             }

@@ -118,7 +118,7 @@ public class UIMission : UINarrowWindow
     public override void OnShow()
     {
         base.OnShow();
-        HudManager.Instance.ShowInterAd(GetType().Name);
+        HudManager.Instance.ShowInterAd(GetType().Name, 20);
         MapGlobal.Blur(true);
         HudManager.Instance.ShowRes();
         m_missionBoard.Show();
@@ -138,7 +138,7 @@ public class UIMission : UINarrowWindow
     public override void OnHide()
     {
         base.OnHide();
-        HudManager.Instance.ShowInterAd(GetType().Name);
+        HudManager.Instance.ShowInterAd(GetType().Name, 20);
         MapGlobal.Blur(false);
     }
 

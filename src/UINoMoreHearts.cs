@@ -55,7 +55,7 @@ public class UINoMoreHearts : UIWindow {
         SingletonClass<HudManager>.Instance.ShowInterAd(this.GetType().Name, 20);
         CameraEffectManager.Singleton.BlurGameArea(true, false, true);
         MapGlobal.Blur(true);
-        m_coinNum.text = CapsConfig.GameItems[(int)ItemType.Heart5].Price.ToString();
+        m_coinNum.text = CapsConfig.GameItems[(int)PurchasedItem.Item_Hearts].Price.ToString();
         // The daily video counter must be reset before it is compared with the cap below.
         RecoveryRewardTime();
         if (GlobalVars.Ads.CanPlayVideo(string.Empty))
@@ -144,7 +144,7 @@ public class UINoMoreHearts : UIWindow {
     void OnFullHeartBtn()
     {
         // The coin price is read again at click time, so it matches the label set in OnShow.
-        int coinsNum = CapsConfig.GameItems[(int)ItemType.Heart5].Price;
+        int coinsNum = CapsConfig.GameItems[(int)PurchasedItem.Item_Hearts].Price;
         if (PaymentManager.GetInstance().ConsumeCoins(coinsNum))
         {
             HeartManager.AddHeart(HeartManager.MaxHeartCount);            

@@ -199,7 +199,7 @@ namespace TiledMap
 			}
 		}
 		
-		protected  void OnDestroy()
+		protected virtual void OnDestroy()
 		{
 			if(depthObject!=null)
 			{

@@ -214,6 +214,8 @@ public enum PowerDownEnum
 	Nest4 = 13 ,
 	Nest5 = 14 ,
 	Nest6 = 15 ,
+	HP_1 = 16,
+	StoneHP_1 = 17,
 	Empty = 20,
     CageDoubleOld = 21,
     MultiColor = 24,
@@ -228,6 +230,12 @@ public enum PowerDownEnum
     PlaneFactory1 = 35,
     PlaneFactory2 = 36,
     PlaneFactory3 = 37,
+    Cage1X1 = 38,
+    Cage2X1 = 39,
+    Cage3X1 = 40,
+    Cage4X1 = 41,
+    Cage5X1 = 42,
+    Cage6X1 = 43,
 
     RoundStone1 = 51,
     RoundStone2 = 52,
@@ -264,7 +272,8 @@ public enum TDirection
 	EDir_UpRight,
     EDir_DownRight,
     EDir_LeftDown,
-    EDir_LeftUp
+    EDir_LeftUp,
+    EDir_MAX
 }
 
 
@@ -341,6 +350,7 @@ public enum CollectState
 {
     Collecting = 0,
     Collected = 1,
+    Hiding = 2,
 }
 
 public enum ECatState
@@ -514,7 +524,8 @@ public enum PurchasedItem
     ItemPhoneFare = 27,
     ItemDrawChance = 28,
     Item_InfiniteHeart = 29,
-    None = 30
+    None = 30,
+    ItemAfterGame_PopLockerBoom = 31
 }
 public enum PurchasedItemPack
 {
@@ -528,7 +539,8 @@ public enum PurchasedItemPack
 }
 public enum StageType
 {
-    Normal = 0
+    Normal = 0,
+    RandomTarget = 1
 }
 
 
@@ -543,6 +555,8 @@ public enum TAppFlow//属于游戏全局逻辑
     GameMode_Riddle = 5,
     RiddleScreen = 6,
     TreeScreen = 7,
+    None = 8,
+    GameMain = 9,
 };
 
 
@@ -837,7 +851,8 @@ public enum Language
     Spanish,
     Japanese,
     Korean,
-    ChineseTraditional
+    ChineseTraditional,
+    Italian
 }
 public enum LoginType
 {

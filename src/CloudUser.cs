@@ -1,0 +1,312 @@
+using System;
+using System.Globalization;
+using System.Text;
+using BestHTTP;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+/// <summary>
+/// A user of the cloud REST API: its fields as the server keeps them ("userID", "loginName",
+/// "displayName" and the game's own keys), registered with POST .../users, logged in with POST
+/// .../oauth2/token (which gives the access token) and then read with GET .../users/me, updated with
+/// POST .../users/me and deleted with DELETE .../users/me.
+/// </summary>
+public class CloudUser
+{
+	/// <summary>
+	/// Server clock minus the device clock, from the Date header of the last answer.
+	/// </summary>
+	private static TimeSpan s_serverTimeOffset = TimeSpan.Zero;
+
+	protected JObject m_data = new JObject();
+
+	public string Token { get; protected set; }
+	public string Passward { get; set; }
+
+	public string UserId
+	{
+		get { return Get<string>("userID"); }
+	}
+
+	public string Account
+	{
+		get { return Get<string>("loginName"); }
+		set { this["loginName"] = value; }
+	}
+
+	public string DisplayName
+	{
+		get { return Get<string>("displayName"); }
+		set { this["displayName"] = value; }
+	}
+
+	/// <summary>
+	/// The device clock moved by the offset seen in the server's answers (the device clock until one
+	/// came).
+	/// </summary>
+	public DateTime ServerTime
+	{
+		get { return DateTime.Now + s_serverTimeOffset; }
+	}
+
+	public object this[string key]
+	{
+		get
+		{
+			JToken value;
+			if (!m_data.TryGetValue(key, out value))
+			{
+				return null;
+			}
+			JValue plain = value as JValue;
+			return plain != null ? plain.Value : value;
+		}
+		set
+		{
+			m_data[key] = value == null ? JValue.CreateNull() : JToken.FromObject(value);
+		}
+	}
+
+	/// <summary>
+	/// The field as T; default(T) when it is missing or does not convert.
+	/// </summary>
+	public T Get<T>(string key)
+	{
+		JToken value;
+		if (m_data.TryGetValue(key, out value) && value.Type != JTokenType.Null)
+		{
+			try
+			{
+				return value.ToObject<T>();
+			}
+			catch (Exception)
+			{
+			}
+		}
+		return default(T);
+	}
+
+	public bool Has(string key)
+	{
+		JToken value;
+		return m_data.TryGetValue(key, out value) && value.Type != JTokenType.Null;
+	}
+
+	/// <summary>
+	/// Calls back with the HTTP code (201 made, 409 the login name is taken, -1 no answer).
+	/// </summary>
+	public void Register(Action<int, CloudRequestState> callback)
+	{
+		HeadParameters head = HeadParameters.FromInitializing();
+		JObject body = FieldsToSend();
+		body["password"] = Passward ?? string.Empty;
+		HTTPRequest request = new HTTPRequest(new Uri(AppUrl(head, "users")), HTTPMethods.Post,
+			(HTTPRequest req, HTTPResponse resp) =>
+			{
+				try
+				{
+					CloudRequestState state = new CloudRequestState(req, resp);
+					NoteServerTime(resp);
+					if (state.ResponseSuccess)
+					{
+						m_data.Merge(JObject.Parse(resp.DataAsText));
+						OnDataLoaded();
+					}
+					if (callback != null) callback(state.ResponseCode, state);
+					CloudRequestState.OnSuccess(req);
+				}
+				catch (Exception ex)
+				{
+					CloudLog.LogError(ex);
+					CloudRequestState.OnError(req);
+				}
+			});
+		HeadLoader.Instance.SetRegisterHead(request, head);
+		request.RawData = Encoding.UTF8.GetBytes(body.ToString(Formatting.None));
+		request.Send();
+	}
+
+	/// <summary>
+	/// Asks a token for Account and Passward, then reads the user's fields; calls back with this user,
+	/// or with null and the failed request's state.
+	/// </summary>
+	public void Login(Action<CloudUser, CloudRequestState> callback)
+	{
+		HeadParameters head = HeadParameters.FromInitializing();
+		JObject body = new JObject();
+		body["grant_type"] = "password";
+		body["username"] = Account ?? string.Empty;
+		body["password"] = Passward ?? string.Empty;
+		HTTPRequest request = new HTTPRequest(new Uri(AppUrl(head, "oauth2/token")), HTTPMethods.Post,
+			(HTTPRequest req, HTTPResponse resp) =>
+			{
+				try
+				{
+					CloudRequestState state = new CloudRequestState(req, resp);
+					NoteServerTime(resp);
+					if (state.ResponseSuccess)
+					{
+						SetToken(JObject.Parse(resp.DataAsText).Value<string>("access_token"));
+						LoadMe(callback);
+					}
+					else if (callback != null)
+					{
+						callback(null, state);
+					}
+					CloudRequestState.OnSuccess(req);
+				}
+				catch (Exception ex)
+				{
+					CloudLog.LogError(ex);
+					CloudRequestState.OnError(req);
+				}
+			});
+		HeadLoader.Instance.SetLoginHead(request, head);
+		request.RawData = Encoding.UTF8.GetBytes(body.ToString(Formatting.None));
+		request.Send();
+	}
+
+	/// <summary>
+	/// Reads the fields of the user the saved token belongs to.
+	/// </summary>
+	public void LoginWithToken(string token, Action<CloudUser, CloudRequestState> callback)
+	{
+		SetToken(token);
+		LoadMe(callback);
+	}
+
+	/// <summary>
+	/// Sends every field (409 when the login name is another user's).
+	/// </summary>
+	public void Update(Action<CloudUser, CloudRequestState> callback)
+	{
+		HeadParameters head = UserHead();
+		HTTPRequest request = new HTTPRequest(new Uri(AppUrl(head, "users/me")), HTTPMethods.Post,
+			(HTTPRequest req, HTTPResponse resp) =>
+			{
+				try
+				{
+					CloudRequestState state = new CloudRequestState(req, resp);
+					NoteServerTime(resp);
+					if (callback != null) callback(this, state);
+					CloudRequestState.OnSuccess(req);
+				}
+				catch (Exception ex)
+				{
+					CloudLog.LogError(ex);
+					CloudRequestState.OnError(req);
+				}
+			});
+		HeadLoader.Instance.SetUpdateUserHead(request, head);
+		request.RawData = Encoding.UTF8.GetBytes(FieldsToSend().ToString(Formatting.None));
+		request.Send();
+	}
+
+	/// <summary>
+	/// Deletes the user on the server; on success its fields and token are dropped here too.
+	/// </summary>
+	public void Delete(Action<CloudRequestState> callback)
+	{
+		HeadParameters head = UserHead();
+		HTTPRequest request = new HTTPRequest(new Uri(AppUrl(head, "users/me")), HTTPMethods.Delete,
+			(HTTPRequest req, HTTPResponse resp) =>
+			{
+				try
+				{
+					CloudRequestState state = new CloudRequestState(req, resp);
+					if (state.ResponseSuccess)
+					{
+						m_data = new JObject();
+						OnDataLoaded();
+						SetToken(string.Empty);
+					}
+					if (callback != null) callback(state);
+					CloudRequestState.OnSuccess(req);
+				}
+				catch (Exception ex)
+				{
+					CloudLog.LogError(ex);
+					CloudRequestState.OnError(req);
+				}
+			});
+		HeadLoader.Instance.SetDeleteHead(request, head);
+		request.Send();
+	}
+
+	private void LoadMe(Action<CloudUser, CloudRequestState> callback)
+	{
+		HeadParameters head = UserHead();
+		HTTPRequest request = new HTTPRequest(new Uri(AppUrl(head, "users/me")), HTTPMethods.Get,
+			(HTTPRequest req, HTTPResponse resp) =>
+			{
+				try
+				{
+					CloudRequestState state = new CloudRequestState(req, resp);
+					NoteServerTime(resp);
+					if (state.ResponseSuccess)
+					{
+						m_data = JObject.Parse(resp.DataAsText);
+						OnDataLoaded();
+					}
+					if (callback != null) callback(state.ResponseSuccess ? this : null, state);
+					CloudRequestState.OnSuccess(req);
+				}
+				catch (Exception ex)
+				{
+					CloudLog.LogError(ex);
+					CloudRequestState.OnError(req);
+				}
+			});
+		HeadLoader.Instance.SetLoginTokenHead(request, head);
+		request.Send();
+	}
+
+	protected virtual void SetToken(string token)
+	{
+		Token = token;
+	}
+
+	/// <summary>
+	/// Called when the fields were replaced by the server's.
+	/// </summary>
+	protected virtual void OnDataLoaded()
+	{
+	}
+
+	/// <summary>
+	/// The fields sent to the server: all but the ones the server gives (the user id and number).
+	/// </summary>
+	protected virtual JObject FieldsToSend()
+	{
+		JObject fields = (JObject)m_data.DeepClone();
+		fields.Remove("userID");
+		fields.Remove("internalUserID");
+		return fields;
+	}
+
+	private HeadParameters UserHead()
+	{
+		HeadParameters head = HeadParameters.FromInitializing();
+		head.Token = Token;
+		return head;
+	}
+
+	private static string AppUrl(HeadParameters head, string path)
+	{
+		return head.Url + "/api/apps/" + head.AppId + "/" + path;
+	}
+
+	private static void NoteServerTime(HTTPResponse resp)
+	{
+		if (resp == null)
+		{
+			return;
+		}
+		DateTime serverUtc;
+		string date = resp.GetFirstHeaderValue("date");
+		if (date != null && DateTime.TryParseExact(date, "r", CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal, out serverUtc))
+		{
+			s_serverTimeOffset = serverUtc - DateTime.UtcNow;
+		}
+	}
+}

@@ -1,0 +1,13 @@
+// Stand-in for BestHTTP.HTTPMethods (BestHTTP plug-in): the HTTP verb of a request.
+namespace BestHTTP
+{
+    public enum HTTPMethods
+    {
+        Get,
+        Head,
+        Post,
+        Put,
+        Delete,
+        Patch
+    }
+}
