@@ -23,7 +23,7 @@ public class CloudInitializing : MonoBehaviour
 
     void Awake()
     {
-        Url = GetUrlByServerType(ServerType);
+        Url = Environment.GetEnvironmentVariable("CASTLE_CLOUD_URL") ?? string.Empty; // not GetUrlByServerType(ServerType): the game's own servers are not called
         Token = DB.GetString("kiitoken");
     }
 

@@ -147,7 +147,7 @@ public abstract class SocialPlatform
             CurLoginState = SocialLoginingState.GettingSocialData;
             if (CurLoginType == LoginType.Manual)
             {
-                if (CloudLoginManager.Instance.CurrLoginState != KiiLoginState.Normal)
+                if (CloudLoginManager.Instance.CurrLoginState != KiiLoginState.LoginSuccess)
                 {
                     m_isWaittingKiiLogin = true;
                     return;

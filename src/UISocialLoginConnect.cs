@@ -152,7 +152,7 @@ public class UISocialLoginConnect : UIWindow
         }
         // Logging out wipes local progress, both in memory and in DB, so the next account does not
         // inherit it.
-        if (state == KiiLoginState.NotLoggedIn) {
+        if (state == KiiLoginState.UnLogin) {
             LocalUser.Current.StageAvailableCount = 0;
             LocalUser.Current.FinishedStageCount = 0;
             DB.SetInt("StageAvailableCount", 0);

@@ -874,6 +874,7 @@ public enum CloudServerType
     None,
     Kii,
     LandeTro,
+    ZYMobile,
 }
 
 public enum BucketScope
