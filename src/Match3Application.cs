@@ -102,7 +102,7 @@ public abstract class Match3Application : BaseApplication
         DB.InitEncryptionField("Coins", "StageAvailableCount", "FinishedStageCount", "PetPoint", "CurMission", "CurMissionProgress");
         // The two arguments are not used inside LoadingRes.
         StartCoroutine(LoadingRes("a", "b"));
-        ClipRoot = Instantiate(Resources.Load("StartObjects/" + "NGUIClip")) as GameObject;
+        ClipRoot = GameObject.Instantiate(Resources.Load("StartObjects/" + "NGUIClip")) as GameObject;
         GameObject ui = GameObject.Find("NGUIRootGameArea");
 
         UIRoot root = ui.GetComponent<UIRoot>();
@@ -125,7 +125,7 @@ public abstract class Match3Application : BaseApplication
     {
         GameObject CenterAnchor = GameObject.Find("NGUIRootUI/CenterAnchor");
         GameObject o = Resources.Load("StartObjects/" + "ColorMaskSprite") as GameObject;
-        GameObject go2 = Instantiate<GameObject>(o);
+        GameObject go2 = GameObject.Instantiate<GameObject>(o);
         go2.transform.parent = CenterAnchor.transform;
         go2.transform.localPosition = new Vector3(0, 0, 0);
         go2.transform.localScale = new Vector3(1, 1, 1);
@@ -133,7 +133,7 @@ public abstract class Match3Application : BaseApplication
         CameraEffectManager.Singleton.SetColorMask(go2.GetComponent<UISprite>());
 
         GameObject hudObj = Resources.Load("UIPerfab/UIHud") as GameObject;
-        GameObject hudObj1 = Instantiate<GameObject>(hudObj);
+        GameObject hudObj1 = GameObject.Instantiate<GameObject>(hudObj);
         hudObj1.transform.parent = CenterAnchor.transform;
         hudObj1.transform.localPosition = new Vector3(0, 0, 0);
         hudObj1.transform.localScale = new Vector3(1, 1, 1);
@@ -871,7 +871,7 @@ public abstract class Match3Application : BaseApplication
         {
             return m_gameArea;
         }
-        GameObject go = Instantiate(Resources.Load("StartObjects/" + "GameArea")) as GameObject;
+        GameObject go = GameObject.Instantiate(Resources.Load("StartObjects/" + "GameArea")) as GameObject;
         go.transform.parent = UIWindowManager.Singleton.GameAnchorObject[1].transform;
         go.name = "GameArea";
         go.SetActive(true);

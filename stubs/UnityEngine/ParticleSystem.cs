@@ -12,6 +12,7 @@ namespace UnityEngine
         bool m_emissionEnabled = true;
 
         public bool isPlaying { get { return m_playing; } }
+        public bool isStopped { get { return !m_playing; } }
 
         public float startSize { get { return m_startSize; } set { m_startSize = value; } }
         public float startSpeed { get { return m_startSpeed; } set { m_startSpeed = value; } }
