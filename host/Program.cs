@@ -9,9 +9,12 @@ public static class Program
     {
         int frames = args.Length > 0 ? int.Parse(args[0]) : 600;
         Screen.SetResolution(1280, 720, true);
+        // The cloud setting points at the stand-in server on this machine.
+        Environment.SetEnvironmentVariable("CASTLE_CLOUD_URL", CloudServer.Server.Start());
         BuildFirstScene();
         FrameLoop.Run(frames);
         FrameLoop.SendApplicationQuit();
+        CloudServer.Server.Stop();
         Debug.Log("host: frame loop ended");
         return 0;
     }
@@ -30,12 +33,20 @@ public static class Program
         GameObject gameArea = new GameObject("NGUIRootGameArea");
         gameArea.AddComponent<UIRoot>();
         GameObject camera = Child(gameArea, "Camera");
-        camera.tag = "MainCamera";
         camera.AddComponent<Camera>().orthographic = true;
+        camera.AddComponent<UnityStandardAssets.ImageEffects.Blur>();
+        camera.AddComponent<CameraFilterPack_FX_EarthQuake>();
 
         new GameObject("LoadingHead");
         new GameObject("LoadingBar").AddComponent<UISprite>();
-        new GameObject("GlobalObject").AddComponent<CastleAppLauncher>();
+        // The scene's settings objects wake before the launcher, as they stand before it on GlobalObject.
+        GameObject global = new GameObject("GlobalObject");
+        global.AddComponent<GameEnviroment>();
+        global.AddComponent<CastleEnviroment>();
+        CloudInitializing cloud = global.AddComponent<CloudInitializing>();
+        cloud.AppID = "castle";
+        cloud.AppKey = "castle";
+        global.AddComponent<CastleAppLauncher>();
     }
 
     static GameObject Child(GameObject parent, string name)

@@ -62,6 +62,7 @@ public class CastleApplication : Match3Application
 
     public override void OnLoadingSteps(int step)
     {
+        Debug.Log("Loading step " + step);
         if (step == 1)
         {
             //加载基本数据和缓存,游戏必备信息
