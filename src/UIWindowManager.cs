@@ -19,7 +19,7 @@ public class UIWindowManager
         Right
     }
 
-    public const string PrefabFolder = "UIPrefab/";
+    private const string PrefabFolder = "UIPrefab/";
 
     public static UIWindowManager Singleton { get; private set; }
 

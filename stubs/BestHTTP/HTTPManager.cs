@@ -12,6 +12,10 @@ namespace BestHTTP
 {
     public static class HTTPManager
     {
+        // BestHTTP's defaults: the longest time to open the connection (then State is ConnectionTimedOut)
+        // and from sending to the end of the answer (then State is TimedOut).
+        static readonly TimeSpan s_connectTimeout = TimeSpan.FromSeconds(20);
+        static readonly TimeSpan s_timeout = TimeSpan.FromSeconds(60);
         static readonly Queue<HTTPRequest> s_finished = new Queue<HTTPRequest>();
 
         /// <summary>Kept as set; each request of the stand-in opens its own connection.</summary>
@@ -25,7 +29,7 @@ namespace BestHTTP
             return request;
         }
 
-        public static void OnUpdate()
+        internal static void OnUpdate()
         {
             HTTPRequest[] finished;
             lock (s_finished)
@@ -48,8 +52,8 @@ namespace BestHTTP
 
         static async Task Process(HTTPRequest request)
         {
-            SocketsHttpHandler handler = new SocketsHttpHandler { ConnectTimeout = request.ConnectTimeout, UseCookies = false };
-            CancellationTokenSource timeout = new CancellationTokenSource(request.Timeout);
+            SocketsHttpHandler handler = new SocketsHttpHandler { ConnectTimeout = s_connectTimeout, UseCookies = false };
+            CancellationTokenSource timeout = new CancellationTokenSource(s_timeout);
             try
             {
                 using (HttpClient client = new HttpClient(handler) { Timeout = System.Threading.Timeout.InfiniteTimeSpan })
@@ -87,36 +91,14 @@ namespace BestHTTP
         {
             HttpRequestMessage message = new HttpRequestMessage(new HttpMethod(request.MethodType.ToString().ToUpperInvariant()), request.Uri);
             if (request.RawData != null)
-            {
                 message.Content = new ByteArrayContent(request.RawData);
-            }
-            else if (request.m_binaryFields.Count > 0)
-            {
-                MultipartFormDataContent form = new MultipartFormDataContent();
-                foreach (KeyValuePair<string, string> field in request.m_fields)
-                    form.Add(new StringContent(field.Value ?? string.Empty), field.Key);
-                foreach (HTTPRequest.BinaryField field in request.m_binaryFields)
-                {
-                    ByteArrayContent part = new ByteArrayContent(field.Content);
-                    if (!string.IsNullOrEmpty(field.MimeType))
-                        part.Headers.TryAddWithoutValidation("Content-Type", field.MimeType);
-                    form.Add(part, field.Name, field.FileName ?? field.Name);
-                }
-                message.Content = form;
-            }
-            else if (request.m_fields.Count > 0)
-            {
-                message.Content = new FormUrlEncodedContent(request.m_fields);
-            }
-
-            foreach (KeyValuePair<string, List<string>> header in request.m_headers)
+            foreach (KeyValuePair<string, string> header in request.m_headers)
             {
                 if (message.Headers.TryAddWithoutValidation(header.Key, header.Value))
                     continue;
-                // Content headers (Content-Type, ...) go on the body; the request's own value wins.
+                // Content headers (Content-Type, ...) go on the body.
                 if (message.Content == null)
                     message.Content = new ByteArrayContent(new byte[0]);
-                message.Content.Headers.Remove(header.Key);
                 message.Content.Headers.TryAddWithoutValidation(header.Key, header.Value);
             }
             return message;

@@ -4,10 +4,8 @@ namespace BestHTTP
     public enum HTTPMethods
     {
         Get,
-        Head,
         Post,
         Put,
-        Delete,
-        Patch
+        Delete
     }
 }

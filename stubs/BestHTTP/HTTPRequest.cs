@@ -1,6 +1,6 @@
 // Stand-in for BestHTTP.HTTPRequest (BestHTTP plug-in): a request's address, verb, headers and body
-// (RawData, or form fields); Send hands it to HTTPManager, which makes the real request and later calls
-// Callback on the main thread.
+// (RawData); Send hands it to HTTPManager, which makes the real request and later calls the callback on
+// the main thread with the response (State Finished) or with null (a failed State, and its Exception).
 using System;
 using System.Collections.Generic;
 
@@ -10,9 +10,8 @@ namespace BestHTTP
 
     public sealed class HTTPRequest
     {
-        internal readonly Dictionary<string, List<string>> m_headers = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
-        internal readonly List<KeyValuePair<string, string>> m_fields = new List<KeyValuePair<string, string>>();
-        internal readonly List<BinaryField> m_binaryFields = new List<BinaryField>();
+        internal readonly Dictionary<string, string> m_headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+        readonly OnRequestFinishedDelegate m_callback;
 
         public HTTPRequest(Uri uri, OnRequestFinishedDelegate callback)
             : this(uri, HTTPMethods.Get, callback)
@@ -23,51 +22,23 @@ namespace BestHTTP
         {
             Uri = uri;
             MethodType = methodType;
-            Callback = callback;
-            Timeout = TimeSpan.FromSeconds(60);
-            ConnectTimeout = TimeSpan.FromSeconds(20);
+            m_callback = callback;
             State = HTTPRequestStates.Initial;
         }
 
         public Uri Uri { get; private set; }
-        public HTTPMethods MethodType { get; set; }
-        public OnRequestFinishedDelegate Callback { get; set; }
+        public HTTPMethods MethodType { get; private set; }
 
-        /// <summary>The body as it is sent; when set, the form fields are not sent.</summary>
+        /// <summary>The body as it is sent.</summary>
         public byte[] RawData { get; set; }
-
-        /// <summary>The longest time from sending to the end of the answer; then State is TimedOut.</summary>
-        public TimeSpan Timeout { get; set; }
-
-        /// <summary>The longest time to open the connection; then State is ConnectionTimedOut.</summary>
-        public TimeSpan ConnectTimeout { get; set; }
 
         public HTTPRequestStates State { get; internal set; }
         public HTTPResponse Response { get; internal set; }
         public Exception Exception { get; internal set; }
 
-        public void AddHeader(string name, string value)
-        {
-            List<string> values;
-            if (!m_headers.TryGetValue(name, out values))
-                m_headers[name] = values = new List<string>();
-            values.Add(value);
-        }
-
         public void SetHeader(string name, string value)
         {
-            m_headers[name] = new List<string> { value };
-        }
-
-        /// <summary>A form field; the form is sent url-encoded, or as multipart when binary data is added.</summary>
-        public void AddField(string fieldName, string value)
-        {
-            m_fields.Add(new KeyValuePair<string, string>(fieldName, value));
-        }
-
-        public void AddBinaryData(string fieldName, byte[] content, string fileName, string mimeType)
-        {
-            m_binaryFields.Add(new BinaryField { Name = fieldName, Content = content, FileName = fileName, MimeType = mimeType });
+            m_headers[name] = value;
         }
 
         public HTTPRequest Send()
@@ -77,16 +48,8 @@ namespace BestHTTP
 
         internal void CallCallback()
         {
-            if (Callback != null)
-                Callback(this, Response);
-        }
-
-        internal sealed class BinaryField
-        {
-            public string Name;
-            public byte[] Content;
-            public string FileName;
-            public string MimeType;
+            if (m_callback != null)
+                m_callback(this, Response);
         }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for BestHTTP.HTTPResponse (BestHTTP plug-in): the status, headers (names in lower case, as
 // BestHTTP keeps them) and body of a finished request; DataAsTexture2D loads the body into a Texture2D.
-using System;
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;
@@ -9,6 +8,7 @@ namespace BestHTTP
 {
     public sealed class HTTPResponse
     {
+        readonly Dictionary<string, List<string>> m_headers;
         string m_text;
         Texture2D m_texture;
 
@@ -17,13 +17,12 @@ namespace BestHTTP
             StatusCode = statusCode;
             Message = message;
             Data = data;
-            Headers = headers;
+            m_headers = headers;
         }
 
         public int StatusCode { get; private set; }
         public string Message { get; private set; }
         public byte[] Data { get; private set; }
-        public Dictionary<string, List<string>> Headers { get; private set; }
 
         public bool IsSuccess
         {
@@ -57,7 +56,7 @@ namespace BestHTTP
         public List<string> GetHeaderValues(string name)
         {
             List<string> values;
-            return Headers.TryGetValue(name.ToLowerInvariant(), out values) ? values : null;
+            return m_headers.TryGetValue(name.ToLowerInvariant(), out values) ? values : null;
         }
 
         public string GetFirstHeaderValue(string name)

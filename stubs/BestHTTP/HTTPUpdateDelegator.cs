@@ -7,14 +7,14 @@ namespace BestHTTP
 {
     public sealed class HTTPUpdateDelegator : MonoBehaviour
     {
-        public static HTTPUpdateDelegator Instance { get; private set; }
+        static HTTPUpdateDelegator s_instance;
 
         public static void CheckInstance()
         {
-            if (Instance == null)
+            if (s_instance == null)
             {
                 GameObject go = new GameObject("HTTP Update Delegator");
-                Instance = go.AddComponent<HTTPUpdateDelegator>();
+                s_instance = go.AddComponent<HTTPUpdateDelegator>();
                 DontDestroyOnLoad(go);
             }
         }

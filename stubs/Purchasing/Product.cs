@@ -1,8 +1,6 @@
 // Stand-in for Unity IAP's Product, ProductDefinition, ProductMetadata and ProductCollection
 // (UnityEngine.Purchasing): the store's products, each with its id; the stand-in store gives no price
 // (localizedPriceString is empty) and no receipt.
-using System.Collections.Generic;
-
 namespace UnityEngine.Purchasing
 {
     public class Product
@@ -11,27 +9,24 @@ namespace UnityEngine.Purchasing
         {
             this.definition = definition;
             metadata = new ProductMetadata();
-            availableToPurchase = true;
         }
 
         public ProductDefinition definition { get; private set; }
         public ProductMetadata metadata { get; private set; }
-        public bool availableToPurchase { get; private set; }
+        public bool availableToPurchase { get { return true; } }
 
-        /// <summary>The store's receipt of the last purchase; null, as the stand-in store sells nothing.</summary>
+        /// <summary>The receipt of the last paid purchase: null, unless a test had the store pay.</summary>
         public string receipt { get; internal set; }
     }
 
     public class ProductDefinition
     {
-        internal ProductDefinition(string id, ProductType type)
+        internal ProductDefinition(string id)
         {
             this.id = id;
-            this.type = type;
         }
 
         public string id { get; private set; }
-        public ProductType type { get; private set; }
     }
 
     public class ProductMetadata
