@@ -675,10 +675,6 @@ public class BlockArea : IBlockAreaEffect
     public void AddStep(int step)
     {
         PlayingStageData.StepLimit += step;
-        if (PlayingStageData.StepLimit > 5)
-        {
-            m_bHurryAnimPlayed = false;
-        }
         OnStepChange(PlayingStageData.StepLimit);
     }
 
@@ -1044,7 +1040,6 @@ public class BlockArea : IBlockAreaEffect
             m_moveTo = to;
             m_moveBack = true;
             m_moveStartTime = GetGameTimeSinceStartUp();
-            OnExchangeFailed(from, to);
             UpdateExchange();
         }
     }
@@ -1192,10 +1187,6 @@ public class BlockArea : IBlockAreaEffect
             return true;
         }
         return false;
-    }
-
-    protected virtual void OnExchangeFailed(Position from, Position to)
-    {
     }
 
     protected virtual void OnBombPairExplode(Position p, TBlockColor c1, TBlockColor c2)
@@ -1378,7 +1369,6 @@ public class BlockArea : IBlockAreaEffect
         {
             m_comboCount++;
         }
-        OnEatLine(pos, r, cells.Count);
 
         for (int k = 0; k < cells.Count; k++)
         {
@@ -1403,10 +1393,6 @@ public class BlockArea : IBlockAreaEffect
             block.m_bEatByGenSpecial = r.genBomb;
             block.Eat();
         }
-    }
-
-    protected virtual void OnEatLine(Position pos, CheckEatLineResult r, int count)
-    {
     }
 
     protected virtual void OnGenSpecial(Position pos, TBlockColor color)
@@ -1694,7 +1680,6 @@ public class BlockArea : IBlockAreaEffect
                 }
                 if (m_logicBlocks[i, j] == block && now >= block.m_eatStartTime + block.EatDuration)
                 {
-                    OnEatEnd(new Position(i, j), block);
                     MakeSpriteFree(i, j);
                     anyRemoved = true;
                 }
@@ -1735,10 +1720,6 @@ public class BlockArea : IBlockAreaEffect
         }
         EatGridUnder(p.x, p.y, eatPos);
         m_specialLayerPool.OnEat(p.x, p.y);
-    }
-
-    protected virtual void OnEatEnd(Position p, LogicBlock block)
-    {
     }
 
     /// <summary>
@@ -2326,21 +2307,12 @@ public class BlockArea : IBlockAreaEffect
         {
             Help();
         }
-        if (!m_bHurryAnimPlayed && IsPlayingGameFlow() && PlayingStageData.StepLimit <= 5)
-        {
-            m_bHurryAnimPlayed = true;
-            OnHurry();
-        }
     }
 
     public virtual void FixedUpdate()
     {
         m_dropLogic.FixedUpdate();
         m_specialLayerPool.TimerWork();
-    }
-
-    protected virtual void OnHurry()
-    {
     }
 
     void RefreshMovingBlocks()

@@ -573,6 +573,21 @@ public class BlockAreaGame : BlockArea, IBlockAreaGame
         gameEffect.EatBlockEffect(block, p.x, p.y);
     }
 
+    protected override void OnBlockLanded(Position p, LogicBlock block)
+    {
+        block.PlayAnim(BlockAnimState.DropDown);
+    }
+
+    protected override void OnEatAColor(Position p, TBlockColor color)
+    {
+        gameEffect.PlayEatColorImpactEffect(p, TBlockColor.EatAColor, !m_bShowTime);
+    }
+
+    protected override void OnBombPairExplode(Position p, TBlockColor c1, TBlockColor c2)
+    {
+        gameEffect.PlayEatColorImpactEffect(p, c1, !m_bShowTime);
+    }
+
     protected override void OnGenSpecial(Position pos, TBlockColor color)
     {
         AddPartile(CapsConfig.AddSpecialEffect, pos);

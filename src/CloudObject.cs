@@ -30,26 +30,37 @@ public class CloudObject
 
 	public object this[string key]
 	{
-		get
-		{
-			JToken value;
-			if (!m_data.TryGetValue(key, out value))
-			{
-				return null;
-			}
-			JValue plain = value as JValue;
-			return plain != null ? plain.Value : value;
-		}
-		set
-		{
-			m_data[key] = value == null ? JValue.CreateNull() : JToken.FromObject(value);
-		}
+		get { return GetField(m_data, key); }
+		set { SetField(m_data, key, value); }
 	}
 
 	public T Get<T>(string key)
 	{
+		return GetField<T>(m_data, key);
+	}
+
+	// A field of a cloud record: a plain value as itself, a nested one as its JSON; null when missing.
+	internal static object GetField(JObject data, string key)
+	{
 		JToken value;
-		if (m_data.TryGetValue(key, out value) && value.Type != JTokenType.Null)
+		if (!data.TryGetValue(key, out value))
+		{
+			return null;
+		}
+		JValue plain = value as JValue;
+		return plain != null ? plain.Value : value;
+	}
+
+	internal static void SetField(JObject data, string key, object value)
+	{
+		data[key] = value == null ? JValue.CreateNull() : JToken.FromObject(value);
+	}
+
+	// The field as T; default(T) when it is missing or does not convert.
+	internal static T GetField<T>(JObject data, string key)
+	{
+		JToken value;
+		if (data.TryGetValue(key, out value) && value.Type != JTokenType.Null)
 		{
 			try
 			{

@@ -51,20 +51,8 @@ public class CloudUser
 
 	public object this[string key]
 	{
-		get
-		{
-			JToken value;
-			if (!m_data.TryGetValue(key, out value))
-			{
-				return null;
-			}
-			JValue plain = value as JValue;
-			return plain != null ? plain.Value : value;
-		}
-		set
-		{
-			m_data[key] = value == null ? JValue.CreateNull() : JToken.FromObject(value);
-		}
+		get { return CloudObject.GetField(m_data, key); }
+		set { CloudObject.SetField(m_data, key, value); }
 	}
 
 	/// <summary>
@@ -72,18 +60,7 @@ public class CloudUser
 	/// </summary>
 	public T Get<T>(string key)
 	{
-		JToken value;
-		if (m_data.TryGetValue(key, out value) && value.Type != JTokenType.Null)
-		{
-			try
-			{
-				return value.ToObject<T>();
-			}
-			catch (Exception)
-			{
-			}
-		}
-		return default(T);
+		return CloudObject.GetField<T>(m_data, key);
 	}
 
 	public bool Has(string key)

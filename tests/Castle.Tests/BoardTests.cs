@@ -1,9 +1,12 @@
 using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.Serialization;
 using UnityEngine;
 using Xunit;
 
 // The match-3 board through the project's own code: a shipped stage (Resources/Config/LevelN) loaded
-// by StageData and played on BlockArea, whose drop is DropLogic's and whose blocks are LogicBlocks.
+// by StageData and played on BlockArea, whose drop is DropLogic's and whose blocks are LogicBlocks;
+// and once as the game plays it: GameLogic in its game area, with CapBlock views from GamePool.
 // Stage 2 is a fixed 6 x 6 board (x right, y down):
 //   1 2 3 4 5 1
 //   2 3 4 5 1 2
@@ -205,5 +208,113 @@ public class BoardTests
         Play(area, 4f);
         AssertBoardFullAndAtRest(area);
         Assert.Equal(19, area.PlayingStageData.StepLimit);
+    }
+
+    // GameState's game area is set where the state is created (OnCreate loads it).
+    private class BoardState : GameState
+    {
+        public BoardState(GameObject gameArea)
+        {
+            Instance = this;
+            GameArea = gameArea;
+        }
+    }
+
+    [Fact]
+    public void GameLogicPlaysTheSameSwapInItsGameArea()
+    {
+        FrameLoop.Reset();
+        PropertyInfo logicSingleton = typeof(GameLogic).GetProperty("Singleton");
+        PropertyInfo appSingleton = typeof(CastleApplication).GetProperty("Singleton", BindingFlags.Public | BindingFlags.Static | BindingFlags.DeclaredOnly);
+        bool fakeApp = CastleApplication.Singleton == null;
+        bool newFtue = FtueManager.Instance == null;
+        bool newItems = GameUserItemManager.Instance == null;
+        IAdsAdapter ads = GlobalVars.Ads;
+        GameLogic game = null;
+        try
+        {
+            logicSingleton.SetValue(null, null);
+            new CapsConfig();
+            if (fakeApp)
+            {
+                // Only its screen size is read on the board (UIGameBackground); the launcher is not run.
+                CastleApplication app = (CastleApplication)FormatterServices.GetUninitializedObject(typeof(CastleApplication));
+                app.Width = 1136;
+                app.Height = 640;
+                appSingleton.SetValue(null, app);
+            }
+            if (newFtue)
+            {
+                new FtueManager();
+            }
+            if (newItems)
+            {
+                CapsConfig.Instance.LoadItems();
+                new GameUserItemManager();
+            }
+            UIWindowManager manager = new UIWindowManager();
+            Transform anchor = manager.GameAnchorObject[1].transform;
+            GameObject gameArea = (GameObject)Object.Instantiate(Resources.Load("StartObjects/GameArea"));
+            gameArea.transform.parent = anchor;
+            GameObject flyPanel = (GameObject)Object.Instantiate(Resources.Load("StartObjects/FlyPanel"));
+            flyPanel.name = "FlyPanel";
+            flyPanel.transform.parent = anchor;
+            new BoardState(gameArea);
+            GlobalVars.Ads = new TestAdsAdapter();
+            GlobalVars.CurStageNum = 2;
+            GlobalVars.CurStageData = StageData.LoadStageData(2);
+
+            new GameLogic();
+            game = GameLogic.Singleton;
+            game.Init();
+            game.SetGameFlow(TGameFlow.EGameState_Playing);
+            Assert.Equal(TBlockColor.Block3, game.GetBlock(2, 0).color);
+
+            Assert.True(game.MoveBlockPair(P(1, 1), P(2, 1)));
+            for (int i = 0; i < 200; i++)
+            {
+                FrameLoop.RunFrame();
+                game.Update();
+                game.FixedUpdate();
+            }
+            Assert.Equal(9, game.PlayingStageData.StepLimit);
+            // The three 3s went to the stage's target (their flights were launched).
+            Assert.Equal(3, game.PlayingStageData.CollectTargets[0].CollectCount);
+            Assert.True(game.IsDropAnimEnd());
+            for (int i = 0; i < 6; i++)
+            {
+                for (int j = 0; j < 6; j++)
+                {
+                    CapBlock block = game.GetBlock(i, j);
+                    Assert.Equal(BlockState.Normal, block.CurState);
+                    Assert.True(block.transform.gameObject.activeSelf);
+                    Assert.Equal(new Vector3(game.GetXPosF(i), -game.GetYPosF(j), 0), block.transform.localPosition);
+                }
+            }
+        }
+        finally
+        {
+            if (game != null)
+            {
+                game.ClearGame();
+            }
+            logicSingleton.SetValue(null, null);
+            if (fakeApp)
+            {
+                appSingleton.SetValue(null, null);
+            }
+            if (newFtue)
+            {
+                FtueManager.Instance = null;
+            }
+            if (newItems)
+            {
+                GameUserItemManager.Instance = null;
+            }
+            GameState.Instance = null;
+            GlobalVars.Ads = ads;
+            GlobalVars.CurStageData = null;
+            GlobalVars.CurStageNum = 1;
+        }
     }
 }
