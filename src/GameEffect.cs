@@ -281,8 +281,7 @@ public class GameEffect
 
     public void EatBlockEffect(LogicBlock block, int i, int j)
     {
-        // Plain pieces whose colour lies strictly between EatAColor and BlueBird get the
-        // per-colour eat effect, numbered from Red as 1.
+        // Plain pieces of a normal colour get the per-colour eat effect, numbered from Block1 as 1.
         if (block.special == TSpecialBlock.Normal 
             && block.color > TBlockColor.None
             && block.color < TBlockColor.MaxColor)

@@ -211,7 +211,7 @@ public class GlobalVars
   /// </summary>
   public static void InvokeStarterStep(StarterStep step)
   {
-    // StepOne is handled on its own. The first time, with no saved StarterStep key, it draws the
+    // GameInited, the first step, is handled on its own. The first time, with no saved StarterStep key, it draws the
     // test group. On later launches it only restores the saved step.
     if (step == StarterStep.GameInited)
     {

@@ -198,8 +198,8 @@ public class RankManager
         CalMyRank(out myChallengeScore, out myChallengeLevel);
 
         m_rankList.Clear();
-        // MyRank is 0 when no score is stored for today (CalMyRank leaves it unchanged and it
-        // starts at 0), so only the top list is shown.
+        // MyRank is 0 when no score is stored for today (CalMyRank sets it so), so only the top
+        // list is shown.
         if (MyRank <= 20 || MyRank == 0)
         {
             for (int i = 0; i < 20 && i < m_localChallengeUserData.Count; i++)
@@ -275,7 +275,8 @@ public class RankManager
     {
         myChallengeScore = DB.GetInt("LocalChallengeDataMyScore");
         myChallengeLevel = DB.GetInt("LocalChallengeDataMyLevel");
-        // With no stored result MyRank is not touched, so it keeps whatever value it already had.
+        // With no result for today MyRank is 0, whatever an earlier load had set.
+        MyRank = 0;
         if (myChallengeScore == 0 && myChallengeLevel == 0)
         {
             return;

@@ -635,7 +635,7 @@ public class StageData
         }
 
         PowerDownEnum pd = (PowerDownEnum) PowerDownData[x, y];
-        // Cells with a seed or nest code from SeedBoxH through NestBox are not cleared by matches
+        // Cells with a nest code from Nest1 through Nest6 are not cleared by matches
         // next to them.
         if (pd >= PowerDownEnum.Nest1 && pd <= PowerDownEnum.Nest6)
         {
@@ -742,7 +742,7 @@ public class StageData
                 PowerDownEnum powerDown = GetPowerDown(x, y);
                 if (powerDown >= PowerDownEnum.Stone1 && powerDown <= PowerDownEnum.Stone6)
                 {
-                    // Stone codes add their level as a count: StoneA1 adds 1 and StoneA6 adds 6. A
+                    // Stone codes add their level as a count: Stone1 adds 1 and Stone6 adds 6. A
                     // MultiColor cell adds 3.
                     StoneCount += (int) (powerDown - PowerDownEnum.Stone1 + 1);
                 }

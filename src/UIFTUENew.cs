@@ -22,6 +22,7 @@ public class UIFTUENew : UIWindow
     private UISprite m_head;
     private Transform m_finger;
     private UISprite m_highLight;
+    private FtuePressReceiver m_pressReceiver;
 
     public override void OnCreate()
     {
@@ -86,6 +87,7 @@ public class UIFTUENew : UIWindow
         // The finger points at the object named, else at the configured point.
         GameObject target = string.IsNullOrEmpty(item.pointToGameObject) ? null : GameObject.Find(item.pointToGameObject);
         m_finger.gameObject.SetActive(item.displayPoint || target != null);
+        SetPressReceiver(target);
         if (target != null)
         {
             m_finger.position = target.transform.position;
@@ -105,6 +107,28 @@ public class UIFTUENew : UIWindow
                 m_highLight.width = (int)item.pointArea.x;
                 m_highLight.height = (int)item.pointArea.y;
             }
+        }
+    }
+
+    /// <summary>
+    /// The object pointed at reports its press (FtuePressReceiver, to FtueManager.OnPress) while
+    /// its step shows; the one of the step before is turned off.
+    /// </summary>
+    private void SetPressReceiver(GameObject target)
+    {
+        if (m_pressReceiver != null)
+        {
+            m_pressReceiver.enabled = false;
+            m_pressReceiver = null;
+        }
+        if (target != null)
+        {
+            m_pressReceiver = target.GetComponent<FtuePressReceiver>();
+            if (m_pressReceiver == null)
+            {
+                m_pressReceiver = target.AddComponent<FtuePressReceiver>();
+            }
+            m_pressReceiver.enabled = true;
         }
     }
 
@@ -128,6 +152,7 @@ public class UIFTUENew : UIWindow
 
     private void Finish()
     {
+        SetPressReceiver(null);
         m_items.Clear();
         m_index = 0;
         m_holding = false;
@@ -225,14 +250,21 @@ public class UIFTUENew : UIWindow
     }
 
     /// <summary>
-    /// Stops the tutorial at once: the window hides and the ShowFTUE callback does not run.
+    /// Stops the tutorial at once: the window hides and the ShowFTUE callback does not run. The
+    /// board calls it on every step used; the step of the tutorial's own move (holding) goes on
+    /// until EndHoldFtue.
     /// </summary>
     public void EndFTUE()
     {
+        if (m_holding)
+        {
+            return;
+        }
         m_items.Clear();
         m_index = 0;
         m_holding = false;
         m_onEnd = null;
+        SetPressReceiver(null);
         HideHighLight();
         HideWindow(true);
     }

@@ -26,6 +26,7 @@ public class UIGetCollection : UIWindow
         m_title.text = Localization.Get("CollectionName" + m_id);
         m_collectImg.spriteName = cc.spriteName;
         m_body.gameObject.SetActive(true);
+        m_getBtn.isEnabled = true;
     }
     /// <summary>
     /// Back acts as the get button, so the collectible is still granted and the fly animation runs.
