@@ -78,10 +78,17 @@ namespace UnityEngine
             if (Application.s_quitRequested && !s_quitSent) SendApplicationQuit();
         }
 
-        // Runs the frames, stopping early after Application.Quit.
+        // Runs the frames at a device's pace (a frame each 1/60 s of the clock, so the game's worker threads keep up
+        // as they would on a device), stopping early after Application.Quit.
         public static void Run(int frames)
         {
-            for (int i = 0; i < frames && !Application.s_quitRequested; i++) RunFrame();
+            System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+            for (int i = 0; i < frames && !Application.s_quitRequested; i++)
+            {
+                RunFrame();
+                int ahead = (int)((i + 1) * 1000.0 / 60.0 - clock.Elapsed.TotalMilliseconds);
+                if (ahead > 0) System.Threading.Thread.Sleep(ahead);
+            }
         }
 
         // For tests: every object destroyed (OnDisable/OnDestroy sent), coroutines, invokes and Time cleared, Quit undone.

@@ -244,6 +244,10 @@ public class MapRoutingTests
         FrameLoop.Reset();
         ResetSingletons();
         SingletonClass<StoryManager>.Singleton.FastStory = false;
+        LocalUser.Current = new LocalUser();
+        // The device clock instead of the server's (no one is signed in).
+        GameEnviroment.Instance = new GameObject("GameEnviroment").AddComponent<GameEnviroment>();
+        GameEnviroment.Instance.OpenDevModeOnMobile = true;
         new GameObject("CastleEnviroment").AddComponent<CastleEnviroment>();
         GameObject terrain = new GameObject("MapTerrain");
         MapGlobal.MapTerrain = terrain.transform;
@@ -273,6 +277,8 @@ public class MapRoutingTests
         MapGlobal.MainMap = null;
         MapGlobal.MapTerrain = null;
         CastleEnviroment.Instance = null;
+        GameEnviroment.Instance = null;
+        LocalUser.Current = new LocalUser();
         FrameLoop.Reset();
         ResetSingletons();
     }

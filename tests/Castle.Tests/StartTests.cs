@@ -1,3 +1,6 @@
+using System;
+using System.Reflection;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -8,13 +11,46 @@ public class StartTests
     [Fact]
     public void TheLauncherLoadsTheGameAndEntersTheLoginState()
     {
-        FrameLoop.Reset();
+        GameStart.Run();
+        Assert.Equal(StateEnum.Login, CastleApplication.Singleton.CurStateEnum);
+    }
+}
+
+// A start as Program.BuildFirstScene lays it, run until loaded; the application and the singletons
+// of a start before are forgotten first, as a new process would have none.
+static class GameStart
+{
+    public static void Run()
+    {
+        Forget();
+        PlayerPrefs.Reload();
         Program.BuildFirstScene();
-        for (int i = 0; i < 600 && !Match3Application.Singleton.LoadingFinished; i++)
+        // The start may wait for the cloud's answers, which come in real time.
+        for (int i = 0; i < 5000 && !Match3Application.Singleton.LoadingFinished; i++)
         {
             FrameLoop.RunFrame();
+            Thread.Sleep(1);
         }
         Assert.True(Match3Application.Singleton.LoadingFinished);
-        Assert.Equal(StateEnum.Login, CastleApplication.Singleton.CurStateEnum);
+    }
+
+    public static void Forget()
+    {
+        FrameLoop.Reset();
+        typeof(BaseApplication).GetProperty("BaseSingleton").SetValue(null, null);
+        typeof(Match3Application).GetProperty("Singleton").SetValue(null, null);
+        typeof(RankManager).GetProperty("Singleton").SetValue(null, null);
+        typeof(TextTable).GetProperty("Singleton").SetValue(null, null);
+        typeof(CameraEffectManager).GetProperty("Singleton").SetValue(null, null);
+        typeof(PaymentManager).GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        CloudLoginManager.Instance = null;
+        foreach (Type type in typeof(SingletonClass<>).Assembly.GetTypes())
+        {
+            Type baseType = type.BaseType;
+            if (baseType != null && baseType.IsGenericType && baseType.GetGenericTypeDefinition() == typeof(SingletonClass<>))
+            {
+                baseType.GetField("_Singleton", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            }
+        }
     }
 }
