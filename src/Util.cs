@@ -303,12 +303,11 @@ public class Util
 	{
 		int v1 = 0;
 		int v2 = 0;
-		// The i > 0 check always makes index 0 compare as equal.
-		if (i > 0 && i < a1.Length)
+		if (i >= 0 && i < a1.Length)
 		{
 			v1 = a1[i];
 		}
-		if (i > 0 && i < a2.Length)
+		if (i >= 0 && i < a2.Length)
 		{
 			v2 = a2[i];
 		}
@@ -336,12 +335,11 @@ public class Util
 		{
 			int v1 = 0;
 			int v2 = 0;
-			// Index 0 is always written as 0 whatever the inputs hold.
-			if (i > 0 && i < a1.Length)
+			if (i < a1.Length)
 			{
 				v1 = a1[i];
 			}
-			if (i > 0 && i < a2.Length)
+			if (i < a2.Length)
 			{
 				v2 = a2[i];
 			}

@@ -147,7 +147,7 @@ public class MapRoutingTests
             CatController cat = AddCat(new Vector2(5, -3));
             FrameLoop.RunFrame();
 
-            RoleMove heroMove = Move(role, new Vector2(12, 0));
+            Move(role, new Vector2(12, 0));
             FrameLoop.RunFrame();
             RoleMover hero = role.GetComponent<RoleMover>();
             Assert.True(hero.IsMoving());
@@ -155,7 +155,7 @@ public class MapRoutingTests
             List<Position> heroRest = hero.routing.GetRange(hero.routingIndex, hero.routing.Count - hero.routingIndex);
             Assert.Contains(new Position(5, 0), heroRest);
 
-            RoleMove catMove = Move(cat, new Vector2(5, 3));
+            Move(cat, new Vector2(5, 3));
             FrameLoop.RunFrame();
             CatMover catMover = cat.GetComponent<CatMover>();
             Assert.True(catMover.IsMoving());

@@ -49,6 +49,7 @@ public class MissionTests
             Assert.Equal(2, missions.MajorProgress);
             Assert.Equal(new[] { 201 }, Ids(missions.CurrentMissions));
             Assert.Equal(0.2f, missions.ChapterProgress, 3);
+            // Saved when the story has ended.
             Assert.Equal(1, DB.GetInt("CastleMissionMajorProgress"));
 
             SingletonClass<StoryManager>.Singleton.NotifyStoryFinish();
@@ -266,6 +267,52 @@ public class MissionTests
             Reset<MemoryMission>();
             Assert.Equal(3, SingletonClass<CastleMissionManager>.Singleton.CurrentChapter);
             Assert.True(SingletonClass<MemoryMission>.Singleton.IsFinished(0));
+        }
+        finally
+        {
+            EndCastle();
+        }
+    }
+
+    [Fact]
+    public void TheCloudsProgressIsTakenOnlyWhenAheadAndItsFinishedMissionsAndStepsAreMergedIn()
+    {
+        StartCastle(1, 2);
+        try
+        {
+            CastleMissionManager missions = SingletonClass<CastleMissionManager>.Singleton;
+            // Packed as chapter * 1000 + group.
+            bool changed = false;
+            LocalUser.Current.CastleMissionProgress = 1001;
+            missions.SyncDataFromServer(ref changed);
+            Assert.False(changed);
+            Assert.Equal(1, missions.CurrentChapter);
+            Assert.Equal(2, missions.MajorProgress);
+
+            // Played further on another device: chapter 2, group 3, where the quiz 3-2 is done and
+            // two of the three steps of 1-2 (kept as chapter * 10000 + id).
+            LocalUser.Current.CastleMissionProgress = 2003;
+            LocalUser.Current.CastleMissionFinished_Server = "302";
+            LocalUser.Current.CastleMissionStep_Server = "20102,2";
+            missions.SyncDataFromServer(ref changed);
+
+            Assert.True(changed);
+            Assert.Equal(2, missions.CurrentChapter);
+            Assert.Equal(3, missions.MajorProgress);
+            Assert.Equal(new[] { 301 }, Ids(missions.CurrentMissions));
+            Assert.Equal(2, missions.GetStepMissionProgress(2, 102));
+            CastleMissionManager reloaded = new CastleMissionManager();
+            Assert.Equal(2, reloaded.CurrentChapter);
+            Assert.Equal(3, reloaded.MajorProgress);
+            Assert.True(reloaded.IsMissionFinished(302));
+            Assert.Equal(2, reloaded.GetStepMissionProgress(2, 102));
+
+            // A step count behind the local one is not taken.
+            changed = false;
+            LocalUser.Current.CastleMissionStep_Server = "20102,1";
+            missions.SyncDataFromServer(ref changed);
+            Assert.False(changed);
+            Assert.Equal(2, missions.GetStepMissionProgress(2, 102));
         }
         finally
         {

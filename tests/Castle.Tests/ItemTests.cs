@@ -1,0 +1,504 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.Serialization;
+using UnityEngine;
+using Xunit;
+
+// Items and coins through the project's own code: the item prices loaded by CapsConfig from
+// Resources/Config/GameItems.txt, the coins kept by PaymentManager, the items kept by
+// GameUserItemManager (saved as "FreeItems" and "TimerItems"), the change not yet sent to the cloud
+// kept by UserData, the shop window of a pre-game item (UIGetItem) and PreGameItem, which uses the
+// items picked for a stage when play begins.
+[Collection("Engine")]
+public class ItemTests
+{
+    private static readonly string[] SavedKeys =
+    {
+        "Coins", "LowCoinsTime", "FreeItems", "TimerItems", "UserDataItem_LocalChange", "UserDataCoin_LocalChange",
+        "UserDataStar", "UserDataStar_LocalChange", "HeartCount", "GetHeartTime",
+    };
+
+    private const PurchasedItem Bomb = PurchasedItem.ItemPreGame_AddBomb;
+
+    [Fact]
+    public void BuyingAPreGameItemInItsWindowSpendsItsLoadedPriceOnThreeWhichAreSavedAndPicked()
+    {
+        StartShop(250);
+        try
+        {
+            int price = CapsConfig.GameItems[(int)Bomb].Price;
+            Assert.Equal(100, price);
+
+            // As the stage info's empty bomb slot opens it.
+            UIGetItem.Show(Bomb, "BuyPregameItem", true, false);
+            UIGetItem window = UIWindowManager.Singleton.GetUIWindow<UIGetItem>();
+            Assert.True(window.Visible);
+            Assert.Equal("100", window.GetChildComponent<UILabel>("ItemPrice").text);
+            Assert.Equal("3", window.GetChildComponent<UILabel>("ItemNum").text);
+
+            window.GetChildComponent<UIButton>("BuyBtn").OnClick();
+
+            Assert.Equal(150, LocalUser.Current.Coins);
+            Assert.Equal(3, GameUserItemManager.Instance.GetItemCount(Bomb));
+            Assert.False(window.Visible);
+            // The slot of the item bought is picked for the stage.
+            Assert.True(SingletonClass<PreGameItem>.Singleton.IsUse(0));
+            // Saved, with the change for the cloud: coins spent, items gained (kept negative).
+            PlayerPrefs.Reload();
+            Assert.Equal(150, DB.GetInt("Coins"));
+            Assert.Equal(-100, DB.GetInt("UserDataCoin_LocalChange"));
+            Assert.Equal(-3, Util.ParseStringToIntArray(DB.GetString("UserDataItem_LocalChange"), new[] { "|" })[(int)Bomb]);
+            new GameUserItemManager();
+            Assert.Equal(3, GameUserItemManager.Instance.GetItemCount(Bomb));
+        }
+        finally
+        {
+            EndShop();
+        }
+    }
+
+    [Fact]
+    public void WithTooFewCoinsTheBuyIsRefusedAndTheCoinStoreOpensOverTheWindow()
+    {
+        StartShop(99);
+        try
+        {
+            UIGetItem.Show(Bomb, "BuyPregameItem", true, false);
+            UIGetItem window = UIWindowManager.Singleton.GetUIWindow<UIGetItem>();
+
+            window.GetChildComponent<UIButton>("BuyBtn").OnClick();
+
+            Assert.Equal(99, LocalUser.Current.Coins);
+            Assert.Equal(99, DB.GetInt("Coins"));
+            Assert.Equal(0, GameUserItemManager.Instance.GetItemCount(Bomb));
+            Assert.False(SingletonClass<PreGameItem>.Singleton.IsUse(0));
+            Assert.True(UIWindowManager.Singleton.IsVisible<UIStore>());
+            Assert.Equal("BuyPregameItem", PaymentManager.GetInstance().CartType);
+            // The item's window waits under the store.
+            Assert.True(window.Visible);
+            Assert.Equal(1, LoginState.Instance.SubWindowCount);
+        }
+        finally
+        {
+            EndShop();
+        }
+    }
+
+    [Fact]
+    public void ATimedItemIsSpentBeforeTheLastingOnesIsReadBackAndGoesOnceItsTimeIsOut()
+    {
+        StartShop(0);
+        try
+        {
+            const PurchasedItem hammer = PurchasedItem.ItemInGame_Hammer;
+            GameUserItemManager items = GameUserItemManager.Instance;
+            items.AddItem(hammer, 2);
+            items.AddItem(hammer, 2, 24);
+            Assert.Equal(4, items.GetItemCount(hammer));
+
+            Assert.True(items.UseItem(hammer));
+            Assert.Equal(3, items.GetItemCount(hammer));
+            Assert.Equal(2, items.GetItemCountByItemType(hammer, GameUserItemManager.UserItemType.Normal));
+            Assert.Equal(1, items.GetItemCountByItemType(GameUserItemManager.UserItemType.Time));
+            // Two at once are more than the timed stock holds: nothing is taken.
+            Assert.False(items.UseItem(hammer, 2));
+            Assert.Equal(3, items.GetItemCount(hammer));
+
+            // Read back on the next start, with its end time.
+            new GameUserItemManager();
+            items = GameUserItemManager.Instance;
+            Assert.Equal(3, items.GetItemCount(hammer));
+            GameUserItemManager.GameUserItem timed = items.GetItem(hammer);
+            Assert.Equal(GameUserItemManager.UserItemType.Time, timed.Type);
+            Assert.InRange(timed.LeftTime.TotalHours, 23.9, 24.0);
+
+            // Started again after its end: the check, once a minute, takes it away and says so.
+            string[] saved = DB.GetString("TimerItems").Split('|');
+            Assert.Equal(((int)hammer).ToString(), saved[0]);
+            Assert.Equal("1", saved[1]);
+            DB.SetString("TimerItems", saved[0] + "|" + saved[1] + "|" + DateTime.UtcNow.AddMinutes(-1));
+            new GameUserItemManager();
+            items = GameUserItemManager.Instance;
+            List<PurchasedItem> timedOut = new List<PurchasedItem>();
+            items.OnItemTimeOut += list => list.ForEach(i => timedOut.Add(i.Item));
+            // As the application does each frame.
+            for (int frame = 0; frame < 61 * 60; frame++)
+            {
+                FrameLoop.RunFrame();
+                items.Update();
+            }
+            Assert.Equal(new[] { hammer }, timedOut);
+            Assert.Equal(2, items.GetItemCount(hammer));
+            Assert.False(DB.HasKey("TimerItems"));
+        }
+        finally
+        {
+            EndShop();
+        }
+    }
+
+    [Fact]
+    public void AFreeBoxItemCountsAndIsSpentFirstOnlyInAStageAndIsNeverSaved()
+    {
+        StartShop(0);
+        TAppFlow flow = GlobalVars.CurAppFlow;
+        GameObject savedUI = GlobalVars.cameraUI;
+        GlobalVars.cameraUI = new GameObject("CameraUI");
+        try
+        {
+            const PurchasedItem resort = PurchasedItem.ItemInGame_Resort;
+            GameUserItemManager items = GameUserItemManager.Instance;
+            items.AddItem(resort, 1);
+            string savedItems = DB.GetString("FreeItems");
+            string savedChange = DB.GetString("UserDataItem_LocalChange");
+            items.AddTemporaryFreeBoxItem(resort, 2);
+
+            GlobalVars.CurAppFlow = TAppFlow.Map;
+            Assert.Equal(1, items.GetItemCount(resort));
+            GlobalVars.CurAppFlow = TAppFlow.GameMode_Normal;
+            Assert.Equal(3, items.GetItemCount(resort));
+
+            Assert.True(items.UseItem(resort));
+            Assert.Equal(2, items.GetItemCount(resort));
+            Assert.Equal(1, items.GetItemCountByItemType(resort, GameUserItemManager.UserItemType.Normal));
+            Assert.Equal(savedItems, DB.GetString("FreeItems"));
+            Assert.Equal(savedChange, DB.GetString("UserDataItem_LocalChange"));
+
+            // The stage is over.
+            items.ClearTemporaryFreeBoxItem();
+            Assert.Equal(1, items.GetItemCount(resort));
+        }
+        finally
+        {
+            GlobalVars.CurAppFlow = flow;
+            GlobalVars.cameraUI = savedUI;
+            EndShop();
+        }
+    }
+
+    [Fact]
+    public void ItemsChangedSinceTheLastUploadStayAtTheSyncButCountsTheServerDisagreesWithComeFromIt()
+    {
+        StartShop(0);
+        try
+        {
+            const PurchasedItem hammer = PurchasedItem.ItemInGame_Hammer;
+            GameUserItemManager items = GameUserItemManager.Instance;
+            int[] server = new int[(int)PurchasedItem.None];
+            LocalUser.Current.Items_Server = Util.ParseIntArrayToString(server, '|');
+            items.AddItem(Bomb, 3);
+            Assert.True(items.UseItem(Bomb));
+
+            // The server has the counts before the change: the change is kept.
+            SingletonClass<UserData>.Singleton.SyncDataFromServer();
+            Assert.Equal(2, items.GetItemCount(Bomb));
+
+            // The server holds other counts (played on another device): they are taken.
+            server[(int)Bomb] = 1;
+            server[(int)hammer] = 4;
+            LocalUser.Current.Items_Server = Util.ParseIntArrayToString(server, '|');
+            SingletonClass<UserData>.Singleton.SyncDataFromServer();
+            Assert.Equal(1, GameUserItemManager.Instance.GetItemCount(Bomb));
+            Assert.Equal(4, GameUserItemManager.Instance.GetItemCount(hammer));
+            Assert.False(DB.HasKey("UserDataItem_LocalChange"));
+            Assert.Equal(LocalUser.Current.Items_Server, DB.GetString("FreeItems"));
+
+            // The first item counts like the others.
+            server[(int)PurchasedItem.ItemPreGame_PlusStep] = 2;
+            LocalUser.Current.Items_Server = Util.ParseIntArrayToString(server, '|');
+            SingletonClass<UserData>.Singleton.SyncDataFromServer();
+            Assert.Equal(2, GameUserItemManager.Instance.GetItemCount(PurchasedItem.ItemPreGame_PlusStep));
+        }
+        finally
+        {
+            EndShop();
+        }
+    }
+
+    [Fact]
+    public void ABombPickedForAStageIsUsedOnceWhenPlayBeginsAndPutsTwoBombsOnTheBoard()
+    {
+        StartShop(0);
+        TAppFlow flow = GlobalVars.CurAppFlow;
+        GameObject savedUI = GlobalVars.cameraUI;
+        GlobalVars.cameraUI = new GameObject("CameraUI");
+        GameLogic game = null;
+        try
+        {
+            GameUserItemManager.Instance.AddItem(Bomb, 2);
+            // Picked in the stage info's bomb slot.
+            SingletonClass<PreGameItem>.Singleton.SetUse(0, true);
+            game = StartStage(2);
+            GlobalVars.CurAppFlow = TAppFlow.GameMode_Normal;
+            Assert.Equal(0, CountBlocks(game, TBlockColor.Bomb2));
+
+            // As the stage's target banner starts play when it has gone.
+            game.SetGameFlow(TGameFlow.EGameState_Playing);
+            game.CheckFTUE();
+
+            Assert.Equal(1, GameUserItemManager.Instance.GetItemCount(Bomb));
+            Assert.Equal(2, CountBlocks(game, TBlockColor.Bomb2));
+            Assert.False(SingletonClass<PreGameItem>.Singleton.IsUse(0));
+            Assert.Equal(1, LocalUser.Current.GameStatistics.UsedItems[(int)Bomb]);
+            // Saved, and the change for the cloud counts it (gains negative, uses positive).
+            Assert.Equal(1, DB.GetIntArray("FreeItems")[(int)Bomb]);
+            Assert.Equal(-1, Util.ParseStringToIntArray(DB.GetString("UserDataItem_LocalChange"), new[] { "|" })[(int)Bomb]);
+
+            // The next check (after a move) uses nothing more.
+            game.CheckFTUE();
+            Assert.Equal(1, GameUserItemManager.Instance.GetItemCount(Bomb));
+            Assert.Equal(2, CountBlocks(game, TBlockColor.Bomb2));
+        }
+        finally
+        {
+            if (game != null)
+            {
+                game.ClearGame();
+            }
+            typeof(GameLogic).GetProperty("Singleton").SetValue(null, null);
+            FlySingleton.SetValue(null, s_savedFly);
+            CastleFlySingleton.SetValue(null, s_savedCastleFly);
+            GameState.Instance = null;
+            FtueManager.Instance = null;
+            GlobalVars.CurStageData = null;
+            GlobalVars.CurStageNum = 1;
+            GlobalVars.CurAppFlow = flow;
+            GlobalVars.cameraUI = savedUI;
+            EndShop();
+        }
+    }
+
+    [Fact]
+    public void AStageLostOnItsStepsGoesOnWithFiveMoreForThePacksCoinsEachContinueCostingMore()
+    {
+        StartShop(300);
+        TAppFlow flow = GlobalVars.CurAppFlow;
+        GameObject savedUI = GlobalVars.cameraUI;
+        GlobalVars.cameraUI = new GameObject("CameraUI");
+        GameLogic game = null;
+        try
+        {
+            game = StartStage(2);
+            GlobalVars.CurAppFlow = TAppFlow.GameMode_Normal;
+            game.SetGameFlow(TGameFlow.EGameState_Playing);
+            // Packs 1 and 2 of Config/GameItemPacks: five more steps for 90, then for 150 coins.
+            int[] prices = { 90, 150 };
+            int coins = 300;
+            UIGameEnd end = null;
+            foreach (int price in prices)
+            {
+                LoseOnSteps(game);
+                end = UIWindowManager.Singleton.GetUIWindow<UIGameEnd>();
+                Assert.True(end.Visible);
+                Assert.Equal(price.ToString(), end.GetChildComponent<UILabel>("PlusStepCoinTxt").text);
+                Assert.True(end.GetChildComponent<UIButton>("PlayOnBtn").gameObject.activeSelf);
+
+                end.GetChildComponent<UIButton>("PlayOnBtn").OnClick();
+
+                coins -= price;
+                Assert.Equal(coins, LocalUser.Current.Coins);
+                Assert.Equal(coins, DB.GetInt("Coins"));
+                Assert.Equal(5, game.PlayingStageData.StepLimit);
+                Assert.Equal(TGameFailReason.None, game.GetFailReason());
+                Assert.False(end.Visible);
+            }
+
+            // 60 coins left, the third pack costs 250: the coin button gives way to the gift bag.
+            LoseOnSteps(game);
+            Assert.Equal("250", CapsConfig.GameItemPacks[(int)PurchasedItemPack.ItemAfterGame_PlusStep3].Coin.ToString());
+            Assert.False(end.GetChildComponent<UIButton>("PlayOnBtn").gameObject.activeSelf);
+            Assert.True(end.GetChildComponent<UIButton>("PayGiftBtn").gameObject.activeSelf);
+            Assert.Equal("$0.99", end.GetChildComponent<UILabel>("GiftDiscountPrice").text);
+            Assert.Equal(60, LocalUser.Current.Coins);
+        }
+        finally
+        {
+            if (game != null)
+            {
+                game.ClearGame();
+            }
+            typeof(GameLogic).GetProperty("Singleton").SetValue(null, null);
+            FlySingleton.SetValue(null, s_savedFly);
+            CastleFlySingleton.SetValue(null, s_savedCastleFly);
+            GameState.Instance = null;
+            FtueManager.Instance = null;
+            GlobalVars.CurStageData = null;
+            GlobalVars.CurStageNum = 1;
+            GlobalVars.CurAppFlow = flow;
+            GlobalVars.cameraUI = savedUI;
+            EndShop();
+        }
+    }
+
+    // The last step is gone and the targets are not met: the board shows the game end window.
+    private static void LoseOnSteps(GameLogic game)
+    {
+        game.PlayingStageData.StepLimit = 0;
+        game.SetGameFailReason(TGameFailReason.StepLimit);
+        GameState.Instance.PopUpWindow(UIWindowManager.Singleton.GetUIWindow<UIGameEnd>());
+    }
+
+    private static int CountBlocks(GameLogic game, TBlockColor color)
+    {
+        int count = 0;
+        foreach (LogicBlock block in game.CurrentBlockArea.GetBlocks())
+        {
+            if (block != null && block.color == color)
+            {
+                count++;
+            }
+        }
+        return count;
+    }
+
+    // GameState's game area is set where the state is created (OnCreate loads it).
+    private class StageState : GameState
+    {
+        public StageState(GameObject gameArea)
+        {
+            Instance = this;
+            GameArea = gameArea;
+        }
+    }
+
+    // The stage entered from the map: its game area and board, with no tutorial for it.
+    private static GameLogic StartStage(int stage)
+    {
+        typeof(GameLogic).GetProperty("Singleton").SetValue(null, null);
+        // The stage's own effect pools.
+        s_savedFly = FlyEffectManager.Singleton;
+        FlySingleton.SetValue(null, null);
+        s_savedCastleFly = CastleFlySingleton.GetValue(null);
+        CastleFlySingleton.SetValue(null, null);
+        // The configs are read at once, not on a worker thread.
+        GameEnviroment.Instance.EnableAsyncOperation = false;
+        FtueManager.Instance = null;
+        new FtueManager();
+        Transform anchor = UIWindowManager.Singleton.GameAnchorObject[1].transform;
+        GameObject gameArea = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("StartObjects/GameArea"));
+        gameArea.transform.parent = anchor;
+        GameObject flyPanel = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("StartObjects/FlyPanel"));
+        flyPanel.name = "FlyPanel";
+        flyPanel.transform.parent = anchor;
+        GlobalVars.CurStageNum = stage;
+        GlobalVars.CurStageData = StageData.LoadStageData(stage);
+        new StageState(gameArea);
+        new GameLogic();
+        FtueManager.Instance.InitFtue();
+        FtueManager.Instance.LoadStageFtue(FtueType.Game);
+        GameLogic.Singleton.Init();
+        return GameLogic.Singleton;
+    }
+
+    private static void StartShop(int coins)
+    {
+        FrameLoop.Reset();
+        DeleteSavedKeys();
+        ResetSingletons();
+        LocalUser.Current = new LocalUser();
+        LocalUser.Current.InitStatisticsData(null);
+        LocalUser.Current.GameStatistics.Init();
+        GameObject root = new GameObject("NGUIRootUI");
+        new GameObject("CenterAnchor").transform.parent = root.transform;
+        GameEnviroment.Instance = new GameObject("GameEnviroment").AddComponent<GameEnviroment>();
+        GameEnviroment.Instance.OpenDevModeOnMobile = true;
+        new GameObject("CastleEnviroment").AddComponent<CastleEnviroment>();
+        GlobalVars.Ads = new AndroidAdapter();
+        new CapsConfig();
+        CapsConfig.Instance.LoadGiftBag();
+        CapsConfig.Instance.LoadItems();
+        s_savedItems = GameUserItemManager.Instance;
+        new GameUserItemManager();
+        // The store's products and the coins saved, as the loading reads them (the store answers
+        // unpaid).
+        s_savedPayment = PaymentManager.GetInstance();
+        new PaymentManager();
+        Initor.InitPayment();
+        DB.SetInt("Coins", coins);
+        PaymentManager.GetInstance().Init();
+
+        new UIWindowManager();
+        LoginState state = new LoginState();
+        state.OnCreate();
+        // The application as the loading leaves it, on the map (the launcher is not run).
+        s_savedApp = CastleApplication.Singleton;
+        s_savedBaseApp = BaseApplication.BaseSingleton;
+        CastleApplication app = (CastleApplication)FormatterServices.GetUninitializedObject(typeof(CastleApplication));
+        app.Width = 1136;
+        app.Height = 640;
+        s_savedMatch3App = Match3Application.Singleton;
+        AppSingleton.SetValue(null, app);
+        Match3AppSingleton.SetValue(null, app);
+        BaseAppSingleton.SetValue(null, app);
+        typeof(BaseApplication).GetProperty("mCurGameState").SetValue(app, state);
+        // The game camera's blur, which the windows turn on and off.
+        s_savedEffects = CameraEffectManager.Singleton;
+        s_savedCamera = GlobalVars.cameraGame;
+        EffectsSingleton.SetValue(null, null);
+        GlobalVars.cameraGame = new GameObject("Camera");
+        GlobalVars.cameraGame.AddComponent<UnityStandardAssets.ImageEffects.Blur>();
+        new CameraEffectManager();
+    }
+
+    private static readonly PropertyInfo AppSingleton =
+        typeof(CastleApplication).GetProperty("Singleton", BindingFlags.Public | BindingFlags.Static | BindingFlags.DeclaredOnly);
+    private static readonly PropertyInfo Match3AppSingleton =
+        typeof(Match3Application).GetProperty("Singleton", BindingFlags.Public | BindingFlags.Static | BindingFlags.DeclaredOnly);
+    private static readonly PropertyInfo BaseAppSingleton = typeof(BaseApplication).GetProperty("BaseSingleton");
+    private static readonly PropertyInfo EffectsSingleton = typeof(CameraEffectManager).GetProperty("Singleton");
+    private static readonly FieldInfo PaymentInstance = typeof(PaymentManager).GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Static);
+    private static CastleApplication s_savedApp;
+    private static Match3Application s_savedMatch3App;
+    private static BaseApplication s_savedBaseApp;
+    private static CameraEffectManager s_savedEffects;
+    private static GameObject s_savedCamera;
+    private static GameUserItemManager s_savedItems;
+    private static readonly PropertyInfo FlySingleton = typeof(FlyEffectManager).GetProperty("Singleton");
+    private static readonly FieldInfo CastleFlySingleton =
+        typeof(SingletonClass<CastleFlyEffectManager>).GetField("_Singleton", BindingFlags.NonPublic | BindingFlags.Static);
+    private static FlyEffectManager s_savedFly;
+    private static object s_savedCastleFly;
+    private static PaymentManager s_savedPayment;
+
+    private static void EndShop()
+    {
+        AppSingleton.SetValue(null, s_savedApp);
+        Match3AppSingleton.SetValue(null, s_savedMatch3App);
+        BaseAppSingleton.SetValue(null, s_savedBaseApp);
+        EffectsSingleton.SetValue(null, s_savedEffects);
+        PaymentInstance.SetValue(null, s_savedPayment);
+        GlobalVars.cameraGame = s_savedCamera;
+        GameUserItemManager.Instance = s_savedItems;
+        DeleteSavedKeys();
+        ResetSingletons();
+        LocalUser.Current = new LocalUser();
+        LoginState.Instance = null;
+        GameEnviroment.Instance = null;
+        CastleEnviroment.Instance = null;
+        GlobalVars.Ads = null;
+        FrameLoop.Reset();
+    }
+
+    private static void DeleteSavedKeys()
+    {
+        for (int i = 0; i < SavedKeys.Length; i++)
+        {
+            DB.DeleteKey(SavedKeys[i]);
+        }
+        PlayerPrefs.Save();
+    }
+
+    private static void ResetSingletons()
+    {
+        Reset<UserData>();
+        Reset<PreGameItem>();
+        Reset<HudManager>();
+        Reset<AdjustManager>();
+    }
+
+    private static void Reset<T>() where T : class, new()
+    {
+        typeof(SingletonClass<T>).GetField("_Singleton", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+    }
+}
