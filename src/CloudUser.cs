@@ -77,30 +77,15 @@ public class CloudUser
 		HeadParameters head = HeadParameters.FromInitializing();
 		JObject body = FieldsToSend();
 		body["password"] = Passward ?? string.Empty;
-		HTTPRequest request = new HTTPRequest(new Uri(AppUrl(head, "users")), HTTPMethods.Post,
-			(HTTPRequest req, HTTPResponse resp) =>
+		Send(head, "users", HTTPMethods.Post, HeadLoader.Instance.SetRegisterHead, body, (resp, state) =>
 			{
-				try
+				if (state.ResponseSuccess)
 				{
-					CloudRequestState state = new CloudRequestState(req, resp);
-					NoteServerTime(resp);
-					if (state.ResponseSuccess)
-					{
-						m_data.Merge(JObject.Parse(resp.DataAsText));
-						OnDataLoaded();
-					}
-					if (callback != null) callback(state.ResponseCode, state);
-					CloudRequestState.OnSuccess(req);
+					m_data.Merge(JObject.Parse(resp.DataAsText));
+					OnDataLoaded();
 				}
-				catch (Exception ex)
-				{
-					CloudLog.LogError(ex);
-					CloudRequestState.OnError(req);
-				}
+				if (callback != null) callback(state.ResponseCode, state);
 			});
-		HeadLoader.Instance.SetRegisterHead(request, head);
-		request.RawData = Encoding.UTF8.GetBytes(body.ToString(Formatting.None));
-		request.Send();
 	}
 
 	/// <summary>
@@ -114,33 +99,18 @@ public class CloudUser
 		body["grant_type"] = "password";
 		body["username"] = Account ?? string.Empty;
 		body["password"] = Passward ?? string.Empty;
-		HTTPRequest request = new HTTPRequest(new Uri(AppUrl(head, "oauth2/token")), HTTPMethods.Post,
-			(HTTPRequest req, HTTPResponse resp) =>
+		Send(head, "oauth2/token", HTTPMethods.Post, HeadLoader.Instance.SetLoginHead, body, (resp, state) =>
 			{
-				try
+				if (state.ResponseSuccess)
 				{
-					CloudRequestState state = new CloudRequestState(req, resp);
-					NoteServerTime(resp);
-					if (state.ResponseSuccess)
-					{
-						SetToken(JObject.Parse(resp.DataAsText).Value<string>("access_token"));
-						LoadMe(callback);
-					}
-					else if (callback != null)
-					{
-						callback(null, state);
-					}
-					CloudRequestState.OnSuccess(req);
+					SetToken(JObject.Parse(resp.DataAsText).Value<string>("access_token"));
+					LoadMe(callback);
 				}
-				catch (Exception ex)
+				else if (callback != null)
 				{
-					CloudLog.LogError(ex);
-					CloudRequestState.OnError(req);
+					callback(null, state);
 				}
 			});
-		HeadLoader.Instance.SetLoginHead(request, head);
-		request.RawData = Encoding.UTF8.GetBytes(body.ToString(Formatting.None));
-		request.Send();
 	}
 
 	/// <summary>
@@ -157,26 +127,10 @@ public class CloudUser
 	/// </summary>
 	public void Update(Action<CloudUser, CloudRequestState> callback)
 	{
-		HeadParameters head = UserHead();
-		HTTPRequest request = new HTTPRequest(new Uri(AppUrl(head, "users/me")), HTTPMethods.Post,
-			(HTTPRequest req, HTTPResponse resp) =>
+		Send(UserHead(), "users/me", HTTPMethods.Post, HeadLoader.Instance.SetUpdateUserHead, FieldsToSend(), (resp, state) =>
 			{
-				try
-				{
-					CloudRequestState state = new CloudRequestState(req, resp);
-					NoteServerTime(resp);
-					if (callback != null) callback(this, state);
-					CloudRequestState.OnSuccess(req);
-				}
-				catch (Exception ex)
-				{
-					CloudLog.LogError(ex);
-					CloudRequestState.OnError(req);
-				}
+				if (callback != null) callback(this, state);
 			});
-		HeadLoader.Instance.SetUpdateUserHead(request, head);
-		request.RawData = Encoding.UTF8.GetBytes(FieldsToSend().ToString(Formatting.None));
-		request.Send();
 	}
 
 	/// <summary>
@@ -184,48 +138,46 @@ public class CloudUser
 	/// </summary>
 	public void Delete(Action<CloudRequestState> callback)
 	{
-		HeadParameters head = UserHead();
-		HTTPRequest request = new HTTPRequest(new Uri(AppUrl(head, "users/me")), HTTPMethods.Delete,
-			(HTTPRequest req, HTTPResponse resp) =>
+		Send(UserHead(), "users/me", HTTPMethods.Delete, HeadLoader.Instance.SetDeleteHead, null, (resp, state) =>
 			{
-				try
+				if (state.ResponseSuccess)
 				{
-					CloudRequestState state = new CloudRequestState(req, resp);
-					if (state.ResponseSuccess)
-					{
-						m_data = new JObject();
-						OnDataLoaded();
-						SetToken(string.Empty);
-					}
-					if (callback != null) callback(state);
-					CloudRequestState.OnSuccess(req);
+					m_data = new JObject();
+					OnDataLoaded();
+					SetToken(string.Empty);
 				}
-				catch (Exception ex)
-				{
-					CloudLog.LogError(ex);
-					CloudRequestState.OnError(req);
-				}
+				if (callback != null) callback(state);
 			});
-		HeadLoader.Instance.SetDeleteHead(request, head);
-		request.Send();
 	}
 
 	private void LoadMe(Action<CloudUser, CloudRequestState> callback)
 	{
-		HeadParameters head = UserHead();
-		HTTPRequest request = new HTTPRequest(new Uri(AppUrl(head, "users/me")), HTTPMethods.Get,
+		Send(UserHead(), "users/me", HTTPMethods.Get, HeadLoader.Instance.SetLoginTokenHead, null, (resp, state) =>
+			{
+				if (state.ResponseSuccess)
+				{
+					m_data = JObject.Parse(resp.DataAsText);
+					OnDataLoaded();
+				}
+				if (callback != null) callback(state.ResponseSuccess ? this : null, state);
+			});
+	}
+
+	/// <summary>
+	/// Sends a request with the head set by setHead and the body (if any) as JSON; handle gets each answer with
+	/// its state, the server's clock is noted from it, and an exception in handle is logged.
+	/// </summary>
+	private void Send(HeadParameters head, string path, HTTPMethods method, Action<HTTPRequest, HeadParameters> setHead,
+		JObject body, Action<HTTPResponse, CloudRequestState> handle)
+	{
+		HTTPRequest request = new HTTPRequest(new Uri(AppUrl(head, path)), method,
 			(HTTPRequest req, HTTPResponse resp) =>
 			{
 				try
 				{
 					CloudRequestState state = new CloudRequestState(req, resp);
 					NoteServerTime(resp);
-					if (state.ResponseSuccess)
-					{
-						m_data = JObject.Parse(resp.DataAsText);
-						OnDataLoaded();
-					}
-					if (callback != null) callback(state.ResponseSuccess ? this : null, state);
+					handle(resp, state);
 					CloudRequestState.OnSuccess(req);
 				}
 				catch (Exception ex)
@@ -234,7 +186,11 @@ public class CloudUser
 					CloudRequestState.OnError(req);
 				}
 			});
-		HeadLoader.Instance.SetLoginTokenHead(request, head);
+		setHead(request, head);
+		if (body != null)
+		{
+			request.RawData = Encoding.UTF8.GetBytes(body.ToString(Formatting.None));
+		}
 		request.Send();
 	}
 

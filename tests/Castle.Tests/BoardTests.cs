@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Reflection;
-using System.Runtime.Serialization;
 using UnityEngine;
 using Xunit;
 
@@ -225,7 +224,6 @@ public class BoardTests
     {
         FrameLoop.Reset();
         PropertyInfo logicSingleton = typeof(GameLogic).GetProperty("Singleton");
-        PropertyInfo appSingleton = typeof(CastleApplication).GetProperty("Singleton", BindingFlags.Public | BindingFlags.Static | BindingFlags.DeclaredOnly);
         bool fakeApp = CastleApplication.Singleton == null;
         bool newFtue = FtueManager.Instance == null;
         bool newItems = GameUserItemManager.Instance == null;
@@ -238,10 +236,7 @@ public class BoardTests
             if (fakeApp)
             {
                 // Only its screen size is read on the board (UIGameBackground); the launcher is not run.
-                CastleApplication app = (CastleApplication)FormatterServices.GetUninitializedObject(typeof(CastleApplication));
-                app.Width = 1136;
-                app.Height = 640;
-                appSingleton.SetValue(null, app);
+                GameTestState.AppSingleton.SetValue(null, GameTestState.NewApp());
             }
             if (newFtue)
             {
@@ -301,7 +296,7 @@ public class BoardTests
             logicSingleton.SetValue(null, null);
             if (fakeApp)
             {
-                appSingleton.SetValue(null, null);
+                GameTestState.AppSingleton.SetValue(null, null);
             }
             if (newFtue)
             {

@@ -1,4 +1,3 @@
-using System.Reflection;
 using HutongGames.PlayMaker;
 using HutongGames.PlayMaker.Actions;
 using UnityEngine;
@@ -11,8 +10,6 @@ using Xunit;
 [Collection("Engine")]
 public class CollectionTests
 {
-    private static readonly string[] SavedKeys = { "CollectionCollected", "CatName" };
-
     [Fact]
     public void APieceGotInAStoryIsSavedAndReadBackAfterAReload()
     {
@@ -45,7 +42,7 @@ public class CollectionTests
         }
         finally
         {
-            EndCollections();
+            GameTestState.End();
         }
     }
 
@@ -75,7 +72,7 @@ public class CollectionTests
         }
         finally
         {
-            EndCollections();
+            GameTestState.End();
         }
     }
 
@@ -95,7 +92,7 @@ public class CollectionTests
         }
         finally
         {
-            EndCollections();
+            GameTestState.End();
         }
     }
 
@@ -130,7 +127,7 @@ public class CollectionTests
         }
         finally
         {
-            EndCollections();
+            GameTestState.End();
         }
     }
 
@@ -183,22 +180,16 @@ public class CollectionTests
         }
         finally
         {
-            EndCollections();
+            GameTestState.End();
         }
     }
 
     // A story start: the saved keys gone, the UI roots and the HUD, the game's settings.
     private static void StartCollections()
     {
-        FrameLoop.Reset();
-        DeleteSavedKeys();
-        ResetSingletons();
-        LocalUser.Current = new LocalUser();
+        GameTestState.StartFresh();
         new UIWindowManager();
-        GameEnviroment.Instance = new GameObject("GameEnviroment").AddComponent<GameEnviroment>();
-        GameEnviroment.Instance.OpenDevModeOnMobile = true;
-        GlobalVars.Ads = new AndroidAdapter();
-        new CapsConfig();
+        GameTestState.StartSettings();
 
         // The fly effect's prefab: an image that tweens from the piece to the mission button.
         GameObject fly = Resources.Load<GameObject>("Effects/GetCollection");
@@ -207,16 +198,6 @@ public class CollectionTests
         image.tp = fly.GetComponent<TweenPosition>();
         image.tp.duration = 0.5f;
         image.otherTrans = new Transform[0];
-    }
-
-    private static void EndCollections()
-    {
-        DeleteSavedKeys();
-        ResetSingletons();
-        LocalUser.Current = new LocalUser();
-        GameEnviroment.Instance = null;
-        GlobalVars.Ads = null;
-        FrameLoop.Reset();
     }
 
     private static FsmGetCollection GetStep(int id)
@@ -236,26 +217,5 @@ public class CollectionTests
             Timer.s_currentTime += Time.deltaTime;
             Timer.Update();
         }
-    }
-
-    private static void DeleteSavedKeys()
-    {
-        for (int i = 0; i < SavedKeys.Length; i++)
-        {
-            DB.DeleteKey(SavedKeys[i]);
-        }
-        PlayerPrefs.Save();
-    }
-
-    private static void ResetSingletons()
-    {
-        Reset<CollectionManager>();
-        Reset<HudManager>();
-        Reset<StoryManager>();
-    }
-
-    private static void Reset<T>() where T : class, new()
-    {
-        typeof(SingletonClass<T>).GetField("_Singleton", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
     }
 }

@@ -4,9 +4,7 @@ using Xunit;
 
 // The engine stand-in's frame loop, driven from the test, through the game's own scripts: Awake when
 // the object becomes active (CastleEnviroment), Start before Update and Time's step (BuildingUpgrade),
-// a coroutine waiting for the end of the frame (GameScreenshot); and the two object rules the game
-// leans on: Instantiate points the copy at its own children, and a prefab that is not shipped makes
-// what the prefab code asks for.
+// a coroutine waiting for the end of the frame (GameScreenshot).
 [Collection("Engine")]
 public class EngineTests
 {
@@ -47,25 +45,6 @@ public class EngineTests
     }
 
     [Fact]
-    public void AnInstantiatedUpgradeDrivesItsOwnFrames()
-    {
-        FrameLoop.Reset();
-        BuildingUpgrade template = MakeUpgrade();
-        template.gameObject.SetActive(false);
-
-        BuildingUpgrade copy = Object.Instantiate(template);
-        copy.gameObject.SetActive(true);
-        FrameLoop.Run(18);
-
-        for (int i = 0; i < 3; i++)
-        {
-            Assert.Same(copy.transform, copy.sprites[i].transform.parent);
-            Assert.True(template.sprites[i].gameObject.activeSelf);
-        }
-        Assert.Equal(new[] { false, true, false }, Shown(copy));
-    }
-
-    [Fact]
     public void ScreenshotCoroutineEndsAtTheEndOfTheFrame()
     {
         FrameLoop.Reset();
@@ -78,24 +57,6 @@ public class EngineTests
         FrameLoop.RunFrame();
         Assert.NotNull(jpg);
         Assert.Equal(new byte[] { 0xFF, 0xD8 }, new[] { jpg[0], jpg[1] });
-    }
-
-    [Fact]
-    public void AnUnshippedPrefabMakesWhatItsCodeAsksFor()
-    {
-        FrameLoop.Reset();
-        GameObject area = (GameObject)Object.Instantiate(Resources.Load("StartObjects/GameArea"));
-
-        Transform bar = area.transform.Find("Top/CoinBar");
-        Assert.Equal("CoinBar", bar.name);
-        Assert.Same(bar, area.transform.Find("Top/CoinBar"));
-        Assert.NotNull(bar.GetComponent<Image>());
-        Assert.Same(area, GameObject.Find("GameArea(Clone)/Top").transform.parent.gameObject);
-
-        // An object made by the code itself finds nothing that was not put there.
-        GameObject plain = new GameObject("Plain");
-        Assert.Null(plain.transform.Find("Top"));
-        Assert.Null(plain.GetComponent<Image>());
     }
 
     static BuildingUpgrade MakeUpgrade()

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using System.Runtime.Serialization;
 using UnityEngine;
 using Xunit;
 
@@ -13,12 +12,6 @@ using Xunit;
 [Collection("Engine")]
 public class ItemTests
 {
-    private static readonly string[] SavedKeys =
-    {
-        "Coins", "LowCoinsTime", "FreeItems", "TimerItems", "UserDataItem_LocalChange", "UserDataCoin_LocalChange",
-        "UserDataStar", "UserDataStar_LocalChange", "HeartCount", "GetHeartTime",
-    };
-
     private const PurchasedItem Bomb = PurchasedItem.ItemPreGame_AddBomb;
 
     [Fact]
@@ -252,17 +245,7 @@ public class ItemTests
         }
         finally
         {
-            if (game != null)
-            {
-                game.ClearGame();
-            }
-            typeof(GameLogic).GetProperty("Singleton").SetValue(null, null);
-            FlySingleton.SetValue(null, s_savedFly);
-            CastleFlySingleton.SetValue(null, s_savedCastleFly);
-            GameState.Instance = null;
-            FtueManager.Instance = null;
-            GlobalVars.CurStageData = null;
-            GlobalVars.CurStageNum = 1;
+            EndStage(game);
             GlobalVars.CurAppFlow = flow;
             GlobalVars.cameraUI = savedUI;
             EndShop();
@@ -314,17 +297,7 @@ public class ItemTests
         }
         finally
         {
-            if (game != null)
-            {
-                game.ClearGame();
-            }
-            typeof(GameLogic).GetProperty("Singleton").SetValue(null, null);
-            FlySingleton.SetValue(null, s_savedFly);
-            CastleFlySingleton.SetValue(null, s_savedCastleFly);
-            GameState.Instance = null;
-            FtueManager.Instance = null;
-            GlobalVars.CurStageData = null;
-            GlobalVars.CurStageNum = 1;
+            EndStage(game);
             GlobalVars.CurAppFlow = flow;
             GlobalVars.cameraUI = savedUI;
             EndShop();
@@ -352,16 +325,6 @@ public class ItemTests
         return count;
     }
 
-    // GameState's game area is set where the state is created (OnCreate loads it).
-    private class StageState : GameState
-    {
-        public StageState(GameObject gameArea)
-        {
-            Instance = this;
-            GameArea = gameArea;
-        }
-    }
-
     // The stage entered from the map: its game area and board, with no tutorial for it.
     private static GameLogic StartStage(int stage)
     {
@@ -375,37 +338,29 @@ public class ItemTests
         GameEnviroment.Instance.EnableAsyncOperation = false;
         FtueManager.Instance = null;
         new FtueManager();
-        Transform anchor = UIWindowManager.Singleton.GameAnchorObject[1].transform;
-        GameObject gameArea = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("StartObjects/GameArea"));
-        gameArea.transform.parent = anchor;
-        GameObject flyPanel = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("StartObjects/FlyPanel"));
-        flyPanel.name = "FlyPanel";
-        flyPanel.transform.parent = anchor;
-        GlobalVars.CurStageNum = stage;
-        GlobalVars.CurStageData = StageData.LoadStageData(stage);
-        new StageState(gameArea);
-        new GameLogic();
-        FtueManager.Instance.InitFtue();
-        FtueManager.Instance.LoadStageFtue(FtueType.Game);
-        GameLogic.Singleton.Init();
-        return GameLogic.Singleton;
+        return GameTestState.EnterStage(stage);
+    }
+
+    private static void EndStage(GameLogic game)
+    {
+        if (game != null)
+        {
+            game.ClearGame();
+        }
+        typeof(GameLogic).GetProperty("Singleton").SetValue(null, null);
+        FlySingleton.SetValue(null, s_savedFly);
+        CastleFlySingleton.SetValue(null, s_savedCastleFly);
+        GameState.Instance = null;
+        FtueManager.Instance = null;
+        GlobalVars.CurStageData = null;
+        GlobalVars.CurStageNum = 1;
     }
 
     private static void StartShop(int coins)
     {
-        FrameLoop.Reset();
-        DeleteSavedKeys();
-        ResetSingletons();
-        LocalUser.Current = new LocalUser();
+        GameTestState.StartCastle();
         LocalUser.Current.InitStatisticsData(null);
         LocalUser.Current.GameStatistics.Init();
-        GameObject root = new GameObject("NGUIRootUI");
-        new GameObject("CenterAnchor").transform.parent = root.transform;
-        GameEnviroment.Instance = new GameObject("GameEnviroment").AddComponent<GameEnviroment>();
-        GameEnviroment.Instance.OpenDevModeOnMobile = true;
-        new GameObject("CastleEnviroment").AddComponent<CastleEnviroment>();
-        GlobalVars.Ads = new AndroidAdapter();
-        new CapsConfig();
         CapsConfig.Instance.LoadGiftBag();
         CapsConfig.Instance.LoadItems();
         s_savedItems = GameUserItemManager.Instance;
@@ -417,42 +372,11 @@ public class ItemTests
         Initor.InitPayment();
         DB.SetInt("Coins", coins);
         PaymentManager.GetInstance().Init();
-
-        new UIWindowManager();
-        LoginState state = new LoginState();
-        state.OnCreate();
         // The application as the loading leaves it, on the map (the launcher is not run).
-        s_savedApp = CastleApplication.Singleton;
-        s_savedBaseApp = BaseApplication.BaseSingleton;
-        CastleApplication app = (CastleApplication)FormatterServices.GetUninitializedObject(typeof(CastleApplication));
-        app.Width = 1136;
-        app.Height = 640;
-        s_savedMatch3App = Match3Application.Singleton;
-        AppSingleton.SetValue(null, app);
-        Match3AppSingleton.SetValue(null, app);
-        BaseAppSingleton.SetValue(null, app);
-        typeof(BaseApplication).GetProperty("mCurGameState").SetValue(app, state);
-        // The game camera's blur, which the windows turn on and off.
-        s_savedEffects = CameraEffectManager.Singleton;
-        s_savedCamera = GlobalVars.cameraGame;
-        EffectsSingleton.SetValue(null, null);
-        GlobalVars.cameraGame = new GameObject("Camera");
-        GlobalVars.cameraGame.AddComponent<UnityStandardAssets.ImageEffects.Blur>();
-        new CameraEffectManager();
+        GameTestState.StartLoginState();
     }
 
-    private static readonly PropertyInfo AppSingleton =
-        typeof(CastleApplication).GetProperty("Singleton", BindingFlags.Public | BindingFlags.Static | BindingFlags.DeclaredOnly);
-    private static readonly PropertyInfo Match3AppSingleton =
-        typeof(Match3Application).GetProperty("Singleton", BindingFlags.Public | BindingFlags.Static | BindingFlags.DeclaredOnly);
-    private static readonly PropertyInfo BaseAppSingleton = typeof(BaseApplication).GetProperty("BaseSingleton");
-    private static readonly PropertyInfo EffectsSingleton = typeof(CameraEffectManager).GetProperty("Singleton");
     private static readonly FieldInfo PaymentInstance = typeof(PaymentManager).GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Static);
-    private static CastleApplication s_savedApp;
-    private static Match3Application s_savedMatch3App;
-    private static BaseApplication s_savedBaseApp;
-    private static CameraEffectManager s_savedEffects;
-    private static GameObject s_savedCamera;
     private static GameUserItemManager s_savedItems;
     private static readonly PropertyInfo FlySingleton = typeof(FlyEffectManager).GetProperty("Singleton");
     private static readonly FieldInfo CastleFlySingleton =
@@ -463,42 +387,9 @@ public class ItemTests
 
     private static void EndShop()
     {
-        AppSingleton.SetValue(null, s_savedApp);
-        Match3AppSingleton.SetValue(null, s_savedMatch3App);
-        BaseAppSingleton.SetValue(null, s_savedBaseApp);
-        EffectsSingleton.SetValue(null, s_savedEffects);
+        GameTestState.EndLoginState();
         PaymentInstance.SetValue(null, s_savedPayment);
-        GlobalVars.cameraGame = s_savedCamera;
         GameUserItemManager.Instance = s_savedItems;
-        DeleteSavedKeys();
-        ResetSingletons();
-        LocalUser.Current = new LocalUser();
-        LoginState.Instance = null;
-        GameEnviroment.Instance = null;
-        CastleEnviroment.Instance = null;
-        GlobalVars.Ads = null;
-        FrameLoop.Reset();
-    }
-
-    private static void DeleteSavedKeys()
-    {
-        for (int i = 0; i < SavedKeys.Length; i++)
-        {
-            DB.DeleteKey(SavedKeys[i]);
-        }
-        PlayerPrefs.Save();
-    }
-
-    private static void ResetSingletons()
-    {
-        Reset<UserData>();
-        Reset<PreGameItem>();
-        Reset<HudManager>();
-        Reset<AdjustManager>();
-    }
-
-    private static void Reset<T>() where T : class, new()
-    {
-        typeof(SingletonClass<T>).GetField("_Singleton", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        GameTestState.End();
     }
 }

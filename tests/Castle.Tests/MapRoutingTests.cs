@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
 using HutongGames.PlayMaker;
 using HutongGames.PlayMaker.Actions;
 using TiledMap;
@@ -227,13 +226,9 @@ public class MapRoutingTests
 
     private static MainRoleController AddMainRole(Vector2 pos)
     {
-        GameObject obj = new GameObject("MainRole");
-        obj.transform.parent = MapGlobal.MapTerrain;
-        obj.AddComponent<PrefabRef>().prefabPath = "Map/Role/MainRole3D";
-        MainRoleController role = obj.AddComponent<MainRoleController>();
-        role.dynamicUnit = obj.AddComponent<DynamicUnit>();
+        MainRoleController role = GameTestState.AddMainRole();
+        role.dynamicUnit = role.gameObject.AddComponent<DynamicUnit>();
         role.pos = pos;
-        MapGlobal.MainRole = role;
         return role;
     }
 
@@ -241,13 +236,9 @@ public class MapRoutingTests
     // map, whose routing is read when it starts.
     private static Map StartMap()
     {
-        FrameLoop.Reset();
-        ResetSingletons();
+        GameTestState.StartFresh();
         SingletonClass<StoryManager>.Singleton.FastStory = false;
-        LocalUser.Current = new LocalUser();
-        // The device clock instead of the server's (no one is signed in).
-        GameEnviroment.Instance = new GameObject("GameEnviroment").AddComponent<GameEnviroment>();
-        GameEnviroment.Instance.OpenDevModeOnMobile = true;
+        GameTestState.StartSettings();
         new GameObject("CastleEnviroment").AddComponent<CastleEnviroment>();
         GameObject terrain = new GameObject("MapTerrain");
         MapGlobal.MapTerrain = terrain.transform;
@@ -272,27 +263,8 @@ public class MapRoutingTests
 
     private static void EndMap()
     {
-        MapGlobal.MainRole = null;
         MapGlobal.Cat = null;
         MapGlobal.MainMap = null;
-        MapGlobal.MapTerrain = null;
-        CastleEnviroment.Instance = null;
-        GameEnviroment.Instance = null;
-        LocalUser.Current = new LocalUser();
-        FrameLoop.Reset();
-        ResetSingletons();
-    }
-
-    private static void ResetSingletons()
-    {
-        Reset<MapObjectSort>();
-        Reset<StoryManager>();
-        Reset<RoleLog>();
-        Reset<CastleMissionManager>();
-    }
-
-    private static void Reset<T>() where T : class, new()
-    {
-        typeof(SingletonClass<T>).GetField("_Singleton", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        GameTestState.End();
     }
 }

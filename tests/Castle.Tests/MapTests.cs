@@ -1,4 +1,3 @@
-using System.Reflection;
 using HutongGames.PlayMaker;
 using HutongGames.PlayMaker.Actions;
 using UnityEngine;
@@ -14,14 +13,6 @@ public class MapTests
 {
     private const int FirstMission = 101;
     private const int WellGroup = 1;
-
-    private static readonly string[] SavedKeys =
-    {
-        "UserDataStar", "UserDataStar_LocalChange", "BuildingGroupSelect", "BuildingGroupUnlock", "BuildingUnlock",
-        "BuildingAttachUnlock", "BuildingUnlockingBuildingGroup", "CastleMissionChapter", "CastleMissionMajorProgress",
-        "CastleMissionFinished", "CastleMissionStep", "CastleMissionUnlockingData", "ServerMissionProgress",
-        "MemoryMissionFinished", "CatName",
-    };
 
     [Fact]
     public void AMissionPaidWithItsStarsUnlocksTheBuildingGroupAndSavesIt()
@@ -61,7 +52,7 @@ public class MapTests
         }
         finally
         {
-            EndMap();
+            GameTestState.End();
         }
     }
 
@@ -83,69 +74,16 @@ public class MapTests
         }
         finally
         {
-            EndMap();
+            GameTestState.End();
         }
     }
 
-    // A first start: nothing saved, the HUD under the UI root, the game's settings object.
+    // A first start (nothing saved, the HUD under the UI root, the game's settings objects) on the
+    // loaded map as a story reaches it: its terrain and the main role.
     private static void StartMap()
     {
-        FrameLoop.Reset();
-        DeleteSavedKeys();
-        ResetSingletons();
-        LocalUser.Current = new LocalUser();
-        GameObject root = new GameObject("NGUIRootUI");
-        new GameObject("CenterAnchor").transform.parent = root.transform;
-        GameEnviroment.Instance = new GameObject("GameEnviroment").AddComponent<GameEnviroment>();
-        // The device clock instead of the server's (no one is signed in).
-        GameEnviroment.Instance.OpenDevModeOnMobile = true;
-        GlobalVars.Ads = new AndroidAdapter();
-        new CapsConfig();
-        new GameObject("CastleEnviroment").AddComponent<CastleEnviroment>();
-
-        // The loaded map as a story reaches it: its terrain and the main role, whose prefab points
-        // its PrefabRef at the role's 3D model (drawn off the map).
+        GameTestState.StartCastle();
         MapGlobal.MapTerrain = new GameObject("MapTerrain").transform;
-        GameObject role = new GameObject("MainRole");
-        role.AddComponent<PrefabRef>().prefabPath = "Map/Role/MainRole3D";
-        MapGlobal.MainRole = role.AddComponent<MainRoleController>();
-    }
-
-    private static void EndMap()
-    {
-        DeleteSavedKeys();
-        ResetSingletons();
-        LocalUser.Current = new LocalUser();
-        GameEnviroment.Instance = null;
-        GlobalVars.Ads = null;
-        MapGlobal.MainRole = null;
-        MapGlobal.MapTerrain = null;
-        CastleEnviroment.Instance = null;
-        FrameLoop.Reset();
-    }
-
-    private static void DeleteSavedKeys()
-    {
-        for (int i = 0; i < SavedKeys.Length; i++)
-        {
-            DB.DeleteKey(SavedKeys[i]);
-        }
-        PlayerPrefs.Save();
-    }
-
-    // The game's managers live in SingletonClass<T> for the whole run; each test starts them anew.
-    private static void ResetSingletons()
-    {
-        Reset<UserData>();
-        Reset<CastleMissionManager>();
-        Reset<BuildingManager>();
-        Reset<StoryManager>();
-        Reset<FeedbackManager>();
-        Reset<HudManager>();
-    }
-
-    private static void Reset<T>() where T : class, new()
-    {
-        typeof(SingletonClass<T>).GetField("_Singleton", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        GameTestState.AddMainRole();
     }
 }

@@ -1,6 +1,4 @@
 using System;
-using System.Reflection;
-using System.Runtime.Serialization;
 using UnityEngine;
 using Xunit;
 
@@ -14,15 +12,6 @@ using Xunit;
 [Collection("Engine")]
 public class MissionTests
 {
-    private static readonly string[] SavedKeys =
-    {
-        "UserDataStar", "UserDataStar_LocalChange", "UserDataCoin_LocalChange", "Coins", "BuildingGroupSelect",
-        "BuildingGroupUnlock", "BuildingUnlock", "BuildingAttachUnlock", "BuildingUnlockingBuildingGroup",
-        "CastleMissionChapter", "CastleMissionMajorProgress", "CastleMissionFinished", "CastleMissionStep",
-        "CastleMissionUnlockingData", "ServerMissionProgress", "MemoryMissionFinished", "FirstMemoryMission",
-        "MemoryMissionFtue", "MissionFtue", "SelectMission", "CatName",
-    };
-
     [Fact]
     public void AMissionCarriedOutFromTheMissionWindowAdvancesTheProgressWhichIsSavedAtTheStorysEnd()
     {
@@ -96,7 +85,7 @@ public class MissionTests
             Assert.True(string.IsNullOrEmpty(stories.CurrentStory));
 
             // The steps done are saved and read back on the next start.
-            Reset<CastleMissionManager>();
+            GameTestState.Reset<CastleMissionManager>();
             missions = SingletonClass<CastleMissionManager>.Singleton;
             Assert.Equal(2, missions.GetStepMissionProgress(2, 102));
 
@@ -146,7 +135,7 @@ public class MissionTests
             Assert.False(missions.IsMissionUnlocked(202));
 
             // Started again at once, the cooldown still runs.
-            Reset<CastleMissionManager>();
+            GameTestState.Reset<CastleMissionManager>();
             missions = SingletonClass<CastleMissionManager>.Singleton;
             Assert.True(missions.IsMissionUnlocking(202));
 
@@ -155,7 +144,7 @@ public class MissionTests
             Assert.Equal("2", saved[0]);
             Assert.Equal("202", saved[1]);
             DB.SetString("CastleMissionUnlockingData", "2,202," + DateTime.Parse(saved[2]).AddSeconds(-61));
-            Reset<CastleMissionManager>();
+            GameTestState.Reset<CastleMissionManager>();
             missions = SingletonClass<CastleMissionManager>.Singleton;
             Assert.False(missions.IsMissionUnlocking(202));
             Assert.True(missions.IsMissionUnlocked(202));
@@ -200,7 +189,7 @@ public class MissionTests
             SingletonClass<StoryManager>.Singleton.NotifyStoryFinish();
 
             // Asked again (after a restart), the wrong answer is shown as wrong and cannot be picked.
-            Reset<SelectMission>();
+            GameTestState.Reset<SelectMission>();
             quiz = OpenQuiz(window, missions);
             answers = quiz.mUIObject.transform.Find("Answer/3A");
             Assert.True(answers.GetChild(0).Find("WrongBG").gameObject.activeSelf);
@@ -263,8 +252,8 @@ public class MissionTests
             Assert.True(UIWindowManager.Singleton.IsVisible<UIGetReward>());
 
             // Read back on the next start.
-            Reset<CastleMissionManager>();
-            Reset<MemoryMission>();
+            GameTestState.Reset<CastleMissionManager>();
+            GameTestState.Reset<MemoryMission>();
             Assert.Equal(3, SingletonClass<CastleMissionManager>.Singleton.CurrentChapter);
             Assert.True(SingletonClass<MemoryMission>.Singleton.IsFinished(0));
         }
@@ -394,107 +383,27 @@ public class MissionTests
     // login that the save's upload goes through (nobody is signed in).
     private static void StartCastle(int chapter, int major)
     {
-        FrameLoop.Reset();
-        DeleteSavedKeys();
-        ResetSingletons();
         UIMissionMissionBoard.finishedMissions.Clear();
         UIMissionMissionBoard.missionSelectWrong = false;
+        GameTestState.StartCastle();
         DB.SetInt("CastleMissionChapter", chapter);
         DB.SetInt("CastleMissionMajorProgress", major);
-        LocalUser.Current = new LocalUser();
-        GameObject root = new GameObject("NGUIRootUI");
-        new GameObject("CenterAnchor").transform.parent = root.transform;
-        GameEnviroment.Instance = new GameObject("GameEnviroment").AddComponent<GameEnviroment>();
-        GameEnviroment.Instance.OpenDevModeOnMobile = true;
-        GlobalVars.Ads = new AndroidAdapter();
-        new CapsConfig();
-        new GameObject("CastleEnviroment").AddComponent<CastleEnviroment>();
         new CloudStore();
         CloudLoginManager.Instance = null;
         new CloudLoginManager();
-        new UIWindowManager();
-        LoginState state = new LoginState();
-        state.OnCreate();
-        // The application as the loading leaves it, in the login state (the launcher is not run).
-        s_savedApp = CastleApplication.Singleton;
-        CastleApplication app = (CastleApplication)FormatterServices.GetUninitializedObject(typeof(CastleApplication));
-        app.Width = 1136;
-        app.Height = 640;
-        AppSingleton.SetValue(null, app);
-        typeof(BaseApplication).GetProperty("mCurGameState").SetValue(app, state);
-        s_savedBaseApp = BaseApplication.BaseSingleton;
-        BaseAppSingleton.SetValue(null, app);
+        GameTestState.StartLoginState();
         // The message box's shared window is this manager's.
         UIWindowManager.Singleton.CreateWindow<UIMessageBox>();
-        // The game camera's blur, which the windows turn on and off.
-        s_savedEffects = CameraEffectManager.Singleton;
-        s_savedCamera = GlobalVars.cameraGame;
-        EffectsSingleton.SetValue(null, null);
-        GlobalVars.cameraGame = new GameObject("Camera");
-        GlobalVars.cameraGame.AddComponent<UnityStandardAssets.ImageEffects.Blur>();
-        new CameraEffectManager();
-
         MapGlobal.MapTerrain = new GameObject("MapTerrain").transform;
-        GameObject role = new GameObject("MainRole");
-        role.AddComponent<PrefabRef>().prefabPath = "Map/Role/MainRole3D";
-        MapGlobal.MainRole = role.AddComponent<MainRoleController>();
+        GameTestState.AddMainRole();
     }
-
-    private static readonly PropertyInfo AppSingleton =
-        typeof(CastleApplication).GetProperty("Singleton", BindingFlags.Public | BindingFlags.Static | BindingFlags.DeclaredOnly);
-    private static readonly PropertyInfo EffectsSingleton = typeof(CameraEffectManager).GetProperty("Singleton");
-    private static readonly PropertyInfo BaseAppSingleton = typeof(BaseApplication).GetProperty("BaseSingleton");
-    private static CastleApplication s_savedApp;
-    private static BaseApplication s_savedBaseApp;
-    private static CameraEffectManager s_savedEffects;
-    private static GameObject s_savedCamera;
 
     private static void EndCastle()
     {
-        AppSingleton.SetValue(null, s_savedApp);
-        BaseAppSingleton.SetValue(null, s_savedBaseApp);
-        EffectsSingleton.SetValue(null, s_savedEffects);
-        GlobalVars.cameraGame = s_savedCamera;
-        DeleteSavedKeys();
-        ResetSingletons();
+        GameTestState.EndLoginState();
+        GameTestState.End();
         UIMissionMissionBoard.finishedMissions.Clear();
         UIMissionMissionBoard.missionSelectWrong = false;
-        LocalUser.Current = new LocalUser();
-        LoginState.Instance = null;
         CloudLoginManager.Instance = null;
-        GameEnviroment.Instance = null;
-        GlobalVars.Ads = null;
-        MapGlobal.MainRole = null;
-        MapGlobal.MapTerrain = null;
-        CastleEnviroment.Instance = null;
-        FrameLoop.Reset();
-    }
-
-    private static void DeleteSavedKeys()
-    {
-        for (int i = 0; i < SavedKeys.Length; i++)
-        {
-            DB.DeleteKey(SavedKeys[i]);
-        }
-        PlayerPrefs.Save();
-    }
-
-    // The game's managers live in SingletonClass<T> for the whole run; each test starts them anew.
-    private static void ResetSingletons()
-    {
-        Reset<UserData>();
-        Reset<CastleMissionManager>();
-        Reset<BuildingManager>();
-        Reset<StoryManager>();
-        Reset<FeedbackManager>();
-        Reset<HudManager>();
-        Reset<MemoryMission>();
-        Reset<SelectMission>();
-        Reset<CollectionManager>();
-    }
-
-    private static void Reset<T>() where T : class, new()
-    {
-        typeof(SingletonClass<T>).GetField("_Singleton", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
     }
 }

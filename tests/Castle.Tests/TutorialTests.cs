@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.Reflection;
-using System.Runtime.Serialization;
 using UnityEngine;
 using Xunit;
 
@@ -12,8 +10,6 @@ using Xunit;
 [Collection("Engine")]
 public class TutorialTests
 {
-    private static readonly string[] SavedKeys = { "FtueType_0", "FtueType_1", "StarterStep" };
-
     [Fact]
     public void StageOnesTutorialShowsItsStepsTakesItsMoveAndIsSavedAsDone()
     {
@@ -187,9 +183,7 @@ public class TutorialTests
     // Nothing saved, nothing loaded: a new player with stage 1 open.
     private static void StartTutorials()
     {
-        FrameLoop.Reset();
-        DeleteSavedKeys();
-        LocalUser.Current = new LocalUser();
+        GameTestState.StartFresh();
         LocalUser.Current.StageAvailableCount = 1;
         GameEnviroment.Instance = new GameObject("GameEnviroment").AddComponent<GameEnviroment>();
         GameEnviroment.Instance.EnableAsyncOperation = false;
@@ -200,22 +194,7 @@ public class TutorialTests
     private static void EndTutorials()
     {
         FtueManager.Instance = null;
-        typeof(SingletonClass<HudManager>).GetField("_Singleton", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        GameEnviroment.Instance = null;
-        GlobalVars.Ads = null;
-        LocalUser.Current = new LocalUser();
-        DeleteSavedKeys();
-        FrameLoop.Reset();
-    }
-
-    // GameState's game area is set where the state is created (OnCreate loads it).
-    private class StageState : GameState
-    {
-        public StageState(GameObject gameArea)
-        {
-            Instance = this;
-            GameArea = gameArea;
-        }
+        GameTestState.End();
     }
 
     private static CastleApplication s_app;
@@ -233,29 +212,13 @@ public class TutorialTests
         if (CastleApplication.Singleton == null)
         {
             // Only its screen size is read on the board (UIGameBackground); the launcher is not run.
-            s_app = (CastleApplication)FormatterServices.GetUninitializedObject(typeof(CastleApplication));
-            s_app.Width = 1136;
-            s_app.Height = 640;
-            AppSingleton().SetValue(null, s_app);
+            s_app = GameTestState.NewApp();
+            GameTestState.AppSingleton.SetValue(null, s_app);
         }
         new FtueManager();
 
-        UIWindowManager manager = new UIWindowManager();
-        Transform anchor = manager.GameAnchorObject[1].transform;
-        GameObject gameArea = (GameObject)Object.Instantiate(Resources.Load("StartObjects/GameArea"));
-        gameArea.transform.parent = anchor;
-        GameObject flyPanel = (GameObject)Object.Instantiate(Resources.Load("StartObjects/FlyPanel"));
-        flyPanel.name = "FlyPanel";
-        flyPanel.transform.parent = anchor;
-        GlobalVars.CurStageNum = stage;
-        GlobalVars.CurStageData = StageData.LoadStageData(stage);
-        new StageState(gameArea);
-        new GameLogic();
-        // GameState.DoInitState's start: the stage's tutorial is picked, then the board is made.
-        FtueManager.Instance.InitFtue();
-        FtueManager.Instance.LoadStageFtue(FtueType.Game);
-        GameLogic.Singleton.Init();
-        return GameLogic.Singleton;
+        new UIWindowManager();
+        return GameTestState.EnterStage(stage);
     }
 
     private static void EndStage(GameLogic game)
@@ -267,18 +230,13 @@ public class TutorialTests
         typeof(GameLogic).GetProperty("Singleton").SetValue(null, null);
         if (s_app != null && CastleApplication.Singleton == s_app)
         {
-            AppSingleton().SetValue(null, null);
+            GameTestState.AppSingleton.SetValue(null, null);
         }
         s_app = null;
         GameUserItemManager.Instance = null;
         GameState.Instance = null;
         GlobalVars.CurStageData = null;
         EndTutorials();
-    }
-
-    private static PropertyInfo AppSingleton()
-    {
-        return typeof(CastleApplication).GetProperty("Singleton", BindingFlags.Public | BindingFlags.Static | BindingFlags.DeclaredOnly);
     }
 
     private static void Play(GameLogic game, int frames)
@@ -289,14 +247,5 @@ public class TutorialTests
             game.Update();
             game.FixedUpdate();
         }
-    }
-
-    private static void DeleteSavedKeys()
-    {
-        for (int i = 0; i < SavedKeys.Length; i++)
-        {
-            DB.DeleteKey(SavedKeys[i]);
-        }
-        PlayerPrefs.Save();
     }
 }
