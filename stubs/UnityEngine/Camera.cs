@@ -34,8 +34,6 @@ namespace UnityEngine
             get { Rect r = rect; return new Rect(r.x * Screen.width, r.y * Screen.height, r.width * Screen.width, r.height * Screen.height); }
             set { rect = new Rect(value.x / Screen.width, value.y / Screen.height, value.width / Screen.width, value.height / Screen.height); }
         }
-        public int pixelWidth { get { return (int)pixelRect.width; } }
-        public int pixelHeight { get { return (int)pixelRect.height; } }
         public float aspect { get { Rect p = pixelRect; return p.height > 0f ? p.width / p.height : 1f; } }
 
         // The enabled, active camera tagged "MainCamera" with the lowest depth; null when none.
@@ -52,16 +50,6 @@ namespace UnityEngine
 
         // The camera being drawn; nothing is drawn here, so it stays null unless set by the host.
         public static Camera current { get; set; }
-
-        public static Camera[] allCameras
-        {
-            get
-            {
-                List<Camera> r = new List<Camera>();
-                foreach (Camera c in Live()) if (c.isActiveAndEnabled) r.Add(c);
-                return r.ToArray();
-            }
-        }
 
         static List<Camera> Live()
         {

@@ -7,7 +7,6 @@ namespace UnityEngine
         [System.NonSerialized] bool m_instanced;   // a copy of the object shares the materials and makes its own on first use
 
         public bool enabled { get; set; }
-        public int sortingOrder { get; set; }
 
         public Renderer() { enabled = true; }
 

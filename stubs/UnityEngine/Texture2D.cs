@@ -30,26 +30,10 @@ namespace UnityEngine
             m_pixels = new Color[m_width * m_height];
         }
 
-        public Color GetPixel(int x, int y)
-        {
-            if (m_width == 0 || m_height == 0) return new Color(0f, 0f, 0f, 0f);
-            x = Mathf.Clamp(x, 0, m_width - 1);
-            y = Mathf.Clamp(y, 0, m_height - 1);
-            return m_pixels[y * m_width + x];
-        }
-
         public void SetPixel(int x, int y, Color color)
         {
             if (x < 0 || y < 0 || x >= m_width || y >= m_height) return;
             m_pixels[y * m_width + x] = color;
-        }
-
-        public Color[] GetPixels() { return (Color[])m_pixels.Clone(); }
-
-        public void SetPixels(Color[] colors)
-        {
-            if (colors == null || colors.Length != m_pixels.Length) throw new ArgumentException("Array size must be at least width*height");
-            Array.Copy(colors, m_pixels, m_pixels.Length);
         }
 
         // Copies from the screen; nothing is drawn, so the region reads as opaque black.
