@@ -1,6 +1,5 @@
 using System;
 using System.Reflection;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -152,11 +151,7 @@ public class CloudTests : IDisposable
 
     static void Pump(Func<bool> done)
     {
-        for (int frame = 0; frame < 5000 && !done(); frame++)
-        {
-            FrameLoop.RunFrame();
-            Thread.Sleep(1);
-        }
+        GameTestState.RunFramesUntil(done);
         Assert.True(done(), "no answer from the cloud stand-in");
     }
 

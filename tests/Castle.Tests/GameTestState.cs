@@ -1,5 +1,7 @@
+using System.Diagnostics;
 using System.Reflection;
 using System.Runtime.Serialization;
+using System.Threading;
 using UnityEngine;
 
 // The part of the game that the tests lay by hand instead of running the launcher (GameStart does
@@ -7,6 +9,18 @@ using UnityEngine;
 // settings objects, the map's main role, the application in the login state and a stage's board.
 static class GameTestState
 {
+    // Runs frames until done, for what comes in real time (the game's worker threads, the cloud
+    // stand-in's answers); 30 s at the most.
+    public static void RunFramesUntil(System.Func<bool> done)
+    {
+        Stopwatch clock = Stopwatch.StartNew();
+        while (!done() && clock.Elapsed < System.TimeSpan.FromSeconds(30))
+        {
+            FrameLoop.RunFrame();
+            Thread.Sleep(1);
+        }
+    }
+
     // Every key that these tests' game code saves.
     private static readonly string[] SavedKeys =
     {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -225,11 +224,7 @@ public class RankingTests : IDisposable
 
     static void Pump(Func<bool> done)
     {
-        for (int frame = 0; frame < 5000 && !done(); frame++)
-        {
-            FrameLoop.RunFrame();
-            Thread.Sleep(1);
-        }
+        GameTestState.RunFramesUntil(done);
         Assert.True(done(), "no answer from the cloud stand-in");
     }
 }

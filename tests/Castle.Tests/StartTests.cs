@@ -1,6 +1,5 @@
 using System;
 using System.Reflection;
-using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -25,12 +24,8 @@ static class GameStart
         Forget();
         PlayerPrefs.Reload();
         Program.BuildFirstScene();
-        // The start may wait for the cloud's answers, which come in real time.
-        for (int i = 0; i < 5000 && !Match3Application.Singleton.LoadingFinished; i++)
-        {
-            FrameLoop.RunFrame();
-            Thread.Sleep(1);
-        }
+        // The start waits for the game's worker threads and the cloud's answers.
+        GameTestState.RunFramesUntil(() => Match3Application.Singleton.LoadingFinished);
         Assert.True(Match3Application.Singleton.LoadingFinished);
     }
 
