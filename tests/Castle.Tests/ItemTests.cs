@@ -135,8 +135,6 @@ public class ItemTests
     public void AFreeBoxItemCountsAndIsSpentFirstOnlyInAStageAndIsNeverSaved()
     {
         StartShop(0);
-        TAppFlow flow = GlobalVars.CurAppFlow;
-        GameObject savedUI = GlobalVars.cameraUI;
         GlobalVars.cameraUI = new GameObject("CameraUI");
         try
         {
@@ -164,8 +162,6 @@ public class ItemTests
         }
         finally
         {
-            GlobalVars.CurAppFlow = flow;
-            GlobalVars.cameraUI = savedUI;
             EndShop();
         }
     }
@@ -213,8 +209,6 @@ public class ItemTests
     public void ABombPickedForAStageIsUsedOnceWhenPlayBeginsAndPutsTwoBombsOnTheBoard()
     {
         StartShop(0);
-        TAppFlow flow = GlobalVars.CurAppFlow;
-        GameObject savedUI = GlobalVars.cameraUI;
         GlobalVars.cameraUI = new GameObject("CameraUI");
         GameLogic game = null;
         try
@@ -246,8 +240,6 @@ public class ItemTests
         finally
         {
             EndStage(game);
-            GlobalVars.CurAppFlow = flow;
-            GlobalVars.cameraUI = savedUI;
             EndShop();
         }
     }
@@ -256,8 +248,6 @@ public class ItemTests
     public void AStageLostOnItsStepsGoesOnWithFiveMoreForThePacksCoinsEachContinueCostingMore()
     {
         StartShop(300);
-        TAppFlow flow = GlobalVars.CurAppFlow;
-        GameObject savedUI = GlobalVars.cameraUI;
         GlobalVars.cameraUI = new GameObject("CameraUI");
         GameLogic game = null;
         try
@@ -298,8 +288,6 @@ public class ItemTests
         finally
         {
             EndStage(game);
-            GlobalVars.CurAppFlow = flow;
-            GlobalVars.cameraUI = savedUI;
             EndShop();
         }
     }
@@ -358,6 +346,8 @@ public class ItemTests
 
     private static void StartShop(int coins)
     {
+        s_savedFlow = GlobalVars.CurAppFlow;
+        s_savedUI = GlobalVars.cameraUI;
         GameTestState.StartCastle();
         LocalUser.Current.InitStatisticsData(null);
         LocalUser.Current.GameStatistics.Init();
@@ -378,6 +368,8 @@ public class ItemTests
 
     private static readonly FieldInfo PaymentInstance = typeof(PaymentManager).GetField("m_instance", BindingFlags.NonPublic | BindingFlags.Static);
     private static GameUserItemManager s_savedItems;
+    private static TAppFlow s_savedFlow;
+    private static GameObject s_savedUI;
     private static readonly PropertyInfo FlySingleton = typeof(FlyEffectManager).GetProperty("Singleton");
     private static readonly FieldInfo CastleFlySingleton =
         typeof(SingletonClass<CastleFlyEffectManager>).GetField("_Singleton", BindingFlags.NonPublic | BindingFlags.Static);
@@ -387,6 +379,8 @@ public class ItemTests
 
     private static void EndShop()
     {
+        GlobalVars.CurAppFlow = s_savedFlow;
+        GlobalVars.cameraUI = s_savedUI;
         GameTestState.EndLoginState();
         PaymentInstance.SetValue(null, s_savedPayment);
         GameUserItemManager.Instance = s_savedItems;
