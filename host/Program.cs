@@ -1,8 +1,11 @@
 using System;
 using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 // Does what Unity does before the game's code runs: builds the first scene's objects that the start
-// code looks up by name, puts CastleAppLauncher on GlobalObject, then runs the frame loop.
+// code looks up by name, puts CastleAppLauncher on GlobalObject, then runs the frame loop. When the
+// game loads the Map scene, it builds that scene's objects the same way.
 public static class Program
 {
     public static int Main(string[] args)
@@ -36,6 +39,19 @@ public static class Program
         camera.AddComponent<Camera>().orthographic = true;
         camera.AddComponent<UnityStandardAssets.ImageEffects.Blur>();
         camera.AddComponent<CameraFilterPack_FX_EarthQuake>();
+        // Beside the game area (made under the game root's CenterAnchor): the fly effects' templates, hidden.
+        GameObject flyPanel = Child(Child(gameArea, "CenterAnchor"), "FlyPanel");
+        FishEffect fish = Child(flyPanel, "FishEffect").AddComponent<FishEffect>();
+        fish.flyimg = Child(fish.gameObject, "FlyImg").AddComponent<UISprite>();
+        fish.anim = fish.gameObject.AddComponent<Animator>();
+        fish.gameObject.AddComponent<TweenPosition>();
+        fish.gameObject.AddComponent<TweenScale>();
+        fish.gameObject.AddComponent<TweenRotation>();
+        fish.gameObject.SetActive(false);
+        Child(flyPanel, "FishEffectPool");
+        GameObject flyObj = Child(flyPanel, "FlyObj");
+        Child(flyObj, "UIGameElement").AddComponent<UISprite>();
+        Child(flyObj, "UISingle").AddComponent<UISprite>();
 
         new GameObject("LoadingHead");
         new GameObject("LoadingBar").AddComponent<UISprite>();
@@ -47,6 +63,60 @@ public static class Program
         cloud.AppID = "castle";
         cloud.AppKey = "castle";
         global.AddComponent<CastleAppLauncher>();
+        SceneManager.sceneLoaded -= OnSceneLoaded;
+        SceneManager.sceneLoaded += OnSceneLoaded;
+    }
+
+    static void OnSceneLoaded(Scene scene, LoadSceneMode mode)
+    {
+        if (scene.name == "Map") BuildMapScene();
+    }
+
+    // The Map scene: the map root with the render target parent and MapGlobal, which wakes first (its
+    // Start sets up the map's sorting before the map units' Start), the terrain (the tiled map, its
+    // sorted panel, the terrain layer's two rows of four tiles, a locked building for each of the
+    // five shipped building groups) and the map camera.
+    static void BuildMapScene()
+    {
+        GameObject mapRoot = new GameObject("MapRoot");
+        mapRoot.tag = "MapRoot";
+        Child(mapRoot, "RenderTargetParent");
+        mapRoot.AddComponent<MapGlobal>();
+        GameObject terrain = Child(mapRoot, "MapTerrain");
+        terrain.AddComponent<MapDrag>();
+        TiledMap.Map map = Child(terrain, "Map").AddComponent<TiledMap.Map>();
+        map.width = 60;
+        map.height = 72;
+        map.tilewidth = 64;
+        map.tileheight = 32;
+        map.centerX = 10;
+        map.centerY = 34;
+        Child(terrain, "SortedPanel").AddComponent<TiledMap.SortedPanel>();
+        TerrainLayer layer = Child(terrain, "TerrainLayer").AddComponent<TerrainLayer>();
+        layer.w = 4;
+        layer.h = 2;
+        layer.tileSpace = 1024;
+        layer.images = new RawImage[8];
+        layer.miniImage = new RawImage[8];
+        for (int i = 0; i < 8; i++)
+        {
+            Vector3 corner = new Vector3((i % 4 - 2) * 1024, (1 - i / 4) * 1024, 0);
+            layer.images[i] = Child(layer.gameObject, "Terrain" + i).AddComponent<RawImage>();
+            layer.images[i].gameObject.SetActive(false);
+            layer.miniImage[i] = Child(layer.gameObject, "Mini" + i).AddComponent<RawImage>();
+            layer.images[i].transform.localPosition = layer.miniImage[i].transform.localPosition = corner;
+        }
+        for (int group = 0; group < 5; group++)
+        {
+            BuildingLocked building = Child(terrain, "BuildingLocked" + group).AddComponent<BuildingLocked>();
+            building.buildingGroup = group;
+            building.buildingParts.Add(Child(building.gameObject, "Part").AddComponent<BuildingPart>());
+        }
+        GameObject camera = new GameObject("MapCamera");
+        camera.tag = "MainCamera";
+        camera.AddComponent<Camera>();
+        camera.AddComponent<MapBlur>();
+        camera.AddComponent<UnityStandardAssets.ImageEffects.Blur>();
     }
 
     static GameObject Child(GameObject parent, string name)

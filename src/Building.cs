@@ -22,6 +22,8 @@ public class Building : TiledMap.MapUnit
 	protected void Start()
 	{
 		BuildingManager.BuildingGroupData data = SingletonClass<BuildingManager>.Singleton.BuildingGroups[buildingGroup];
+		// The map's building stands for its group until it is swapped or destroyed (style previews find it set).
+		if (data.buidingComponent == null) data.buidingComponent = this;
 		// Parts are marked active and linked back to this building only when its group holds more
 		// than one building.
 		if (data.buildingCount > 1)

@@ -1,6 +1,8 @@
 // Stand-in for UnityEngine.Animator (Unity engine): keeps its parameters and the state played on each layer; Play/CrossFade
 // change the state at once and call the StateMachineBehaviours it holds (OnStateExit of the old state, OnStateEnter of the new).
-// There is no controller asset, so no transition runs by itself.
+// The controller asset's part that code waits for comes from a plain prefab file: the state entered when the animator is
+// enabled, and the transitions of layer 0, taken each frame on a trigger, a bool or the end of the state's clip.
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -16,7 +18,50 @@ namespace UnityEngine
         // Stand-in only: the behaviours the controller asset would hold; the host or a test adds them.
         public readonly List<StateMachineBehaviour> behaviours = new List<StateMachineBehaviour>();
 
+        // Stand-in only, read from a prefab file: the controller's default state and its transitions.
+        internal string defaultState;
+        internal List<Transition> transitions = new List<Transition>();
+        float m_stateTime;
+
+        // From a state ("Any" for any state) to another, when the trigger is set, the bool has the value, or the clip of
+        // exitTime seconds has played (each condition given must hold).
+        [Serializable]
+        internal class Transition
+        {
+            public string from = "Any";
+            public string to;
+            public string trigger;
+            public string boolName;
+            public bool boolValue = true;
+            public float exitTime = -1f;
+        }
+
         public Animator() { speed = 1f; }
+
+        void OnEnable()
+        {
+            if (defaultState == null) return;
+            m_triggers.Clear();
+            Enter(defaultState, 0);
+        }
+
+        void Update()
+        {
+            m_stateTime += Time.deltaTime * speed;
+            string current;
+            m_states.TryGetValue(0, out current);
+            foreach (Transition t in transitions)
+            {
+                bool set;
+                if (t.from != "Any" && t.from != current) continue;
+                if (t.trigger != null && !(m_triggers.TryGetValue(t.trigger, out set) && set)) continue;
+                if (t.boolName != null && GetBool(t.boolName) != t.boolValue) continue;
+                if (t.exitTime >= 0f && m_stateTime < t.exitTime) continue;
+                if (t.trigger != null) m_triggers[t.trigger] = false;
+                Enter(t.to, 0);
+                return;
+            }
+        }
 
         public float speed { get; set; }
 
@@ -55,6 +100,7 @@ namespace UnityEngine
                 foreach (StateMachineBehaviour b in behaviours.ToArray()) b.OnStateExit(this, oldInfo, layer);
             }
             m_states[layer] = stateName;
+            if (layer == 0) m_stateTime = 0f;
             AnimatorStateInfo info = new AnimatorStateInfo(stateName);
             foreach (StateMachineBehaviour b in behaviours.ToArray()) b.OnStateEnter(this, info, layer);
         }

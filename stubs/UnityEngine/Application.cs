@@ -78,11 +78,10 @@ namespace UnityEngine
             s_quitRequested = true;
         }
 
-        // Unity's old single-scene load; the scene is not shipped, so it only drops what DontDestroyOnLoad does not keep.
+        // Unity's old single-scene load, as SceneManager does it.
         public static AsyncOperation LoadLevelAsync(string levelName)
         {
-            Debug.Log("[Application] LoadLevelAsync " + levelName);
-            FrameLoop.LoadSingleScene();
+            SceneManagement.SceneManager.LoadScene(levelName, SceneManagement.LoadSceneMode.Single);
             return new AsyncOperation();
         }
 

@@ -1,6 +1,6 @@
 // Part of the Unity engine stand-in (no Unity type of this name): the frame loop that the host and the tests drive.
 // Each frame: Time advances by 1/60 s; Start (first frame of a behaviour), FixedUpdate (per fixedDeltaTime), Update, Invoke,
-// coroutines, LateUpdate, OnGUI, WaitForEndOfFrame coroutines, then Destroy and scene loads. The messages are found by
+// coroutines, LateUpdate, OnGUI, WaitForEndOfFrame coroutines, then Destroy and scene loads (SceneManager). The messages are found by
 // reflection (any access, inherited) as Unity does; an exception in one is logged through Debug.LogException and the loop goes on.
 using System;
 using System.Collections;
@@ -39,7 +39,6 @@ namespace UnityEngine
         static double s_fixedAccumulator;
         const double Epsilon = 1e-6;
         static bool s_quitSent;
-        static bool s_sceneLoadPending;
 
         // ---- driving ----
 
@@ -68,12 +67,7 @@ namespace UnityEngine
             StepCoroutines(true);
 
             ProcessDestroys();
-            if (s_sceneLoadPending)
-            {
-                s_sceneLoadPending = false;
-                foreach (GameObject root in SceneObjects.Roots())
-                    if (!root.m_dontDestroyOnLoad) DestroyNow(root);
-            }
+            SceneManagement.SceneManager.LoadPending();
             s_behaviours.RemoveAll(b => b.m_destroyed);
             if (Application.s_quitRequested && !s_quitSent) SendApplicationQuit();
         }
@@ -107,7 +101,7 @@ namespace UnityEngine
             s_destroys.Clear();
             s_fixedAccumulator = 0.0;
             s_quitSent = false;
-            s_sceneLoadPending = false;
+            SceneManagement.SceneManager.Reset();
             Application.s_quitRequested = false;
             Resources.ClearCache();
             Time.Reset();
@@ -388,9 +382,6 @@ namespace UnityEngine
                 if (mb != null) StopAllCoroutines(mb);
             }
         }
-
-        // SceneManager / Application.LoadLevelAsync: at the end of the frame the objects not kept by DontDestroyOnLoad go.
-        internal static void LoadSingleScene() { s_sceneLoadPending = true; }
 
         // ---- coroutines ----
 

@@ -149,7 +149,14 @@ namespace UnityEngine
             if (!m_placeholder || m_destroyed || type.IsAbstract || type.IsInterface || !typeof(Component).IsAssignableFrom(type)) return null;
             if (type == typeof(RectTransform)) return UseRectTransform();
             if (typeof(Transform).IsAssignableFrom(type)) return null;
-            return AddComponent(type);
+            Component c = AddComponent(type);
+            // Unity leaves a serialized array or list field empty, never null.
+            for (Type t = type; t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+                foreach (System.Reflection.FieldInfo f in t.GetFields(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.DeclaredOnly))
+                    if (f.GetValue(c) == null && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false)
+                        && (f.FieldType.IsArray || f.FieldType.IsGenericType && f.FieldType.GetGenericTypeDefinition() == typeof(List<>)))
+                        f.SetValue(c, f.FieldType.IsArray ? Array.CreateInstance(f.FieldType.GetElementType(), 0) : Activator.CreateInstance(f.FieldType));
+            return c;
         }
 
         // A UI placeholder: its Transform becomes a RectTransform in the same place of the hierarchy.

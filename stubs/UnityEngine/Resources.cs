@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Resources (Unity engine): data files (.txt .json .bytes .xml .csv) load from
-// <AppContext.BaseDirectory>/Resources/<path> as TextAssets. Anything not shipped loads as a blank placeholder: a prefab
+// <AppContext.BaseDirectory>/Resources/<path> as TextAssets, a plain prefab file (<path>.prefab, see PrefabFile) as the
+// prefab it lists. Anything not shipped loads as a blank placeholder: a prefab
 // asset GameObject named after the path (whose instances make on request the children and components asked for), a blank
 // texture, or a new instance of the type asked for; a missing file in a folder that ships data, or a TextAsset asked for
 // and not there, loads as null. A path gives the same asset each time.
@@ -26,7 +27,7 @@ namespace UnityEngine
 
         public static AsyncOperation UnloadUnusedAssets() { return new AsyncOperation(); }
 
-        static Object Load(string path, Type type)
+        internal static Object Load(string path, Type type)
         {
             if (path == null) return null;
             path = path.Replace('\\', '/').Trim('/');
@@ -34,7 +35,7 @@ namespace UnityEngine
             if (type == typeof(TextAsset) || (type == typeof(Object) && file != null))
                 return file == null ? null : Cached(path + "|text", () => new TextAsset(LastPart(path), File.ReadAllBytes(file)));
             int slash = path.LastIndexOf('/');
-            if (type == typeof(Object) && slash > 0 && Directory.Exists(Path.Combine(Root, path.Substring(0, slash))))
+            if (type == typeof(Object) && slash > 0 && ShipsData(path.Substring(0, slash)))
                 return null;
             if (type == typeof(Object) || type == typeof(GameObject))
                 return Placeholder(path);
@@ -53,6 +54,15 @@ namespace UnityEngine
             return null;
         }
 
+        static bool ShipsData(string folder)
+        {
+            string dir = Path.Combine(Root, folder);
+            if (!Directory.Exists(dir)) return false;
+            foreach (string ext in s_extensions)
+                if (Directory.GetFiles(dir, "*" + ext).Length > 0) return true;
+            return false;
+        }
+
         static string LastPart(string path) { int i = path.LastIndexOf('/'); return i < 0 ? path : path.Substring(i + 1); }
 
         static Object Cached(string key, Func<Object> make)
@@ -68,6 +78,8 @@ namespace UnityEngine
         {
             return (GameObject)Cached(path + "|prefab", () =>
             {
+                string file = Path.Combine(Root, path + ".prefab");
+                if (File.Exists(file)) return PrefabFile.Read(LastPart(path), file);
                 GameObject go = new GameObject(LastPart(path), true, typeof(Transform));
                 go.m_placeholder = true;
                 return go;

@@ -22,7 +22,7 @@ public class RankingTests : IDisposable
         CloudServer.Server.Stop();
         Environment.SetEnvironmentVariable("CASTLE_CLOUD_URL", null);
         DB.DeleteKey("kiitoken");
-        GameStart.Forget();
+        FrameLoop.Reset();
         ChallengeManager.CurrChallengeScore = 0;
         ChallengeManager.CurrChallengeProgress = 0;
         RankManager.IsCommitingChallengeResult = false;
@@ -103,7 +103,7 @@ public class RankingTests : IDisposable
     [Fact]
     public void OfflineTheTableIsRankedWithThePlayersResultOfTheDay()
     {
-        GameStart.Run();
+        Player.Start(false);
         RankManager ranks = RankManager.Singleton;
         try
         {
@@ -153,7 +153,7 @@ public class RankingTests : IDisposable
     {
         DB.DeleteKey("kiitoken");
         Environment.SetEnvironmentVariable("CASTLE_CLOUD_URL", CloudServer.Server.Start());
-        GameStart.Run();
+        Player.Start(false);
         Pump(() => CloudLoginManager.Instance.CurrLoginState == KiiLoginState.LoginSuccess);
     }
 

@@ -32,7 +32,7 @@ public class SettingsTests : IDisposable
         {
             DB.DeleteKey(key);
         }
-        GameStart.Forget();
+        FrameLoop.Reset();
         Localization.language = "English";
         GlobalVars.UseMusic = m_music;
         GlobalVars.UseSFX = m_sfx;
@@ -44,7 +44,7 @@ public class SettingsTests : IDisposable
     public void ChoicesMadeInTheSettingsAreSavedAndTakenByTheNextStart()
     {
         DB.SetString("MultiLanguageConfig", "English");
-        GameStart.Run();
+        Player.Start(false);
         Assert.Equal("English", Localization.language);
         // The first run turns music and sound on and saves it.
         Assert.True(GlobalVars.UseMusic);
@@ -69,7 +69,7 @@ public class SettingsTests : IDisposable
         Localization.language = "English";
         GlobalVars.UseMusic = true;
         GlobalVars.UseSFX = true;
-        GameStart.Run();
+        Player.Start(false);
         Assert.Equal("German", Localization.language);
         Assert.Equal("Hinweis", Localization.Get("UIMessageTitle"));
         Assert.False(GlobalVars.UseMusic);
@@ -92,7 +92,7 @@ public class SettingsTests : IDisposable
         try
         {
             Localization.language = "Korean";
-            GameStart.Forget();
+            FrameLoop.Reset();
             // The launcher wakes as it is added to GlobalObject and makes the application then.
             Program.BuildFirstScene();
             Assert.Equal(expected, Localization.language);
@@ -106,7 +106,7 @@ public class SettingsTests : IDisposable
     [Fact]
     public void MusicSwitchedBackOnPlaysTheMusicOfWhereThePlayerIs()
     {
-        GameStart.Run();
+        Player.Start(false);
         TAppFlow flow = GlobalVars.CurAppFlow;
         try
         {
