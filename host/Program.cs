@@ -26,17 +26,22 @@ public static class Program
     // loading bar that the start code finds by name.
     public static void BuildFirstScene()
     {
+        // Each NGUI root is scaled so that its 720 units of height fill its camera's two.
         GameObject uiRoot = new GameObject("NGUIRootUI");
         uiRoot.AddComponent<UIRoot>();
-        GameObject cameraUI = Child(uiRoot, "CameraUI");
-        cameraUI.AddComponent<Camera>().orthographic = true;
-        cameraUI.AddComponent<UICamera>();
+        uiRoot.transform.localScale = Vector3.one * (2f / 720);
+        Camera cameraUI = Child(uiRoot, "CameraUI").AddComponent<Camera>();
+        cameraUI.orthographic = true;
+        cameraUI.orthographicSize = 1;
+        cameraUI.gameObject.AddComponent<UICamera>();
         Child(uiRoot, "CenterAnchor");
 
         GameObject gameArea = new GameObject("NGUIRootGameArea");
         gameArea.AddComponent<UIRoot>();
+        gameArea.transform.localScale = Vector3.one * (2f / 720);
         GameObject camera = Child(gameArea, "Camera");
         camera.AddComponent<Camera>().orthographic = true;
+        camera.GetComponent<Camera>().orthographicSize = 1;
         camera.AddComponent<UnityStandardAssets.ImageEffects.Blur>();
         camera.AddComponent<CameraFilterPack_FX_EarthQuake>();
         // Beside the game area (made under the game root's CenterAnchor): the fly effects' templates, hidden.
@@ -122,7 +127,7 @@ public static class Program
     static GameObject Child(GameObject parent, string name)
     {
         GameObject go = new GameObject(name);
-        go.transform.parent = parent.transform;
+        go.transform.SetParent(parent.transform, false);
         return go;
     }
 }

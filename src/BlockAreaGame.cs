@@ -80,10 +80,12 @@ public class BlockAreaGame : BlockArea, IBlockAreaGame
     }
 
     /// <summary>
-    /// Takes the stage the player chose (GlobalVars.CurStageData).
+    /// Takes the stage the player chose: GlobalVars.CurStageNum's data, loaded into
+    /// GlobalVars.CurStageData (first play and retry alike).
     /// </summary>
     public void Init()
     {
+        GlobalVars.CurStageData = StageData.LoadStageData(GlobalVars.CurStageNum);
         Init(GlobalVars.CurStageData);
     }
 

@@ -81,7 +81,7 @@ static class Player
             {
                 path = p.name + "/" + path;
             }
-            if (path == name)
+            if (path == name && button.gameObject.activeInHierarchy)
             {
                 return button.gameObject;
             }
