@@ -24,6 +24,7 @@ public class Initor
   /// </summary>
   public static void InitPayment()
   {
+    PaymentManager.GetInstance().PayingMethod = PurchaseMethod.Unity_IAP;
     PaymentManager.GetInstance().AddPaymentItem(0, "1000 gold coins", "g7_cpba1711010.coins1000.99", "$0.99", 0.99f, 1000, PurchaseMethod.None);
     PaymentManager.GetInstance().AddPaymentItem(1, "5500 gold coins", "g7_cpba1711010.coins5500.499", "$4.99", 4.99f, 5500, PurchaseMethod.None);
     PaymentManager.GetInstance().AddPaymentItem(2, "12000 gold coins", "g7_cpba1711010.coins12000.999", "$9.99", 9.99f, 12000, PurchaseMethod.None);
