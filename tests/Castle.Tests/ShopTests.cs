@@ -88,6 +88,15 @@ public class ShopTests
             Assert.Equal("5", Label("UIHud/TopLeft/HeartBoard/HeartNum"));
             Assert.Equal((coins - 100).ToString(), Label("UIHud/TopLeft/CoinBoard/CoinNum"));
             Assert.Empty(Player.Errors);
+
+            // Kept over a restart; the video button stays hidden for the day.
+            Player.Start(false);
+            Player.Until(() => CloudLoginManager.Instance.CurrLoginState == KiiLoginState.LoginSuccess);
+            Player.Frames(60);
+            Assert.Equal((coins - 100).ToString(), Label("UIHud/TopLeft/CoinBoard/CoinNum"));
+            Assert.Equal("5", Label("UIHud/TopLeft/HeartBoard/HeartNum"));
+            Assert.Null(Player.Find("UIHud/VideoAdsBtn"));
+            Assert.Empty(Player.Errors);
         }
         finally
         {
@@ -107,6 +116,7 @@ public class ShopTests
             PlayStage();
             Quit();
         }
+        Player.Start(false);
         Assert.Equal("0", Label("UIHud/TopLeft/HeartBoard/HeartNum"));
 
         Player.Tap("UIHud/BottomRight/PlayBtn");
@@ -117,9 +127,11 @@ public class ShopTests
         Assert.True(UIWindowManager.Singleton.IsVisible<UIStore>());
         Assert.Equal("0", Label("UIHud/TopLeft/CoinBoard/CoinNum"));
 
-        UnbiasedTime.TestMoveClock(TimeSpan.FromSeconds(1800));
+        // Two intervals and 630 s later: two hearts, and the next counts from the end of the two.
+        UnbiasedTime.TestMoveClock(TimeSpan.FromSeconds(2 * 1800 + 630));
         Player.Frames(120);
-        Assert.Equal("1", Label("UIHud/TopLeft/HeartBoard/HeartNum"));
+        Assert.Equal("2", Label("UIHud/TopLeft/HeartBoard/HeartNum"));
+        Assert.StartsWith("19:", Label("UIHud/TopLeft/HeartBoard/HeartTime"));
         Assert.Empty(Player.Errors);
     }
 
