@@ -80,7 +80,7 @@ public static class Program
     // The Map scene: the map root with the render target parent and MapGlobal, which wakes first (its
     // Start sets up the map's sorting before the map units' Start), the terrain (the tiled map, its
     // sorted panel, the terrain layer's two rows of four tiles, a locked building for each of the
-    // five shipped building groups) and the map camera.
+    // five shipped building groups, the castle's walls closing their cells) and the map camera.
     static void BuildMapScene()
     {
         GameObject mapRoot = new GameObject("MapRoot");
@@ -116,13 +116,25 @@ public static class Program
             BuildingLocked building = Child(terrain, "BuildingLocked" + group).AddComponent<BuildingLocked>();
             building.buildingGroup = group;
             building.buildingParts.Add(Child(building.gameObject, "Part").AddComponent<BuildingPart>());
+            if (group == 0) building.gameObject.AddComponent<RoutingChange>().disableRouting = CastleWalls;
         }
+        // The map camera looks at the terrain from in front, its view 640 design units high (the design height).
         GameObject camera = new GameObject("MapCamera");
         camera.tag = "MainCamera";
-        camera.AddComponent<Camera>();
+        camera.transform.position = new Vector3(0, 0, -100);
+        Camera mapCamera = camera.AddComponent<Camera>();
+        mapCamera.orthographic = true;
+        mapCamera.orthographicSize = 320;
         camera.AddComponent<MapBlur>();
         camera.AddComponent<UnityStandardAssets.ImageEffects.Blur>();
     }
+
+    // The ring of cells around the castle's courtyard (cells from the map's centre).
+    static readonly Vector2[] CastleWalls =
+    {
+        new Vector2(4, 34), new Vector2(5, 34), new Vector2(6, 34), new Vector2(4, 35),
+        new Vector2(6, 35), new Vector2(4, 36), new Vector2(5, 36), new Vector2(6, 36),
+    };
 
     static GameObject Child(GameObject parent, string name)
     {
