@@ -58,6 +58,7 @@ public class UIMission : UINarrowWindow
             for (int i = 0; i < 3; ++i)
             {
                 m_btns[i].enabled = true;
+                m_btns[i].isEnabled = true;
             }
             // This check is skipped on strip 1, so the collection tab stays usable while it is
             // open even with no collection.

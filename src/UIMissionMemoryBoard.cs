@@ -50,10 +50,6 @@ public class UIMissionMemoryBoard
         m_trans.gameObject.SetActive(b);
     }
 
-    /// <summary>
-    /// m_missionData must be set before any building change, because ChangeBuildingFinished reopens
-    /// the board with it.
-    /// </summary>
     public void SetMission(CastleMissionManager.Mission mission)
     {
         m_missionData = mission;
@@ -220,7 +216,7 @@ public class UIMissionMemoryBoard
     {
         var w = UIWindowManager.Singleton.GetUIWindow<UIMission>();
         LoginState.Instance.PopUpWindow(w);
-        w.OpenMemoryBoard(m_missionData);
+        w.OpenMemoryBoard(CastleMissionManager.Singleton.GetMission(data.missionChapter, data.missionId));
         // Runs again after OpenMemoryBoard's refresh. It depends on MemoryMission.CheckFinish
         // reporting a page only once, or the mission would finish twice.
         CheckFinish();
