@@ -222,7 +222,7 @@ public class BoardTests
     [Fact]
     public void GameLogicPlaysTheSameSwapInItsGameArea()
     {
-        FrameLoop.Reset();
+        Player.Statics.Restore();
         PropertyInfo logicSingleton = typeof(GameLogic).GetProperty("Singleton");
         bool fakeApp = CastleApplication.Singleton == null;
         bool newFtue = FtueManager.Instance == null;

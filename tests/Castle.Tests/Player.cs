@@ -99,6 +99,13 @@ static class Player
         Frames(30);
     }
 
+    // One action of the running story's graph, entered as PlayMaker enters it, then a few frames.
+    public static void PlayStoryAction(HutongGames.PlayMaker.FsmStateAction action)
+    {
+        GameObject.Find(StoryManager.Singleton.CurrentStory + "(Clone)").GetComponent<PlayMakerFSM>().Fsm.EnterState(action);
+        Frames(5);
+    }
+
     // A finger put on one cell of the board and moved to the next one.
     public static void Swap(int x, int y, int toX, int toY)
     {
