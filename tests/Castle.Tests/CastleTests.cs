@@ -6,7 +6,8 @@ using UnityEngine;
 using Xunit;
 
 // The castle side from the map, from a new save: stage 1 won for its star, then the missions
-// (Config/Mission.txt: 1-1 costs one star, 2-1 two, 2-2 is the memory page of Config/Memory.txt),
+// (Config/Mission.txt: 1-1 costs one star, 2-1 two, 2-2 is the memory page of Config/Memory.txt,
+// 2-3 a quiz (Config/QA1-2-3, the second answer right), 2-4 three steps; these three cost none),
 // the buildings' styles (Config/BuildingGroup.txt: the well has one style, the fountain two) and
 // the collections. Story graphs are not shipped: a story's actions are played on its PlayMakerFSM,
 // as PlayMaker runs them.
@@ -37,10 +38,10 @@ public class CastleTests
         Assert.Same(GameObject.Find("Well1").GetComponent<Building>(), BuildingManager.Singleton.BuildingGroups[Well].buidingComponent);
         Player.FinishStory();
 
-        // The next group's missions: 2-1 for two stars and the memory page.
+        // The next group's missions: 2-1 for two stars, the memory page, a quiz and a step mission.
         Assert.True(UIWindowManager.Singleton.IsVisible<UIMission>());
-        Assert.Equal("16%", Label("UIMission(Clone)/MissionBoard/Progress"));
-        Assert.Equal(new[] { "2", "0" }, ItemStars());
+        Assert.Equal("12%", Label("UIMission(Clone)/MissionBoard/Progress"));
+        Assert.Equal(new[] { "2", "0", "0", "0" }, ItemStars());
         Player.Tap("MissionBoard/ItemList/Item(Clone)");
         Assert.True(UIWindowManager.Singleton.IsVisible<UINoMoreStar>());
         Assert.True(string.IsNullOrEmpty(StoryManager.Singleton.CurrentStory));
@@ -136,6 +137,40 @@ public class CastleTests
     }
 
     [Fact]
+    public void AWrongAnswerStaysMarkedUntilTheRightOneAndAStepMissionEndsOnItsLastStep()
+    {
+        WinStageOne();
+        Player.Tap("MissionBoard/ItemList/Item(Clone)");
+        Player.FinishStory();
+
+        // The quiz's first answer is wrong: its story plays, the window then says so, and the
+        // answer stays marked and cannot be picked again.
+        TapItem("UIMission(Clone)/MissionBoard", 2);
+        TapAnswer(0);
+        Assert.Equal("1-2-3A1", StoryManager.Singleton.CurrentStory);
+        Player.FinishStory();
+        Assert.Equal(Localization.Get("MissionSelectWrong"), Label("UIMessageBox(Clone)/MessageLabel"));
+        Player.Tap("UIMessageBox(Clone)/MidBtn");
+        TapItem("UIMission(Clone)/MissionBoard", 2);
+        Assert.True(Answer(0).Find("WrongBG").gameObject.activeSelf);
+        Assert.False(Answer(0).Find("SelBtn").gameObject.activeSelf);
+        TapAnswer(1);
+        Assert.Equal("1-2-3A2", StoryManager.Singleton.CurrentStory);
+        Player.FinishStory();
+        Assert.Equal(new[] { "2", "0", "0" }, ItemStars());
+
+        // A story a step; the third ends the mission.
+        for (int step = 1; step <= 3; step++)
+        {
+            TapItem("UIMission(Clone)/MissionBoard", 2);
+            Assert.Equal("1-2-4S" + step, StoryManager.Singleton.CurrentStory);
+            Player.FinishStory();
+        }
+        Assert.Equal(new[] { "2", "0" }, ItemStars());
+        Assert.Empty(Player.Errors);
+    }
+
+    [Fact]
     public void PiecesGotOneAfterAnotherShowTwoASpreadAndAreReadBackOnTheNextStart()
     {
         Player.Start();
@@ -218,6 +253,18 @@ public class CastleTests
             }
         }
         items[index].SendMessage("OnClick");
+        Player.Frames(5);
+    }
+
+    // The quiz window's answer, of three.
+    private static Transform Answer(int index)
+    {
+        return GameObject.Find("UIMissionSelect(Clone)/Answer/3A").transform.GetChild(index);
+    }
+
+    private static void TapAnswer(int index)
+    {
+        Answer(index).Find("SelBtn").SendMessage("OnClick");
         Player.Frames(5);
     }
 
