@@ -89,6 +89,28 @@ static class Player
         return null;
     }
 
+    // The text of the active label whose object path ends so ("UIHud/TopLeft/CoinBoard/CoinNum").
+    public static string Text(string name)
+    {
+        List<UILabel> labels = new List<UILabel>(GameObject.Find("NGUIRootUI").GetComponentsInChildren<UILabel>());
+        labels.AddRange(GameObject.Find("NGUIRootGameArea").GetComponentsInChildren<UILabel>());
+        UILabel found = null;
+        foreach (UILabel label in labels)
+        {
+            string path = label.name;
+            for (Transform p = label.transform.parent; p != null && path.Length < name.Length; p = p.parent)
+            {
+                path = p.name + "/" + path;
+            }
+            if (path == name && label.gameObject.activeInHierarchy)
+            {
+                found = label;
+            }
+        }
+        Assert.True(found != null, "no label " + name + " on the screen");
+        return found.text;
+    }
+
     // The story running on the map comes to its end, as its graph's last action (FsmStoryFinish)
     // ends it.
     public static void FinishStory()
