@@ -254,8 +254,7 @@ public class UIStageInfo : UIWindow
             }
             RefreshPreGameItem(m_preGameItems[i], SingletonClass<PreGameItem>.Singleton.Items[i], PreGameItemsLocked(i), i);
             int index = i;
-            // A click handler is added on every refresh, so whether clicks stack depends on
-            // AddChildComponentMouseClick.
+            // The click handler is set again on every refresh; it replaces the one before.
             m_preGameItems[i].gameObject.AddChildComponentMouseClick(() => {
                 _OnPreGameItemClick(index);
             });

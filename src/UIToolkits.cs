@@ -68,8 +68,8 @@ public static class UIToolkits
     }
 
     /// <summary>
-    /// Adds the callback to the clicks of the object's button (a button is added when it has
-    /// none). Callbacks add up; the same method is added once.
+    /// Sets the callback as the click of the object's button (a button is added when it has
+    /// none); a later call replaces it, as the windows set it again on each refresh.
     /// </summary>
     public static void AddChildComponentMouseClick(this GameObject go, EventDelegate.Callback callback)
     {
@@ -78,11 +78,11 @@ public static class UIToolkits
         {
             button = go.AddComponent<UIButton>();
         }
-        EventDelegate.Add(button.onClick, callback);
+        EventDelegate.Set(button.onClick, callback);
     }
 
     /// <summary>
-    /// Adds the callback to the clicks of the child named (see FindChild).
+    /// Sets the callback as the click of the child named (see FindChild).
     /// </summary>
     public static Transform AddChildComponentMouseClick(this Transform t, string name, EventDelegate.Callback callback)
     {
