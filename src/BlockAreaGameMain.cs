@@ -27,6 +27,7 @@ public class BlockAreaGameMain:BlockAreaGame
         TriggerFTUECheckMoveTo = m_ftue.CheckMoveTo;
 
         m_batchMode = gameAreaObject.transform.Find("BatchMode");
+        m_editLayer = new BlockAreaEditLayer(this);
     }
 
     public override void ClearLogic(bool RestartEffectClear = false)
