@@ -17,8 +17,9 @@ static class Player
     // The errors and exceptions logged since the start.
     public static readonly List<string> Errors = new List<string>();
 
-    // A start on a new save, or on the save the run before left.
-    public static void Start(bool newSave = true)
+    // A start on a new save, or on the save the run before left; devMode as a developer's scene
+    // has it (the host's first scene, as a release scene, has it off).
+    public static void Start(bool newSave = true, bool devMode = false)
     {
         Statics.Restore();
         Errors.Clear();
@@ -34,6 +35,7 @@ static class Player
             PlayerPrefs.DeleteAll();
         }
         Program.BuildFirstScene();
+        GameObject.Find("GlobalObject").GetComponent<GameEnviroment>().OpenDevModeOnMobile = devMode;
         Until(() => Match3Application.Singleton != null && Match3Application.Singleton.LoadingFinished);
         Assert.True(Match3Application.Singleton.LoadingFinished);
         Frames(60);

@@ -3,23 +3,15 @@ using UnityEngine;
 using Xunit;
 
 // Stages played from the map as a player plays them: from a new save, through the stage info window,
-// the board (swaps at the cells, the hint the game shows to follow), the win and lose windows, the
-// items, the pause menu, and the stage editor a developer opens on the board.
+// the board (swaps at the cells, following the hint the game shows), the win and lose windows, the
+// items, the pause menu, and the stage editor that a developer opens on the board.
 [Collection("Engine")]
 public class StageTests
 {
     [Fact]
     public void StageOneIsPlayedFromTheMapWonForItsCoinsAndStarAndOpensStageTwo()
     {
-        Player.Start();
-        Player.FinishStory();
-        Player.Tap("UIMission(Clone)/CloseBtn");
-        Player.Tap("UIHud/BottomRight/PlayBtn");
-        Assert.Equal("Level 1", Player.Text("UIStageInfo(Clone)/LevelNum"));
-        Assert.Equal("9", Player.Text("UIStageInfo(Clone)/TargetItem/Target1/Item1/Num"));
-
-        Player.Tap("UIStageInfo(Clone)/PlayBtn");
-        Player.Frames(300);
+        StartStageOne();
         Assert.Equal("4", Player.Text("UIHud/TopLeft/HeartBoard/HeartNum"));
         Assert.Equal("20", Player.Text("MoveStep"));
         Assert.Equal("9", Player.Text("Child0/CollectTotal"));
@@ -59,6 +51,170 @@ public class StageTests
         Assert.Equal("5", Player.Text("UIHud/TopLeft/HeartBoard/HeartNum"));
         Assert.Equal("2", Player.Text("UIHud/BottomRight/PlayBtn/StageNum"));
         Assert.Empty(Player.Errors);
+    }
+
+    [Fact]
+    public void StageTwoLostOnItsStepsOffersTheGiftBagForMoreStepsAndIsRetriedForAHeart()
+    {
+        WinStageOne();
+        Player.Tap("UIHud/BottomRight/PlayBtn");
+        Assert.Equal("Level 2", Player.Text("UIStageInfo(Clone)/LevelNum"));
+        Assert.Equal("20", Player.Text("UIStageInfo(Clone)/TargetItem/Target1/Item1/Num"));
+        // The bomb unlocked here: its tutorial points at its slot, the press picks it, another puts it back.
+        Player.Tap("UIStageInfo(Clone)/PreGameItem0");
+        Player.Tap("UIStageInfo(Clone)/PreGameItem0");
+        Player.Tap("UIStageInfo(Clone)/PlayBtn");
+        Player.Frames(300);
+        PlayToTheEnd();
+        Player.Until(() => UIWindowManager.Singleton.IsVisible<UIGameEnd>());
+        Assert.Equal("9", Player.Text("Item1/Num/NumCurrent"));
+        Assert.Equal("20", Player.Text("Item1/Num/NumTarget"));
+
+        // 33 coins do not buy five more steps (90): the gift bag takes the place of the coin button,
+        // and the store answers its purchase unpaid.
+        Assert.Null(Player.Find("UIGameEnd(Clone)/PlayOnBtn"));
+        Assert.Equal("$0.99", Player.Text("UIGameEnd(Clone)/GiftDiscountPrice"));
+        Player.Tap("UIGameEnd(Clone)/PayGiftBtn");
+        Assert.Equal(Localization.Get("PurchaseFailed"), Player.Text("UIMessageBox(Clone)/MessageLabel"));
+        Player.Tap("UIMessageBox(Clone)/MidBtn");
+
+        Player.Tap("UIGameEnd(Clone)/GiveUpBtn");
+        Assert.Equal("Retry", Player.Text("UIStageInfo(Clone)/PlayTxt"));
+        Assert.Equal("4", Player.Text("UIHud/TopLeft/HeartBoard/HeartNum"));
+        Player.Tap("UIStageInfo(Clone)/PlayBtn");
+        Player.Frames(300);
+        Assert.Equal("3", Player.Text("UIHud/TopLeft/HeartBoard/HeartNum"));
+        Assert.Equal("10", Player.Text("MoveStep"));
+        Assert.Equal("0", Player.Text("Child0/CollectNum"));
+        Assert.Empty(Player.Errors);
+    }
+
+    [Fact]
+    public void TheBombGivenOnStageTwoGoesOnTheBoardAndTheCoinsOfStageOneBuyNoItem()
+    {
+        WinStageOne();
+        Player.Tap("UIHud/BottomRight/PlayBtn");
+        Assert.Equal("1", Player.Text("PreGameItem0/Num"));
+        Player.Tap("UIStageInfo(Clone)/PreGameItem0");
+        Assert.NotNull(GameObject.Find("PreGameItem0/Select"));
+
+        // None of the next item: its window sells three for 120 coins, which 33 do not pay.
+        Player.Tap("UIStageInfo(Clone)/PreGameItem1");
+        Assert.Equal("120", Player.Text("UIGetItem(Clone)/ItemPrice"));
+        Assert.Equal("3", Player.Text("UIGetItem(Clone)/ItemNum"));
+        Player.Tap("UIGetItem(Clone)/BuyBtn");
+        Assert.True(UIWindowManager.Singleton.IsVisible<UIStore>());
+        Player.Tap("UIStore(Clone)/CloseBtn");
+        Player.Tap("UIGetItem(Clone)/CloseBtn");
+        Assert.Equal("33", Player.Text("UIHud/TopLeft/CoinBoard/CoinNum"));
+        Assert.Null(GameObject.Find("PreGameItem1/Select"));
+
+        // The bomb picked puts two column bombs on the board when play begins.
+        Player.Tap("UIStageInfo(Clone)/PlayBtn");
+        Player.Frames(300);
+        int bombs = 0;
+        for (int i = 0; i < 6; i++)
+        {
+            for (int j = 0; j < 6; j++)
+            {
+                bombs += GameLogic.Singleton.GetBlock(i, j).color == TBlockColor.Bomb2 ? 1 : 0;
+            }
+        }
+        Assert.Equal(2, bombs);
+
+        // No hammer either: the board's hammer button sells one for 90.
+        Player.Tap("UIGameHead(Clone)/BombBtn");
+        Assert.Equal("90", Player.Text("UIGetItem(Clone)/ItemPrice"));
+        Player.Tap("UIGetItem(Clone)/BuyBtn");
+        Assert.True(UIWindowManager.Singleton.IsVisible<UIStore>());
+        Assert.Empty(Player.Errors);
+    }
+
+    [Fact]
+    public void ThePauseMenuStopsTheBoardGoesOnAndQuitsTheStageToTheMap()
+    {
+        StartStageOne();
+        Player.Tap("UIFTUENew(Clone)/Mask");
+        Player.Swap(0, 3, 1, 3);
+        Player.Frames(200);
+
+        // Paused right after a swap: the board stands until the menu is closed.
+        List<Position> move = new List<Position>();
+        GameLogic.Singleton.FindHelpMove(move);
+        Player.Swap(move[0].x, move[0].y, move[1].x, move[1].y);
+        Player.Tap("UIGameMenu(Clone)/PauseBtn");
+        Player.Frames(200);
+        Assert.Equal("19", Player.Text("MoveStep"));
+        Player.Tap("UIGameMenu(Clone)/CloseBtn");
+        Assert.Null(Player.Find("UIGameMenu(Clone)/CloseBtn"));
+        Player.Frames(200);
+        Assert.Equal("18", Player.Text("MoveStep"));
+
+        Player.Tap("UIGameMenu(Clone)/PauseBtn");
+        Player.Tap("UIGameMenu(Clone)/ExitBtn");
+        Assert.Equal("9", Player.Text("UIQuitGame(Clone)/TargetItem/Child0/Item1/Num/NumTarget"));
+        Player.Tap("UIQuitGame(Clone)/EndGameBtn");
+        Player.Until(() => CastleApplication.Singleton.CurStateEnum == StateEnum.Login);
+        Player.Frames(60);
+        Assert.NotNull(MapGlobal.Instance);
+        Assert.Equal("4", Player.Text("UIHud/TopLeft/HeartBoard/HeartNum"));
+        Assert.Equal("1", Player.Text("UIHud/BottomRight/PlayBtn/StageNum"));
+        Assert.Empty(Player.Errors);
+    }
+
+    [Fact]
+    public void TheStageEditorOpensOnTheBoardAppliesAnEditAndRebuildsTheBoard()
+    {
+        StartStageOne(true);
+        Player.Tap("UIFTUENew(Clone)/Mask");
+        Player.Swap(0, 3, 1, 3);
+        Player.Frames(200);
+
+        GameLogic game = GameLogic.Singleton;
+        game.OnEditMode();
+        Assert.True(UIWindowManager.Singleton.IsVisible<UIStageEditor>());
+        Assert.NotNull(GameObject.Find("EditLayer"));
+        // The terrain tool with no grid flag chosen empties the cell tapped.
+        Player.Tap("UIStageEditor(Clone)/EditTerrainBtn");
+        Player.TapCell(3, 3);
+        Assert.Null(game.GetBlock(3, 3));
+        Assert.Equal(0, game.PlayingStageData.GridData[3, 3]);
+
+        // Rebuilt from the stage's file, still in the editor.
+        game.EditorRefreshGame();
+        Player.Frames(300);
+        Assert.NotNull(game.GetBlock(3, 3));
+        Assert.Equal("20", Player.Text("MoveStep"));
+        Assert.True(UIWindowManager.Singleton.IsVisible<UIStageEditor>());
+        Assert.Empty(Player.Errors);
+    }
+
+    // A new player ends the first story, closes the missions and enters stage 1 from the map.
+    internal static void StartStageOne(bool devMode = false)
+    {
+        Player.Start(devMode: devMode);
+        Player.FinishStory();
+        Player.Tap("UIMission(Clone)/CloseBtn");
+        Player.Tap("UIHud/BottomRight/PlayBtn");
+        Assert.Equal("Level 1", Player.Text("UIStageInfo(Clone)/LevelNum"));
+        Assert.Equal("9", Player.Text("UIStageInfo(Clone)/TargetItem/Target1/Item1/Num"));
+        Player.Tap("UIStageInfo(Clone)/PlayBtn");
+        Player.Frames(300);
+    }
+
+    // Stage 1 won from a new save, back on the map with the missions closed.
+    internal static void WinStageOne()
+    {
+        StartStageOne();
+        Player.Tap("UIFTUENew(Clone)/Mask");
+        Player.Swap(0, 3, 1, 3);
+        Player.Frames(200);
+        PlayToTheEnd();
+        Player.Until(() => UIWindowManager.Singleton.IsVisible<UIStageWin>());
+        Player.Tap("UIStageWin(Clone)/CloseBtn");
+        Player.Until(() => CastleApplication.Singleton.CurStateEnum == StateEnum.Login);
+        Player.Frames(60);
+        Player.Tap("UIMission(Clone)/CloseBtn");
     }
 
     // The player follows the hint the game shows until the stage is won or the steps are gone.
