@@ -90,44 +90,71 @@ public class StageTests
     }
 
     [Fact]
-    public void TheBombGivenOnStageTwoGoesOnTheBoardAndTheCoinsOfStageOneBuyNoItem()
+    public void ItemsGivenAndBoughtWithStageOnesCoinsGoOnTheBoardAndTheHammerBreaksABlock()
     {
         WinStageOne();
         Player.Tap("UIHud/BottomRight/PlayBtn");
+        // The bomb unlocked on stage 2 is given; a press picks it.
         Assert.Equal("1", Player.Text("PreGameItem0/Num"));
         Player.Tap("UIStageInfo(Clone)/PreGameItem0");
         Assert.NotNull(GameObject.Find("PreGameItem0/Select"));
 
-        // None of the next item: its window sells three for 120 coins, which 33 do not pay.
+        // None of the colour eater: its window sells three for 15 of the 33 coins.
         Player.Tap("UIStageInfo(Clone)/PreGameItem1");
-        Assert.Equal("120", Player.Text("UIGetItem(Clone)/ItemPrice"));
+        Assert.Equal("15", Player.Text("UIGetItem(Clone)/ItemPrice"));
         Assert.Equal("3", Player.Text("UIGetItem(Clone)/ItemNum"));
+        Player.Tap("UIGetItem(Clone)/BuyBtn");
+        // Bought, it is picked at once (the HUD's coin label is refreshed only back on the map).
+        Assert.Equal(18, LocalUser.Current.Coins);
+        Assert.NotNull(GameObject.Find("PreGameItem1/Select"));
+        // The 18 left do not pay the third item's 150: the coin store opens over the window.
+        Player.Tap("UIStageInfo(Clone)/PreGameItem2");
         Player.Tap("UIGetItem(Clone)/BuyBtn");
         Assert.True(UIWindowManager.Singleton.IsVisible<UIStore>());
         Player.Tap("UIStore(Clone)/CloseBtn");
         Player.Tap("UIGetItem(Clone)/CloseBtn");
-        Assert.Equal("33", Player.Text("UIHud/TopLeft/CoinBoard/CoinNum"));
-        Assert.Null(GameObject.Find("PreGameItem1/Select"));
+        Assert.Equal(18, LocalUser.Current.Coins);
+        Assert.Null(GameObject.Find("PreGameItem2/Select"));
 
-        // The bomb picked puts two column bombs on the board when play begins.
+        // When play begins the bomb puts two column bombs on the board, the colour eater one eater.
         Player.Tap("UIStageInfo(Clone)/PlayBtn");
         Player.Frames(300);
-        int bombs = 0;
+        Assert.Equal(2, CountBlocks(TBlockColor.Bomb2));
+        Assert.Equal(1, CountBlocks(TBlockColor.EatAColor));
+
+        // The hammer, bought (three) for 15, is aimed at a block of the target's colour and breaks it:
+        // one more collected, no step taken, one hammer gone.
+        Player.Tap("UIGameHead(Clone)/BombBtn");
+        Assert.Equal("15", Player.Text("UIGetItem(Clone)/ItemPrice"));
+        Player.Tap("UIGetItem(Clone)/BuyBtn");
+        Assert.Equal(3, LocalUser.Current.Coins);
+        Assert.Equal("3", Player.Text("UIGameHead(Clone)/BombNum"));
+        int x = 0;
+        while (GameLogic.Singleton.GetBlock(x, 0).color != TBlockColor.Block3)
+        {
+            x++;
+        }
+        Player.Tap("UIGameHead(Clone)/BombBtn");
+        Player.TapCell(x, 0);
+        Player.Frames(120);
+        Assert.Equal("1", Player.Text("Child0/CollectNum"));
+        Assert.Equal("10", Player.Text("MoveStep"));
+        Assert.Equal("2", Player.Text("UIGameHead(Clone)/BombNum"));
+
+        Assert.Empty(Player.Errors);
+    }
+
+    private static int CountBlocks(TBlockColor color)
+    {
+        int count = 0;
         for (int i = 0; i < 6; i++)
         {
             for (int j = 0; j < 6; j++)
             {
-                bombs += GameLogic.Singleton.GetBlock(i, j).color == TBlockColor.Bomb2 ? 1 : 0;
+                count += GameLogic.Singleton.GetBlock(i, j).color == color ? 1 : 0;
             }
         }
-        Assert.Equal(2, bombs);
-
-        // No hammer either: the board's hammer button sells one for 90.
-        Player.Tap("UIGameHead(Clone)/BombBtn");
-        Assert.Equal("90", Player.Text("UIGetItem(Clone)/ItemPrice"));
-        Player.Tap("UIGetItem(Clone)/BuyBtn");
-        Assert.True(UIWindowManager.Singleton.IsVisible<UIStore>());
-        Assert.Empty(Player.Errors);
+        return count;
     }
 
     [Fact]
