@@ -25,12 +25,12 @@ public class CastleTests
         Assert.True(UIWindowManager.Singleton.IsVisible<UIMission>());
         Player.Tap("UIMission(Clone)/CloseBtn");
         Player.Tap("UIHud/MissionBtn");
-        Assert.Equal("0%", Label("UIMission(Clone)/MissionBoard/Progress"));
+        Assert.Equal("0%", Player.Text("UIMission(Clone)/MissionBoard/Progress"));
         Assert.Equal(new[] { "1" }, ItemStars());
 
         Player.Tap("MissionBoard/ItemList/Item(Clone)");
         Assert.False(UIWindowManager.Singleton.IsVisible<UIMission>());
-        Assert.Equal("0", Label("UIHud/TopRight/StarBoard/StarNum"));
+        Assert.Equal("0", Player.Text("UIHud/TopRight/StarBoard/StarNum"));
         Assert.Equal("1-1-1", StoryManager.Singleton.CurrentStory);
         // The story unlocks the well: the locked building gives way to the well's first style.
         Player.PlayStoryAction(Unlock(Well));
@@ -40,7 +40,7 @@ public class CastleTests
 
         // The next group's missions: 2-1 for two stars, the memory page, a quiz and a step mission.
         Assert.True(UIWindowManager.Singleton.IsVisible<UIMission>());
-        Assert.Equal("12%", Label("UIMission(Clone)/MissionBoard/Progress"));
+        Assert.Equal("12%", Player.Text("UIMission(Clone)/MissionBoard/Progress"));
         Assert.Equal(new[] { "2", "0", "0", "0" }, ItemStars());
         Player.Tap("MissionBoard/ItemList/Item(Clone)");
         Assert.True(UIWindowManager.Singleton.IsVisible<UINoMoreStar>());
@@ -77,9 +77,9 @@ public class CastleTests
         Player.Frames(70);
         EasyTouch.FingerUp(part);
         Assert.True(Player.Find("UIChangeBuilding(Clone)/CloseBtn") != null);
-        Assert.Equal(Localization.Get("Purchased"), Label("UIChangeBuilding(Clone)/IntroBoard/Purchased"));
+        Assert.Equal(Localization.Get("Purchased"), Player.Text("UIChangeBuilding(Clone)/IntroBoard/Purchased"));
         TapItem("UIChangeBuilding(Clone)", 0);
-        Assert.Equal("5", Label("UIChangeBuilding(Clone)/IntroBoard/PayNum"));
+        Assert.Equal("5", Player.Text("UIChangeBuilding(Clone)/IntroBoard/PayNum"));
         Player.Tap("UIChangeBuilding(Clone)/ConfirmBtn");
         Player.Frames(5);
         Assert.False(UIWindowManager.Singleton.IsVisible<UIChangeBuilding>());
@@ -114,7 +114,7 @@ public class CastleTests
         Assert.True(GameObject.Find("UIMission(Clone)/CollectionBoard/Page1") != null);
         Assert.Null(GameObject.Find("UIMission(Clone)/CollectionBoard/Page2"));
         Assert.Equal("Collection2", GameObject.Find("UIMission(Clone)/CollectionBoard/Page1/CollectionImg").GetComponent<UISprite>().spriteName);
-        Assert.Equal(Localization.Get("CollectionName2"), Label("UIMission(Clone)/CollectionBoard/Page1/Name"));
+        Assert.Equal(Localization.Get("CollectionName2"), Player.Text("UIMission(Clone)/CollectionBoard/Page1/Name"));
         Player.Tap("UIMission(Clone)/CloseBtn");
 
         WinStageOne(false);
@@ -123,13 +123,13 @@ public class CastleTests
         // The memory page: the fountain, the page's second building, changed from the style first
         // seen finishes it, and its mission's story plays.
         Player.Tap("Tab0/MemoryBtn");
-        Assert.Equal(string.Format(Localization.Get("MemoryFragment"), 1), Label("UIMission(Clone)/MemoryBoard/Name"));
+        Assert.Equal(string.Format(Localization.Get("MemoryFragment"), 1), Player.Text("UIMission(Clone)/MemoryBoard/Name"));
         TapItem("UIMission(Clone)/MemoryBoard", 1);
         Assert.True(Player.Find("UIChangeBuilding(Clone)/CloseBtn") != null);
         TapItem("UIChangeBuilding(Clone)", 1);
         Player.Tap("UIChangeBuilding(Clone)/ConfirmBtn");
         Assert.True(GameObject.Find("UIMission(Clone)/MemoryBoard") != null);
-        Assert.Equal(Util.GetLocalizeReplaceKey("MemoryMissionDescFinish1"), Label("UIMission(Clone)/MemoryBoard/Desc"));
+        Assert.Equal(Util.GetLocalizeReplaceKey("MemoryMissionDescFinish1"), Player.Text("UIMission(Clone)/MemoryBoard/Desc"));
         Assert.Equal("1-2-2", StoryManager.Singleton.CurrentStory);
         Player.FinishStory();
         Assert.True(UIWindowManager.Singleton.IsVisible<UIGetReward>());
@@ -149,7 +149,7 @@ public class CastleTests
         TapAnswer(0);
         Assert.Equal("1-2-3A1", StoryManager.Singleton.CurrentStory);
         Player.FinishStory();
-        Assert.Equal(Localization.Get("MissionSelectWrong"), Label("UIMessageBox(Clone)/MessageLabel"));
+        Assert.Equal(Localization.Get("MissionSelectWrong"), Player.Text("UIMessageBox(Clone)/MessageLabel"));
         Player.Tap("UIMessageBox(Clone)/MidBtn");
         TapItem("UIMission(Clone)/MissionBoard", 2);
         Assert.True(Answer(0).Find("WrongBG").gameObject.activeSelf);
@@ -212,25 +212,8 @@ public class CastleTests
             Player.FinishStory();
             Player.Tap("UIMission(Clone)/CloseBtn");
         }
-        Player.Tap("UIHud/BottomRight/PlayBtn");
-        Player.Tap("UIStageInfo(Clone)/PlayBtn");
-        Player.Frames(300);
-        Player.Tap("UIFTUENew(Clone)/Mask");
-        Player.Swap(0, 3, 1, 3);
-        Player.Until(() => GameLogic.Singleton.GetGameFlow() == TGameFlow.EGameState_Playing);
-        List<Position> move = new List<Position>();
-        while (GameLogic.Singleton.GetGameFlow() == TGameFlow.EGameState_Playing)
-        {
-            if (GameLogic.Singleton.FindHelpMove(move))
-            {
-                Player.Swap(move[0].x, move[0].y, move[1].x, move[1].y);
-            }
-            Player.Frames(60);
-            move.Clear();
-        }
-        Player.Until(() => Player.Find("UIStageWin(Clone)/CloseBtn") != null);
-        Player.Tap("UIStageWin(Clone)/CloseBtn");
-        Player.Until(() => MapGlobal.Instance != null && UIWindowManager.Singleton.IsVisible<UIMission>());
+        Player.PlayStageOne();
+        Player.Until(() => UIWindowManager.Singleton.IsVisible<UIMission>());
     }
 
     private static FsmUnlockBuilding Unlock(int group)
@@ -279,11 +262,6 @@ public class CastleTests
     private static GameObject Part(GameObject building)
     {
         return building.GetComponent<Building>().buildingParts[0].gameObject;
-    }
-
-    private static string Label(string path)
-    {
-        return GameObject.Find("NGUIRootUI/CenterAnchor/" + path).GetComponent<UILabel>().text;
     }
 
     // The pieces on the collection board's spread shown.

@@ -26,7 +26,7 @@ public class CloudTests : IDisposable
         Player.Start();
         WinStage1();
         Assert.Empty(Player.Errors);
-        Assert.Equal("2", Label("UIHud/BottomRight/PlayBtn/StageNum"));
+        Assert.Equal("2", Player.Text("UIHud/BottomRight/PlayBtn/StageNum"));
         Player.Until(() => !CloudLoginManager.Instance.IsUploadingUserData);
 
         // The same device after a reinstall: a new save, whose user the cloud knows. The login
@@ -43,19 +43,14 @@ public class CloudTests : IDisposable
             Player.Tap("UIMission(Clone)/CloseBtn");
         }
         Player.Until(() => Player.Find("UIDownloadProgress(Clone)/OkBtn") != null);
-        Assert.Equal("1", Label("UIDownloadProgress(Clone)/StageNum"));
+        Assert.Equal("1", Player.Text("UIDownloadProgress(Clone)/StageNum"));
         Player.Tap("UIDownloadProgress(Clone)/OkBtn");
 
-        Assert.Equal("2", Label("UIHud/BottomRight/PlayBtn/StageNum"));
+        Assert.Equal("2", Player.Text("UIHud/BottomRight/PlayBtn/StageNum"));
         // Stage 2 opens the challenge: its notice (an empty window in the first commit) pops up.
         Player.Until(() => GameObject.Find("UIChallengeNotice(Clone)") != null);
         Assert.NotNull(GameObject.Find("UIChallengeNotice(Clone)"));
         Assert.Empty(Player.Errors);
-    }
-
-    static string Label(string path)
-    {
-        return GameObject.Find(path).GetComponent<UILabel>().text;
     }
 
     // Stage 1 from a new save's map, as the player wins it: the story's end, the mission window,
@@ -64,24 +59,6 @@ public class CloudTests : IDisposable
     {
         Player.FinishStory();
         Player.Tap("UIMission(Clone)/CloseBtn");
-        Player.Tap("UIHud/BottomRight/PlayBtn");
-        Player.Tap("UIStageInfo(Clone)/PlayBtn");
-        Player.Frames(300);
-        Player.Tap("UIFTUENew(Clone)/Mask");
-        Player.Swap(0, 3, 1, 3);
-        Player.Until(() => GameLogic.Singleton.GetGameFlow() == TGameFlow.EGameState_Playing);
-        while (GameLogic.Singleton.GetGameFlow() == TGameFlow.EGameState_Playing)
-        {
-            List<Position> move = new List<Position>();
-            Player.Until(() => GameLogic.Singleton.GetGameFlow() != TGameFlow.EGameState_Playing || GameLogic.Singleton.FindHelpMove(move));
-            if (move.Count == 2)
-            {
-                Player.Swap(move[0].x, move[0].y, move[1].x, move[1].y);
-            }
-        }
-        Player.Until(() => Player.Find("UIStageWin(Clone)/CloseBtn") != null);
-        Player.Tap("UIStageWin(Clone)/CloseBtn");
-        Player.Until(() => CastleApplication.Singleton.CurStateEnum == StateEnum.Login);
-        Player.Frames(60);
+        Player.PlayStageOne();
     }
 }

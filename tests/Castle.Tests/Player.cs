@@ -73,61 +73,84 @@ static class Player
 
     public static GameObject Find(string name)
     {
-        List<UIButton> buttons = new List<UIButton>(GameObject.Find("NGUIRootUI").GetComponentsInChildren<UIButton>());
-        buttons.AddRange(GameObject.Find("NGUIRootGameArea").GetComponentsInChildren<UIButton>());
-        foreach (UIButton button in buttons)
-        {
-            Transform t = button.transform;
-            string path = t.name;
-            for (Transform p = t.parent; p != null && path.Length < name.Length; p = p.parent)
-            {
-                path = p.name + "/" + path;
-            }
-            if (path == name && button.gameObject.activeInHierarchy)
-            {
-                return button.gameObject;
-            }
-        }
-        return null;
+        UIButton button = OnScreen<UIButton>(name);
+        return button != null ? button.gameObject : null;
     }
 
     // The text of the active label whose object path ends so ("UIHud/TopLeft/CoinBoard/CoinNum").
     public static string Text(string name)
     {
-        List<UILabel> labels = new List<UILabel>(GameObject.Find("NGUIRootUI").GetComponentsInChildren<UILabel>());
-        labels.AddRange(GameObject.Find("NGUIRootGameArea").GetComponentsInChildren<UILabel>());
-        UILabel found = null;
-        foreach (UILabel label in labels)
+        UILabel label = OnScreen<UILabel>(name);
+        Assert.True(label != null, "no label " + name + " on the screen");
+        return label.text;
+    }
+
+    // The active component under the NGUI roots whose object path ends so.
+    private static T OnScreen<T>(string name) where T : Component
+    {
+        List<T> all = new List<T>(GameObject.Find("NGUIRootUI").GetComponentsInChildren<T>());
+        all.AddRange(GameObject.Find("NGUIRootGameArea").GetComponentsInChildren<T>());
+        foreach (T c in all)
         {
-            string path = label.name;
-            for (Transform p = label.transform.parent; p != null && path.Length < name.Length; p = p.parent)
+            string path = c.name;
+            for (Transform p = c.transform.parent; p != null && path.Length < name.Length; p = p.parent)
             {
                 path = p.name + "/" + path;
             }
-            if (path == name && label.gameObject.activeInHierarchy)
+            if (path == name && c.gameObject.activeInHierarchy)
             {
-                found = label;
+                return c;
             }
         }
-        Assert.True(found != null, "no label " + name + " on the screen");
-        return found.text;
+        return null;
     }
 
     // The story running on the map comes to its end, as its graph's last action (FsmStoryFinish)
     // ends it.
     public static void FinishStory()
     {
-        GameObject story = GameObject.Find(StoryManager.Singleton.CurrentStory + "(Clone)");
-        Assert.True(story != null, "no story running");
-        story.GetComponent<PlayMakerFSM>().Fsm.EnterState(new FsmStoryFinish());
-        Frames(30);
+        PlayStoryAction(new FsmStoryFinish());
+        Frames(25);
     }
 
     // One action of the running story's graph, entered as PlayMaker enters it, then a few frames.
     public static void PlayStoryAction(HutongGames.PlayMaker.FsmStateAction action)
     {
-        GameObject.Find(StoryManager.Singleton.CurrentStory + "(Clone)").GetComponent<PlayMakerFSM>().Fsm.EnterState(action);
+        GameObject story = GameObject.Find(StoryManager.Singleton.CurrentStory + "(Clone)");
+        Assert.True(story != null, "no story running");
+        story.GetComponent<PlayMakerFSM>().Fsm.EnterState(action);
         Frames(5);
+    }
+
+    // From the map: stage 1 entered from the HUD and won as a new player wins it (its tutorial's
+    // swap, then the hints), the win window closed, back on the map.
+    public static void PlayStageOne()
+    {
+        Tap("UIHud/BottomRight/PlayBtn");
+        Tap("UIStageInfo(Clone)/PlayBtn");
+        Frames(300);
+        Tap("UIFTUENew(Clone)/Mask");
+        Swap(0, 3, 1, 3);
+        Frames(200);
+        PlayByTheHints();
+        Until(() => Find("UIStageWin(Clone)/CloseBtn") != null);
+        Tap("UIStageWin(Clone)/CloseBtn");
+        Until(() => CastleApplication.Singleton.CurStateEnum == StateEnum.Login);
+        Frames(60);
+    }
+
+    // The player follows the hint the game shows until the stage ends or the steps are gone.
+    public static void PlayByTheHints()
+    {
+        List<Position> move = new List<Position>();
+        GameLogic game = GameLogic.Singleton;
+        while (game.GetGameFlow() == TGameFlow.EGameState_Playing && game.PlayingStageData.StepLimit > 0)
+        {
+            move.Clear();
+            Assert.True(game.FindHelpMove(move));
+            Swap(move[0].x, move[0].y, move[1].x, move[1].y);
+            Frames(120);
+        }
     }
 
     // A finger put on one cell of the board and moved to the next one.

@@ -38,7 +38,7 @@ public class StageTests
         Assert.Same(right, game.GetBlock(1, 6));
         Assert.Equal("19", Player.Text("MoveStep"));
 
-        PlayToTheEnd();
+        Player.PlayByTheHints();
         Assert.Equal("9", Player.Text("Child0/CollectNum"));
         Player.Until(() => UIWindowManager.Singleton.IsVisible<UIStageWin>());
         Assert.Equal("33", Player.Text("UIStageWin(Clone)/GoldTxt"));
@@ -65,7 +65,7 @@ public class StageTests
         Player.Tap("UIStageInfo(Clone)/PreGameItem0");
         Player.Tap("UIStageInfo(Clone)/PlayBtn");
         Player.Frames(300);
-        PlayToTheEnd();
+        Player.PlayByTheHints();
         Player.Until(() => UIWindowManager.Singleton.IsVisible<UIGameEnd>());
         Assert.Equal("9", Player.Text("Item1/Num/NumCurrent"));
         Assert.Equal("20", Player.Text("Item1/Num/NumTarget"));
@@ -232,29 +232,10 @@ public class StageTests
     // Stage 1 won from a new save, back on the map with the missions closed.
     internal static void WinStageOne()
     {
-        StartStageOne();
-        Player.Tap("UIFTUENew(Clone)/Mask");
-        Player.Swap(0, 3, 1, 3);
-        Player.Frames(200);
-        PlayToTheEnd();
-        Player.Until(() => UIWindowManager.Singleton.IsVisible<UIStageWin>());
-        Player.Tap("UIStageWin(Clone)/CloseBtn");
-        Player.Until(() => CastleApplication.Singleton.CurStateEnum == StateEnum.Login);
-        Player.Frames(60);
+        Player.Start();
+        Player.FinishStory();
         Player.Tap("UIMission(Clone)/CloseBtn");
-    }
-
-    // The player follows the hint the game shows until the stage is won or the steps are gone.
-    private static void PlayToTheEnd()
-    {
-        List<Position> move = new List<Position>();
-        GameLogic game = GameLogic.Singleton;
-        while (game.GetGameFlow() == TGameFlow.EGameState_Playing && game.PlayingStageData.StepLimit > 0)
-        {
-            move.Clear();
-            Assert.True(game.FindHelpMove(move));
-            Player.Swap(move[0].x, move[0].y, move[1].x, move[1].y);
-            Player.Frames(120);
-        }
+        Player.PlayStageOne();
+        Player.Tap("UIMission(Clone)/CloseBtn");
     }
 }
