@@ -186,7 +186,7 @@ public class UIMissionMemoryBoard
             right.gameObject.SetActive(false);
             wrong.gameObject.SetActive(true);
             btn.enabled = true;
-            // The click handler is added on every refresh while the item is wrong. The lambda
+            // The click handler is set again on every refresh while the item is wrong. The lambda
             // captures this index and data.
             btn.gameObject.AddChildComponentMouseClick(() =>
             {
