@@ -30,7 +30,7 @@ public class SettingsTests
         Player.Tap("UIMission(Clone)/CloseBtn");
         Assert.Null(Music());
         Player.Tap("UIHud/BottomRight/PlayBtn");
-        Assert.Equal("Spielen", GameObject.Find("UIStageInfo(Clone)/PlayTxt").GetComponent<UILabel>().text);
+        Assert.Equal("Spielen", Player.Text("UIStageInfo(Clone)/PlayTxt"));
         Player.Tap("UIStageInfo(Clone)/CloseBtn");
         Player.Tap("UIHud/SettingBtn");
         Assert.Equal("SwitchOff", Switch("Music/MusicBtn"));

@@ -31,16 +31,16 @@ public class ShopTests
 
         Player.Tap("UIStore(Clone)/CoinItem(Clone)");
         Assert.True(UIWindowManager.Singleton.IsVisible<UIMessageBox>());
-        Assert.Equal("The purchase failed.", Label("UIMessageBox(Clone)/MessageLabel"));
+        Assert.Equal("The purchase failed.", Player.Text("UIMessageBox(Clone)/MessageLabel"));
         Player.Tap("UIMessageBox(Clone)/MidBtn");
 
         // Paid (by the store stand-in's test call): the receipt check, with no key, turns it down.
         StandardPurchasingModule.TestPaysNextPurchase("{\"Store\":\"GooglePlay\",\"TransactionID\":\"GPA.1\",\"Payload\":\"{}\"}");
         Player.Tap("UIStore(Clone)/CoinItem(Clone)");
         Assert.True(UIWindowManager.Singleton.IsVisible<UIMessageBox>());
-        Assert.Equal("The purchase failed.", Label("UIMessageBox(Clone)/MessageLabel"));
+        Assert.Equal("The purchase failed.", Player.Text("UIMessageBox(Clone)/MessageLabel"));
         Player.Frames(60);
-        Assert.Equal("0", Label("UIHud/TopLeft/CoinBoard/CoinNum"));
+        Assert.Equal("0", Player.Text("UIHud/TopLeft/CoinBoard/CoinNum"));
         Assert.Empty(Player.Errors);
     }
 
@@ -59,17 +59,17 @@ public class ShopTests
             // The game's ad adapter gives the reward at once.
             Player.Tap("UIHud/VideoAdsBtn");
             Player.Frames(60);
-            Assert.Equal("50", Label("UIHud/TopLeft/CoinBoard/CoinNum"));
+            Assert.Equal("50", Player.Text("UIHud/TopLeft/CoinBoard/CoinNum"));
             Assert.Null(Player.Find("UIHud/VideoAdsBtn"));
 
             PlayStage();
             Quit();
-            Assert.Equal("4", Label("UIHud/TopLeft/HeartBoard/HeartNum"));
+            Assert.Equal("4", Player.Text("UIHud/TopLeft/HeartBoard/HeartNum"));
             PlayStage();
             // The stage's coins: 20, and one a step left.
             int coins = 50 + Win();
-            Assert.Equal(coins.ToString(), Label("UIHud/TopLeft/CoinBoard/CoinNum"));
-            Assert.Equal("4", Label("UIHud/TopLeft/HeartBoard/HeartNum"));
+            Assert.Equal(coins.ToString(), Player.Text("UIHud/TopLeft/CoinBoard/CoinNum"));
+            Assert.Equal("4", Player.Text("UIHud/TopLeft/HeartBoard/HeartNum"));
 
             // Stage 2 is open: the daily reward pops up once the mission window is closed.
             Player.Tap("UIMission(Clone)/CloseBtn");
@@ -78,23 +78,23 @@ public class ShopTests
             Player.Frames(60);
             Assert.False(UIWindowManager.Singleton.IsVisible<UIDailyRewards>());
             coins += 20;
-            Assert.Equal(coins.ToString(), Label("UIHud/TopLeft/CoinBoard/CoinNum"));
+            Assert.Equal(coins.ToString(), Player.Text("UIHud/TopLeft/CoinBoard/CoinNum"));
 
             Player.Tap("UIHud/AddHeartBtn");
-            Assert.Equal("100", Label("UINoMoreHearts(Clone)/CoinNum"));
+            Assert.Equal("100", Player.Text("UINoMoreHearts(Clone)/CoinNum"));
             Player.Tap("UINoMoreHearts(Clone)/FullHeartBtn");
             Player.Frames(60);
             Assert.False(UIWindowManager.Singleton.IsVisible<UINoMoreHearts>());
-            Assert.Equal("5", Label("UIHud/TopLeft/HeartBoard/HeartNum"));
-            Assert.Equal((coins - 100).ToString(), Label("UIHud/TopLeft/CoinBoard/CoinNum"));
+            Assert.Equal("5", Player.Text("UIHud/TopLeft/HeartBoard/HeartNum"));
+            Assert.Equal((coins - 100).ToString(), Player.Text("UIHud/TopLeft/CoinBoard/CoinNum"));
             Assert.Empty(Player.Errors);
 
             // Kept over a restart; the video button stays hidden for the day.
             Player.Start(false);
             Player.Until(() => CloudLoginManager.Instance.CurrLoginState == KiiLoginState.LoginSuccess);
             Player.Frames(60);
-            Assert.Equal((coins - 100).ToString(), Label("UIHud/TopLeft/CoinBoard/CoinNum"));
-            Assert.Equal("5", Label("UIHud/TopLeft/HeartBoard/HeartNum"));
+            Assert.Equal((coins - 100).ToString(), Player.Text("UIHud/TopLeft/CoinBoard/CoinNum"));
+            Assert.Equal("5", Player.Text("UIHud/TopLeft/HeartBoard/HeartNum"));
             Assert.Null(Player.Find("UIHud/VideoAdsBtn"));
             Assert.Empty(Player.Errors);
         }
@@ -117,7 +117,7 @@ public class ShopTests
             Quit();
         }
         Player.Start(false);
-        Assert.Equal("0", Label("UIHud/TopLeft/HeartBoard/HeartNum"));
+        Assert.Equal("0", Player.Text("UIHud/TopLeft/HeartBoard/HeartNum"));
 
         Player.Tap("UIHud/BottomRight/PlayBtn");
         Player.Tap("UIStageInfo(Clone)/PlayBtn");
@@ -125,13 +125,13 @@ public class ShopTests
         Assert.Equal(TAppFlow.Map, GlobalVars.CurAppFlow);
         Player.Tap("UINoMoreHearts(Clone)/FullHeartBtn");
         Assert.True(UIWindowManager.Singleton.IsVisible<UIStore>());
-        Assert.Equal("0", Label("UIHud/TopLeft/CoinBoard/CoinNum"));
+        Assert.Equal("0", Player.Text("UIHud/TopLeft/CoinBoard/CoinNum"));
 
         // Two intervals and 630 s later: two hearts, and the next counts from the end of the two.
         UnbiasedTime.TestMoveClock(TimeSpan.FromSeconds(2 * 1800 + 630));
         Player.Frames(120);
-        Assert.Equal("2", Label("UIHud/TopLeft/HeartBoard/HeartNum"));
-        Assert.StartsWith("19:", Label("UIHud/TopLeft/HeartBoard/HeartTime"));
+        Assert.Equal("2", Player.Text("UIHud/TopLeft/HeartBoard/HeartNum"));
+        Assert.StartsWith("19:", Player.Text("UIHud/TopLeft/HeartBoard/HeartTime"));
         Assert.Empty(Player.Errors);
     }
 
@@ -161,28 +161,15 @@ public class ShopTests
     // the coins it showed.
     static int Win()
     {
-        List<Position> move = new List<Position>();
-        while (GameLogic.Singleton.GetGameFlow() == TGameFlow.EGameState_Playing && move.Count < 100)
-        {
-            int count = move.Count;
-            Assert.True(GameLogic.Singleton.FindHelpMove(move));
-            Player.Swap(move[count].x, move[count].y, move[count + 1].x, move[count + 1].y);
-            Player.Frames(30);
-        }
+        Player.PlayByTheHints();
         Player.Until(() => UIWindowManager.Singleton.IsVisible<UIStageWin>());
-        string gold = Label("UIStageWin(Clone)/GoldTxt");
+        string gold = Player.Text("UIStageWin(Clone)/GoldTxt");
         // No ad is filled: the video's double does not come.
         Player.Tap("UIStageWin(Clone)/PlusRewardBtn");
         Player.Frames(60);
-        Assert.Equal(gold, Label("UIStageWin(Clone)/GoldTxt"));
+        Assert.Equal(gold, Player.Text("UIStageWin(Clone)/GoldTxt"));
         Player.Tap("UIStageWin(Clone)/CloseBtn");
         Player.Frames(300);
         return int.Parse(gold);
-    }
-
-    // The text of a label under the UI root's anchor (where the HUD and the windows are).
-    static string Label(string path)
-    {
-        return GameObject.Find("NGUIRootUI/CenterAnchor").transform.Find(path).GetComponent<UILabel>().text;
     }
 }
