@@ -39,11 +39,11 @@ public static class Program
         GameObject gameArea = new GameObject("NGUIRootGameArea");
         gameArea.AddComponent<UIRoot>();
         gameArea.transform.localScale = Vector3.one * (2f / 720);
-        GameObject camera = Child(gameArea, "Camera");
-        camera.AddComponent<Camera>().orthographic = true;
-        camera.GetComponent<Camera>().orthographicSize = 1;
-        camera.AddComponent<UnityStandardAssets.ImageEffects.Blur>();
-        camera.AddComponent<CameraFilterPack_FX_EarthQuake>();
+        Camera camera = Child(gameArea, "Camera").AddComponent<Camera>();
+        camera.orthographic = true;
+        camera.orthographicSize = 1;
+        camera.gameObject.AddComponent<UnityStandardAssets.ImageEffects.Blur>();
+        camera.gameObject.AddComponent<CameraFilterPack_FX_EarthQuake>();
         // Beside the game area (made under the game root's CenterAnchor): the fly effects' templates, hidden.
         GameObject flyPanel = Child(Child(gameArea, "CenterAnchor"), "FlyPanel");
         FishEffect fish = Child(flyPanel, "FishEffect").AddComponent<FishEffect>();
