@@ -62,7 +62,8 @@ public static class Program
         new GameObject("LoadingBar").AddComponent<UISprite>();
         // The scene's settings objects wake before the launcher, as they stand before it on GlobalObject.
         GameObject global = new GameObject("GlobalObject");
-        global.AddComponent<GameEnviroment>();
+        // With no cloud setting the game plays offline.
+        global.AddComponent<GameEnviroment>().OffLineMode = string.IsNullOrEmpty(Environment.GetEnvironmentVariable("CASTLE_CLOUD_URL"));
         global.AddComponent<CastleEnviroment>();
         CloudInitializing cloud = global.AddComponent<CloudInitializing>();
         cloud.AppID = "castle";

@@ -73,13 +73,14 @@ public class SocialLoginManager
 	}
 
 	/// <summary>
-	/// Shows each change of the sign-in state in the login progress window.
+	/// Shows each change of the sign-in state in the login progress window, made at the first change.
 	/// </summary>
 	public void Update()
 	{
 		if (CurrentLoginState != m_shownState)
 		{
 			m_shownState = CurrentLoginState;
+			UIWindowManager.Singleton.GetUIWindow<UISocialLoginConnect>();
 			UISocialLoginConnect.RefreshLoginingState();
 		}
 	}

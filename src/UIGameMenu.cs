@@ -175,6 +175,7 @@ public class UIGameMenu : UIWindow
     {
         Util.PlaySound("Button");
         GlobalVars.UseSFX = !GlobalVars.UseSFX;
+        AudioController.Instance.DisableAudio = !GlobalVars.UseSFX;
         RefreshButtons();
         DB.SetInt("SFX", GlobalVars.UseSFX ? 1 : 0);
     }

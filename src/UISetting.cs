@@ -102,6 +102,7 @@ public class UISetting : UIWindow {
                 GlobalVars.UseSFX = true;
                 DB.SetInt("SFX", 1);
             }
+            AudioController.Instance.DisableAudio = !GlobalVars.UseSFX;
         });
 
         UIToolkits.AddChildComponentMouseClick(m_pushBtn.gameObject, () =>

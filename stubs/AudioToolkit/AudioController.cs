@@ -1,5 +1,5 @@
 // Stand-in for AudioController (ClockStone Audio Toolkit): keeps the music that plays and whether it is
-// paused; sounds play at once and end; nothing is heard.
+// paused; sounds play at once and end (the last one played is kept for tests, TestLastSound); nothing is heard.
 public class AudioController
 {
     static readonly AudioController s_instance = new AudioController();
@@ -12,12 +12,15 @@ public class AudioController
 
     public static AudioController Instance { get { return s_instance; } }
 
+    public static string TestLastSound { get; private set; }
+
     public static AudioObject Play(string audioID)
     {
         if (s_instance.DisableAudio)
         {
             return null;
         }
+        TestLastSound = audioID;
         return new AudioObject(audioID);
     }
 

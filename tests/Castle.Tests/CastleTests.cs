@@ -24,6 +24,7 @@ public class CastleTests
         // Back on the map with a star, the mission window pops up by itself.
         Assert.True(UIWindowManager.Singleton.IsVisible<UIMission>());
         Player.Tap("UIMission(Clone)/CloseBtn");
+        Player.CloseDailyReward();
         Player.Tap("UIHud/MissionBtn");
         Assert.Equal("0%", Player.Text("UIMission(Clone)/MissionBoard/Progress"));
         Assert.Equal(new[] { "1" }, ItemStars());
@@ -67,6 +68,7 @@ public class CastleTests
         Assert.False(UIWindowManager.Singleton.IsVisible<UIChangeBuilding>());
         Player.FinishStory();
         Player.Tap("UIMission(Clone)/CloseBtn");
+        Player.CloseDailyReward();
 
         // A long press on the fountain opens the window again, with its close button; the first
         // style is for sale at the group's price.

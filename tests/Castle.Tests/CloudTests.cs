@@ -4,8 +4,8 @@ using UnityEngine;
 using Xunit;
 
 // Cloud sync from the start, as the host runs it: CASTLE_CLOUD_URL points at the cloud stand-in
-// (stubs/CloudServer) on 127.0.0.1, the game registers the device's user, uploads the progress when
-// a stage is won and downloads it at the next login.
+// (stubs/CloudServer) on 127.0.0.1, the game registers the device's user, logs in with its token on
+// the next start, uploads the progress when a stage is won and downloads it at the next login.
 [Collection("Engine")]
 public class CloudTests : IDisposable
 {
@@ -21,13 +21,30 @@ public class CloudTests : IDisposable
     }
 
     [Fact]
-    public void StageWonGoesUpAndComesBackAfterAReinstall()
+    public void TheUserLogsInAgainWithItsTokenAndTheStageWonComesBackAfterAReinstall()
     {
+        // The first start registers the device's user; the settings show its number.
         Player.Start();
-        WinStage1();
+        Player.Until(() => CloudLoginManager.Instance.CurrLoginState == KiiLoginState.LoginSuccess);
+        string token = CloudInitializing.Instance.Token;
+        Assert.NotEmpty(token);
+        Player.FinishStory();
+        Player.Tap("UIMission(Clone)/CloseBtn");
+        string id = NumberShown();
+        Player.PlayStageOne();
         Assert.Empty(Player.Errors);
         Assert.Equal("2", Player.Text("UIHud/BottomRight/PlayBtn/StageNum"));
         Player.Until(() => !CloudLoginManager.Instance.IsUploadingUserData);
+
+        // The next start logs in with the saved token (a log-in by account would get a new one),
+        // as the same user.
+        Player.Start(false);
+        Player.Until(() => CloudLoginManager.Instance.CurrLoginState == KiiLoginState.LoginSuccess);
+        Assert.Equal(token, CloudInitializing.Instance.Token);
+        Player.Tap("UILogin(Clone)/LoginBtn");
+        Player.CloseDailyReward();
+        Assert.Equal(id, NumberShown());
+        Assert.Empty(Player.Errors);
 
         // The same device after a reinstall: a new save, whose user the cloud knows. The login
         // ends before the loading (the title shows) or after it (the new player's story runs).
@@ -51,6 +68,15 @@ public class CloudTests : IDisposable
         Player.Until(() => GameObject.Find("UIChallengeNotice(Clone)") != null);
         Assert.NotNull(GameObject.Find("UIChallengeNotice(Clone)"));
         Assert.Empty(Player.Errors);
+    }
+
+    static string NumberShown()
+    {
+        Player.Tap("UIHud/SettingBtn");
+        string id = Player.Text("UISetting(Clone)/NumberId");
+        Assert.StartsWith("ID:", id);
+        Player.Tap("UISetting(Clone)/CloseBtn");
+        return id;
     }
 
     // Stage 1 from a new save's map, as the player wins it: the story's end, the mission window,

@@ -139,6 +139,14 @@ static class Player
         Frames(60);
     }
 
+    // Once stage 2 is open, the day's reward pops up when the mission window closes; the player
+    // closes it without taking it.
+    public static void CloseDailyReward()
+    {
+        Until(() => Find("UIDailyRewards(Clone)/CloseBtn") != null);
+        Tap("UIDailyRewards(Clone)/CloseBtn");
+    }
+
     // The player follows the hint the game shows until the stage ends or the steps are gone.
     public static void PlayByTheHints()
     {

@@ -47,7 +47,7 @@ public class ShopTests
     [Fact]
     public void TheVideoButtonAWinAndTheDailyRewardGiveCoinsThatBuyAFullSetOfHearts()
     {
-        // Online, as the host starts: the daily reward needs the cloud log-in.
+        // Online, as the host starts.
         Environment.SetEnvironmentVariable("CASTLE_CLOUD_URL", CloudServer.Server.Start());
         try
         {

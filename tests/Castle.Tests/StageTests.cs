@@ -229,7 +229,7 @@ public class StageTests
         Player.Frames(300);
     }
 
-    // Stage 1 won from a new save, back on the map with the missions closed.
+    // Stage 1 won from a new save, back on the map with the missions and the day's reward closed.
     internal static void WinStageOne()
     {
         Player.Start();
@@ -237,5 +237,6 @@ public class StageTests
         Player.Tap("UIMission(Clone)/CloseBtn");
         Player.PlayStageOne();
         Player.Tap("UIMission(Clone)/CloseBtn");
+        Player.CloseDailyReward();
     }
 }
