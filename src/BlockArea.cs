@@ -841,7 +841,7 @@ public class BlockArea : IBlockAreaEffect
 
     public void OnTap(Position p)
     {
-        if (OnTapUseItem(p))
+        if (!p.IsAvailable() || OnTapUseItem(p))
         {
             return;
         }

@@ -296,7 +296,7 @@ public class BlockAreaGame : BlockArea, IBlockAreaGame
     }
 
     /// <summary>
-    /// The cell under a screen point, unavailable off the board.
+    /// The cell of the grid under a screen point, unavailable off the grid.
     /// </summary>
     public Position TranslateTouch(Vector2 pos)
     {
@@ -326,7 +326,7 @@ public class BlockAreaGame : BlockArea, IBlockAreaGame
         int y = Mathf.RoundToInt(fy);
         xOffset = (int)((fx - x) * CurBlockWidth);
         yOffset = (int)((y - fy) * CurBlockHeight);
-        if (x < BlockXStart || x > BlockXEnd || y < BlockYStart || y > BlockYEnd || PlayingStageData.GridData[x, y] == 0)
+        if (!GameUtil.CheckPosAvailable(x, y))
         {
             return Position.UnAvailablePos;
         }

@@ -15,9 +15,19 @@ public class StageTests
         Assert.Equal("4", Player.Text("UIHud/TopLeft/HeartBoard/HeartNum"));
         Assert.Equal("20", Player.Text("MoveStep"));
         Assert.Equal("9", Player.Text("Child0/CollectTotal"));
+        // The 7 x 7 board starts full, at rest, and with no line on it or its jelly.
+        GameLogic game = GameLogic.Singleton;
+        Assert.Equal(9, game.PlayingStageData.JellyCount);
+        for (int i = 0; i < 7; i++)
+        {
+            for (int j = 0; j < 7; j++)
+            {
+                Assert.Equal(BlockState.Normal, game.GetBlock(i, j).CurState);
+                Assert.False(game.CheckEatLine(new Position(i, j)).result);
+            }
+        }
 
         // The tutorial's swap lines up three: they go, the column above them falls by one.
-        GameLogic game = GameLogic.Singleton;
         TBlockColor[] above = { game.GetBlock(2, 0).color, game.GetBlock(2, 1).color, game.GetBlock(2, 2).color };
         Player.Tap("UIFTUENew(Clone)/Mask");
         Player.Swap(0, 3, 1, 3);
@@ -41,6 +51,10 @@ public class StageTests
         Player.PlayByTheHints();
         Assert.Equal("9", Player.Text("Child0/CollectNum"));
         Player.Until(() => UIWindowManager.Singleton.IsVisible<UIStageWin>());
+        Assert.Equal("33", Player.Text("UIStageWin(Clone)/GoldTxt"));
+        // No ad is filled: the video's double does not come.
+        Player.Tap("UIStageWin(Clone)/PlusRewardBtn");
+        Player.Frames(60);
         Assert.Equal("33", Player.Text("UIStageWin(Clone)/GoldTxt"));
         Player.Tap("UIStageWin(Clone)/CloseBtn");
         Player.Until(() => CastleApplication.Singleton.CurStateEnum == StateEnum.Login);
@@ -134,6 +148,13 @@ public class StageTests
         {
             x++;
         }
+        // Picked, a tap off the grid does nothing; one on a cell of the grid with no square (right
+        // of the 6-wide board) puts it back.
+        Player.Tap("UIGameHead(Clone)/BombBtn");
+        Player.TapCell(-3, 0);
+        Assert.Equal(PurchasedItem.ItemInGame_Hammer, GlobalVars.UsingItem);
+        Player.TapCell(8, 3);
+        Assert.Equal(PurchasedItem.None, GlobalVars.UsingItem);
         Player.Tap("UIGameHead(Clone)/BombBtn");
         Player.TapCell(x, 0);
         Player.Frames(120);
@@ -232,10 +253,7 @@ public class StageTests
     // Stage 1 won from a new save, back on the map with the missions and the day's reward closed.
     internal static void WinStageOne()
     {
-        Player.Start();
-        Player.FinishStory();
-        Player.Tap("UIMission(Clone)/CloseBtn");
-        Player.PlayStageOne();
+        Player.WinStageOne();
         Player.Tap("UIMission(Clone)/CloseBtn");
         Player.CloseDailyReward();
     }
