@@ -56,7 +56,7 @@ public class UIChangeName : UIWindow
 
     /// <summary>
     /// An empty name or one with a filtered word is refused; so is a player's name that the cloud
-    /// login does not take.
+    /// login does not take. A player's name taken goes up with the user's data when logged in.
     /// </summary>
     private void OnConfirm()
     {
@@ -78,6 +78,10 @@ public class UIChangeName : UIWindow
         {
             UIMessageBox.Show(Localization.Get("ChangeNameFailed"));
             return;
+        }
+        else
+        {
+            UserData.Singleton.UploadUserData();
         }
 
         BaseApplication.BaseSingleton.mCurGameState.ClosePopUpWindow(true, false);

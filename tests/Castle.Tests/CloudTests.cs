@@ -35,6 +35,11 @@ public class CloudTests : IDisposable
         Assert.Empty(Player.Errors);
         Assert.Equal("2", Player.Text("UIHud/BottomRight/PlayBtn/StageNum"));
         Player.Until(() => !CloudLoginManager.Instance.IsUploadingUserData);
+        Player.Tap("UIMission(Clone)/CloseBtn");
+        Player.CloseDailyReward();
+        // Two names, some time apart, after the stage's upload: the last one taken goes up too.
+        Assert.Equal("User", Rename("Alice"));
+        Assert.Equal("Alice", Rename("Bob"));
 
         // The next start logs in with the saved token (a log-in by account would get a new one),
         // as the same user.
@@ -44,6 +49,7 @@ public class CloudTests : IDisposable
         Player.Tap("UILogin(Clone)/LoginBtn");
         Player.CloseDailyReward();
         Assert.Equal(id, NumberShown());
+        Assert.Equal("Bob", Rename(null));
         Assert.Empty(Player.Errors);
 
         // The same device after a reinstall: a new save, whose user the cloud knows. The login
@@ -64,10 +70,32 @@ public class CloudTests : IDisposable
         Player.Tap("UIDownloadProgress(Clone)/OkBtn");
 
         Assert.Equal("2", Player.Text("UIHud/BottomRight/PlayBtn/StageNum"));
+        Assert.Equal("Bob", LocalUser.Current.GetDisplayName());
         // Stage 2 opens the challenge: its notice (an empty window in the first commit) pops up.
         Player.Until(() => GameObject.Find("UIChallengeNotice(Clone)") != null);
         Assert.NotNull(GameObject.Find("UIChallengeNotice(Clone)"));
         Assert.Empty(Player.Errors);
+    }
+
+    // The name in the settings' name window; a new one typed and confirmed, or the window closed.
+    static string Rename(string typed)
+    {
+        Player.Tap("UIHud/SettingBtn");
+        Player.Tap("UISetting(Clone)/ChangeNameBtn");
+        UIInput input = GameObject.Find("UIChangeName(Clone)/NameInput").GetComponent<UIInput>();
+        string shown = input.value;
+        if (typed == null)
+        {
+            Player.Tap("UIChangeName(Clone)/CloseBtn");
+        }
+        else
+        {
+            input.value = typed;
+            Player.Tap("UIChangeName(Clone)/ConfirmBtn");
+            Player.Until(() => !CloudLoginManager.Instance.IsUploadingUserData);
+        }
+        Player.Tap("UISetting(Clone)/CloseBtn");
+        return shown;
     }
 
     static string NumberShown()
@@ -77,14 +105,5 @@ public class CloudTests : IDisposable
         Assert.StartsWith("ID:", id);
         Player.Tap("UISetting(Clone)/CloseBtn");
         return id;
-    }
-
-    // Stage 1 from a new save's map, as the player wins it: the story's end, the mission window,
-    // the stage's tutorial swap, then the board's hints until the stage ends, and the win window.
-    internal static void WinStage1()
-    {
-        Player.FinishStory();
-        Player.Tap("UIMission(Clone)/CloseBtn");
-        Player.PlayStageOne();
     }
 }
