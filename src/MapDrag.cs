@@ -4,8 +4,8 @@ using HedgehogTeam.EasyTouch;
 /// <summary>
 /// Pans and zooms the map: sits on MapTerrain, whose local position is the view's offset and whose
 /// scale is the zoom. A finger dragged over the map (not over the UI, and only while
-/// MapGlobal.MapEnable) moves the terrain with it, kept inside the map's picture when the map has
-/// a size.
+/// MapGlobal.MapEnable) moves the terrain with it, the view's centre kept on the map when the map
+/// has a size.
 /// </summary>
 [AddComponentMenu("Game/Map/MapDrag")]
 public class MapDrag : MonoBehaviour
@@ -106,8 +106,8 @@ public class MapDrag : MonoBehaviour
 
     /// <summary>
     /// The map's diamond reaches (width + height) / 4 tiles from its centre each way; the offset
-    /// may move it until its edge meets the screen's, and not at all when it is smaller than the
-    /// screen. A map without a size leaves the offset alone.
+    /// may move it until its edge meets the screen's centre, as the role's focus centres the view
+    /// on any cell. A map without a size leaves the offset alone.
     /// </summary>
     private Vector2 Clamp(Vector2 pos)
     {
@@ -116,8 +116,8 @@ public class MapDrag : MonoBehaviour
         {
             return pos;
         }
-        float maxX = Mathf.Max(0, (map.width + map.height) * map.tilewidth / 4f * zoom - screenHalfWidth);
-        float maxY = Mathf.Max(0, (map.width + map.height) * map.tileheight / 4f * zoom - screenHalfHeight);
+        float maxX = (map.width + map.height) * map.tilewidth / 4f * zoom;
+        float maxY = (map.width + map.height) * map.tileheight / 4f * zoom;
         return new Vector2(Mathf.Clamp(pos.x, -maxX, maxX), Mathf.Clamp(pos.y, -maxY, maxY));
     }
 }

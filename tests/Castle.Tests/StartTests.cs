@@ -1,3 +1,4 @@
+using HedgehogTeam.EasyTouch;
 using UnityEngine;
 using Xunit;
 
@@ -18,6 +19,21 @@ public class StartTests
         // The terrain's pictures load once the map's resources have, then the patrol manager.
         Player.Until(() => GameObject.Find("PatrolManager(Clone)") != null);
         Assert.NotNull(GameObject.Find("PatrolManager(Clone)"));
+
+        // After the story, a finger dragged over the map moves it the same way, from where the
+        // view is centred on the role (the screen's pixels to the design's units).
+        Player.FinishStory();
+        Player.Tap("UIMission(Clone)/CloseBtn");
+        Vector3 view = MapGlobal.MapTerrain.localPosition;
+        Vector2 finger = new Vector2(Screen.width / 2f, Screen.height / 2f);
+        EasyTouch.FingerDown(finger);
+        FrameLoop.RunFrame();
+        EasyTouch.FingerMove(finger + new Vector2(200, -100));
+        FrameLoop.RunFrame();
+        EasyTouch.FingerUp(finger + new Vector2(200, -100));
+        float scale = (float)CastleApplication.Singleton.Height / Screen.height;
+        Assert.Equal(view.x + 200 * scale, MapGlobal.MapTerrain.localPosition.x, 1);
+        Assert.Equal(view.y - 100 * scale, MapGlobal.MapTerrain.localPosition.y, 1);
         Assert.Empty(Player.Errors);
     }
 }
