@@ -45,7 +45,7 @@ public class ShopTests
     }
 
     [Fact]
-    public void TheVideoButtonAWinAndTheDailyRewardGiveCoinsThatBuyAFullSetOfHearts()
+    public void TheVideoButtonAWinAndTheDailyRewardGiveCoinsThatBuyAFullSetOfHeartsWhenNoneAreLeft()
     {
         // Online, as the host starts.
         Environment.SetEnvironmentVariable("CASTLE_CLOUD_URL", CloudServer.Server.Start());
@@ -62,14 +62,10 @@ public class ShopTests
             Assert.Equal("50", Player.Text("UIHud/TopLeft/CoinBoard/CoinNum"));
             Assert.Null(Player.Find("UIHud/VideoAdsBtn"));
 
-            PlayStage();
-            Quit();
-            Assert.Equal("4", Player.Text("UIHud/TopLeft/HeartBoard/HeartNum"));
-            PlayStage();
-            // The stage's coins: 20, and one a step left.
-            int coins = 50 + Win();
-            Assert.Equal(coins.ToString(), Player.Text("UIHud/TopLeft/CoinBoard/CoinNum"));
-            Assert.Equal("4", Player.Text("UIHud/TopLeft/HeartBoard/HeartNum"));
+            // Stage 1's coins: 20, and one a step left.
+            Player.PlayStageOne();
+            Assert.Equal("83", Player.Text("UIHud/TopLeft/CoinBoard/CoinNum"));
+            Assert.Equal("5", Player.Text("UIHud/TopLeft/HeartBoard/HeartNum"));
 
             // Stage 2 is open: the daily reward pops up once the mission window is closed.
             Player.Tap("UIMission(Clone)/CloseBtn");
@@ -77,23 +73,32 @@ public class ShopTests
             Player.Tap("UIDailyRewards(Clone)/GetBtn");
             Player.Frames(60);
             Assert.False(UIWindowManager.Singleton.IsVisible<UIDailyRewards>());
-            coins += 20;
-            Assert.Equal(coins.ToString(), Player.Text("UIHud/TopLeft/CoinBoard/CoinNum"));
+            Assert.Equal("103", Player.Text("UIHud/TopLeft/CoinBoard/CoinNum"));
 
-            Player.Tap("UIHud/AddHeartBtn");
-            Assert.Equal("100", Player.Text("UINoMoreHearts(Clone)/CoinNum"));
-            Player.Tap("UINoMoreHearts(Clone)/FullHeartBtn");
+            // Stage 2 left five times: no hearts, and play offers them.
+            for (int i = 0; i < 5; i++)
+            {
+                PlayAndQuit();
+            }
+            Player.Tap("UIHud/BottomRight/PlayBtn");
+            Player.Tap("UIStageInfo(Clone)/PlayBtn");
+            Assert.Equal("100", Player.Text("NoMoreHeartBoardAD/CoinNum"));
+            Player.Tap("NoMoreHeartBoardAD/FullHeartBtnAD");
+            // Bought: the full board shows alone, with its play button and no time to wait.
+            Assert.Null(GameObject.Find("NoMoreHeartBoardAD"));
+            Assert.Null(GameObject.Find("HeartTimeAD"));
+            Player.Tap("HeartFullBoard/PlayBtn");
             Player.Frames(60);
             Assert.False(UIWindowManager.Singleton.IsVisible<UINoMoreHearts>());
             Assert.Equal("5", Player.Text("UIHud/TopLeft/HeartBoard/HeartNum"));
-            Assert.Equal((coins - 100).ToString(), Player.Text("UIHud/TopLeft/CoinBoard/CoinNum"));
+            Assert.Equal("3", Player.Text("UIHud/TopLeft/CoinBoard/CoinNum"));
             Assert.Empty(Player.Errors);
 
             // Kept over a restart; the video button stays hidden for the day.
             Player.Start(false);
             Player.Until(() => CloudLoginManager.Instance.CurrLoginState == KiiLoginState.LoginSuccess);
             Player.Frames(60);
-            Assert.Equal((coins - 100).ToString(), Player.Text("UIHud/TopLeft/CoinBoard/CoinNum"));
+            Assert.Equal("3", Player.Text("UIHud/TopLeft/CoinBoard/CoinNum"));
             Assert.Equal("5", Player.Text("UIHud/TopLeft/HeartBoard/HeartNum"));
             Assert.Null(Player.Find("UIHud/VideoAdsBtn"));
             Assert.Empty(Player.Errors);
@@ -113,8 +118,7 @@ public class ShopTests
         Player.Tap("UIMission(Clone)/CloseBtn");
         for (int i = 0; i < 5; i++)
         {
-            PlayStage();
-            Quit();
+            PlayAndQuit();
         }
         Player.Start(false);
         Assert.Equal("0", Player.Text("UIHud/TopLeft/HeartBoard/HeartNum"));
@@ -123,7 +127,7 @@ public class ShopTests
         Player.Tap("UIStageInfo(Clone)/PlayBtn");
         Assert.True(UIWindowManager.Singleton.IsVisible<UINoMoreHearts>());
         Assert.Equal(TAppFlow.Map, GlobalVars.CurAppFlow);
-        Player.Tap("UINoMoreHearts(Clone)/FullHeartBtn");
+        Player.Tap("NoMoreHeartBoardAD/FullHeartBtnAD");
         Assert.True(UIWindowManager.Singleton.IsVisible<UIStore>());
         Assert.Equal("0", Player.Text("UIHud/TopLeft/CoinBoard/CoinNum"));
 
@@ -135,10 +139,16 @@ public class ShopTests
         Assert.Empty(Player.Errors);
     }
 
-    // Stage 1 from the map, through its tutorial the first time.
-    static void PlayStage()
+    // The stage entered from the map (past its tutorial the first time: stage 2's on its window,
+    // stage 1's on the board) and left from the pause menu, for a heart; back on the map, the
+    // mission window that a star pops up is closed.
+    static void PlayAndQuit()
     {
         Player.Tap("UIHud/BottomRight/PlayBtn");
+        if (UIWindowManager.Singleton.IsVisible<UIFTUENew>())
+        {
+            Player.Tap("UIStageInfo(Clone)/PreGameItem0");
+        }
         Player.Tap("UIStageInfo(Clone)/PlayBtn");
         Player.Frames(300);
         if (UIWindowManager.Singleton.IsVisible<UIFTUENew>())
@@ -147,29 +157,13 @@ public class ShopTests
             Player.Swap(0, 3, 1, 3);
             Player.Frames(150);
         }
-    }
-
-    static void Quit()
-    {
         Player.Tap("UIGameMenu(Clone)/PauseBtn");
         Player.Tap("UIGameMenu(Clone)/ExitBtn");
         Player.Tap("UIQuitGame(Clone)/EndGameBtn");
         Player.Frames(300);
-    }
-
-    // The hint's moves until the stage is over, then the win window's close: back on the map with
-    // the coins it showed.
-    static int Win()
-    {
-        Player.PlayByTheHints();
-        Player.Until(() => UIWindowManager.Singleton.IsVisible<UIStageWin>());
-        string gold = Player.Text("UIStageWin(Clone)/GoldTxt");
-        // No ad is filled: the video's double does not come.
-        Player.Tap("UIStageWin(Clone)/PlusRewardBtn");
-        Player.Frames(60);
-        Assert.Equal(gold, Player.Text("UIStageWin(Clone)/GoldTxt"));
-        Player.Tap("UIStageWin(Clone)/CloseBtn");
-        Player.Frames(300);
-        return int.Parse(gold);
+        if (UIWindowManager.Singleton.IsVisible<UIMission>())
+        {
+            Player.Tap("UIMission(Clone)/CloseBtn");
+        }
     }
 }
