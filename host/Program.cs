@@ -12,12 +12,13 @@ public static class Program
     {
         int frames = args.Length > 0 ? int.Parse(args[0]) : 600;
         Screen.SetResolution(1280, 720, true);
-        // The cloud setting points at the stand-in server on this machine.
-        Environment.SetEnvironmentVariable("CASTLE_CLOUD_URL", CloudServer.Server.Start());
+        // A cloud setting given is kept (empty: offline); with none, it points at the stand-in server on this machine.
+        bool standIn = Environment.GetEnvironmentVariable("CASTLE_CLOUD_URL") == null;
+        if (standIn) Environment.SetEnvironmentVariable("CASTLE_CLOUD_URL", CloudServer.Server.Start());
         BuildFirstScene();
         FrameLoop.Run(frames);
         FrameLoop.SendApplicationQuit();
-        CloudServer.Server.Stop();
+        if (standIn) CloudServer.Server.Stop();
         Debug.Log("host: frame loop ended");
         return 0;
     }
@@ -81,7 +82,8 @@ public static class Program
     // The Map scene: the map root with the render target parent and MapGlobal, which wakes first (its
     // Start sets up the map's sorting before the map units' Start), the terrain (the tiled map, its
     // sorted panel, the terrain layer's two rows of four tiles, a locked building for each of the
-    // five shipped building groups, the castle's walls closing their cells) and the map camera.
+    // five shipped building groups with its unlocking overlay's prefab, the castle's walls closing
+    // their cells) and the map camera.
     static void BuildMapScene()
     {
         GameObject mapRoot = new GameObject("MapRoot");
@@ -117,6 +119,7 @@ public static class Program
             BuildingLocked building = Child(terrain, "BuildingLocked" + group).AddComponent<BuildingLocked>();
             building.buildingGroup = group;
             building.buildingParts.Add(Child(building.gameObject, "Part").AddComponent<BuildingPart>());
+            building.gameObject.AddComponent<PrefabRef>().prefabPath = "Map/BuildAnim";
             if (group == 0) building.gameObject.AddComponent<RoutingChange>().disableRouting = CastleWalls;
         }
         // The map camera looks at the terrain from in front, its view 640 design units high (the design height).

@@ -6,8 +6,9 @@ using UnityEngine;
 using Xunit;
 
 // The castle side from the map, from a new save: stage 1 won for its star, then the missions
-// (Config/Mission.txt: 1-1 costs one star, 2-1 two, 2-2 is the memory page of Config/Memory.txt,
-// 2-3 a quiz (Config/QA1-2-3, the second answer right), 2-4 three steps; these three cost none),
+// (Config/Mission.txt: 1-1 and 2-1 cost a star each, the rest none; 2-2 is the memory page of
+// Config/Memory.txt, 2-3 a quiz (Config/QA1-2-3, the second answer right), 2-4 three steps;
+// chapter 2's 2-2 unlocks a building in 60 s, or at once for 250 coins, and its group 4 brings the cat),
 // the buildings' styles (Config/BuildingGroup.txt: the well has one style, the fountain two) and
 // the collections. Story graphs are not shipped: a story's actions are played on its PlayMakerFSM,
 // as PlayMaker runs them.
@@ -16,6 +17,7 @@ public class CastleTests
 {
     private const int Well = 1;
     private const int Fountain = 2;
+    private const int Bridge = 4;
 
     [Fact]
     public void AMissionPaidWithTheStageStarPlaysItsStoryAndTheNextOneWantsMoreStars()
@@ -39,10 +41,10 @@ public class CastleTests
         Assert.Same(GameObject.Find("Well1").GetComponent<Building>(), BuildingManager.Singleton.BuildingGroups[Well].buidingComponent);
         Player.FinishStory();
 
-        // The next group's missions: 2-1 for two stars, the memory page, a quiz and a step mission.
+        // The next group's missions: 2-1 for a star, the memory page, a quiz and a step mission.
         Assert.True(UIWindowManager.Singleton.IsVisible<UIMission>());
         Assert.Equal("12%", Player.Text("UIMission(Clone)/MissionBoard/Progress"));
-        Assert.Equal(new[] { "2", "0", "0", "0" }, ItemStars());
+        Assert.Equal(new[] { "1", "0", "0", "0" }, ItemStars());
         Player.Tap("MissionBoard/ItemList/Item(Clone)");
         Assert.True(UIWindowManager.Singleton.IsVisible<UINoMoreStar>());
         Assert.True(string.IsNullOrEmpty(StoryManager.Singleton.CurrentStory));
@@ -79,6 +81,7 @@ public class CastleTests
         Player.Frames(70);
         EasyTouch.FingerUp(part);
         Assert.True(Player.Find("UIChangeBuilding(Clone)/CloseBtn") != null);
+        Assert.Equal("Fountain", Player.Text("UIChangeBuilding(Clone)/IntroBoard/Name"));
         Assert.Equal(Localization.Get("Purchased"), Player.Text("UIChangeBuilding(Clone)/IntroBoard/Purchased"));
         TapItem("UIChangeBuilding(Clone)", 0);
         Assert.Equal("5", Player.Text("UIChangeBuilding(Clone)/IntroBoard/PayNum"));
@@ -119,7 +122,8 @@ public class CastleTests
         Assert.Equal(Localization.Get("CollectionName2"), Player.Text("UIMission(Clone)/CollectionBoard/Page1/Name"));
         Player.Tap("UIMission(Clone)/CloseBtn");
 
-        WinStageOne(false);
+        Player.PlayStageOne();
+        Player.Until(() => UIWindowManager.Singleton.IsVisible<UIMission>());
         Player.Tap("MissionBoard/ItemList/Item(Clone)");
         Player.FinishStory();
         // The memory page: the fountain, the page's second building, changed from the style first
@@ -131,7 +135,7 @@ public class CastleTests
         TapItem("UIChangeBuilding(Clone)", 1);
         Player.Tap("UIChangeBuilding(Clone)/ConfirmBtn");
         Assert.True(GameObject.Find("UIMission(Clone)/MemoryBoard") != null);
-        Assert.Equal(Util.GetLocalizeReplaceKey("MemoryMissionDescFinish1"), Player.Text("UIMission(Clone)/MemoryBoard/Desc"));
+        Assert.Equal("The square looks as it did in the old days.", Player.Text("UIMission(Clone)/MemoryBoard/Desc"));
         Assert.Equal("1-2-2", StoryManager.Singleton.CurrentStory);
         Player.FinishStory();
         Assert.True(UIWindowManager.Singleton.IsVisible<UIGetReward>());
@@ -148,6 +152,8 @@ public class CastleTests
         // The quiz's first answer is wrong: its story plays, the window then says so, and the
         // answer stays marked and cannot be picked again.
         TapItem("UIMission(Clone)/MissionBoard", 2);
+        Assert.Equal("A Question", Player.Text("UIMissionSelect(Clone)/Title"));
+        Assert.Equal("A fountain", Answer(1).Find("Content").GetComponent<UILabel>().text);
         TapAnswer(0);
         Assert.Equal("1-2-3A1", StoryManager.Singleton.CurrentStory);
         Player.FinishStory();
@@ -159,7 +165,7 @@ public class CastleTests
         TapAnswer(1);
         Assert.Equal("1-2-3A2", StoryManager.Singleton.CurrentStory);
         Player.FinishStory();
-        Assert.Equal(new[] { "2", "0", "0" }, ItemStars());
+        Assert.Equal(new[] { "1", "0", "0" }, ItemStars());
 
         // A story a step; the third ends the mission.
         for (int step = 1; step <= 3; step++)
@@ -168,7 +174,7 @@ public class CastleTests
             Assert.Equal("1-2-4S" + step, StoryManager.Singleton.CurrentStory);
             Player.FinishStory();
         }
-        Assert.Equal(new[] { "2", "0" }, ItemStars());
+        Assert.Equal(new[] { "1", "0" }, ItemStars());
         Assert.Empty(Player.Errors);
     }
 
@@ -204,17 +210,133 @@ public class CastleTests
         Assert.Empty(Player.Errors);
     }
 
-    // From the start, or on the map: stage 1 played and won by the hints, back on the map, where
-    // the mission window pops up.
-    private static void WinStageOne(bool start = true)
+    [Fact]
+    public void ChapterTwosTimedMissionCountsDownAndIsSkippedForCoinsAndItsFourthGroupBringsTheCatToBeNamed()
     {
-        if (start)
+        WinStageOne();
+        Player.Tap("MissionBoard/ItemList/Item(Clone)");
+        Player.FinishStory();
+        // Group 2: the memory page (its reward, 50 coins), the quiz and the three steps; then
+        // stage 2 won for the star of 2-1.
+        Player.Tap("Tab0/MemoryBtn");
+        TapItem("UIMission(Clone)/MemoryBoard", 1);
+        TapItem("UIChangeBuilding(Clone)", 1);
+        Player.Tap("UIChangeBuilding(Clone)/ConfirmBtn");
+        Player.FinishStory();
+        Player.Tap("UIGetReward(Clone)/CloseBtn");
+        Player.Until(() => UIWindowManager.Singleton.IsVisible<UIMission>());
+        TapItem("UIMission(Clone)/MissionBoard", 1);
+        TapAnswer(1);
+        Player.FinishStory();
+        for (int step = 1; step <= 3; step++)
         {
-            Player.Start();
+            TapItem("UIMission(Clone)/MissionBoard", 1);
             Player.FinishStory();
-            Player.Tap("UIMission(Clone)/CloseBtn");
         }
-        Player.PlayStageOne();
+        Player.Tap("UIMission(Clone)/CloseBtn");
+        WinStageTwo();
+        // 2-1, groups 3 to 5, then the chapter's reward (100 coins): chapter 2.
+        for (int major = 2; major <= 5; major++)
+        {
+            Player.Tap("MissionBoard/ItemList/Item(Clone)");
+            Player.FinishStory();
+        }
+        Player.Tap("UIGetReward(Clone)/CloseBtn");
+        Player.Until(() => UIWindowManager.Singleton.IsVisible<UIMission>());
+        Assert.Equal(2, CastleMissionManager.Singleton.CurrentChapter);
+        // Its 1-1; the day's reward, which waited for the windows, closed; its 2-1. The mission
+        // window is now opened from the HUD.
+        Player.Tap("MissionBoard/ItemList/Item(Clone)");
+        Player.FinishStory();
+        Player.CloseDailyReward();
+        Player.Tap("UIHud/MissionBtn");
+        Player.Tap("MissionBoard/ItemList/Item(Clone)");
+        Player.FinishStory();
+        Player.Tap("UIHud/MissionBtn");
+
+        // The timed mission's story starts the bridge's unlocking: its countdown shows when the
+        // story ends, and on the mission.
+        Player.Tap("MissionBoard/ItemList/Item(Clone)");
+        FsmUnlockBuilding unlock = Unlock(Bridge);
+        unlock.delayUnlock.Value = true;
+        Player.PlayStoryAction(unlock);
+        Player.FinishStory();
+        Assert.Matches("00:00:5[0-9]|00:01:00", Player.Text("UIBuildingUncount(Clone)/Time"));
+        Assert.Equal("250", Player.Text("UIBuildingUncount(Clone)/PlusStepCoinTxt"));
+        // 207 coins do not pay for the skip: the store opens.
+        Assert.Equal("207", Player.Text("UIHud/TopLeft/CoinBoard/CoinNum"));
+        Player.Tap("UIBuildingUncount(Clone)/SpeedUpBtn");
+        Assert.True(UIWindowManager.Singleton.IsVisible<UIStore>());
+        Player.Tap("UIStore(Clone)/CloseBtn");
+        Player.Tap("UIBuildingUncount(Clone)/CloseBtn");
+        Player.Tap("UIHud/MissionBtn");
+        Assert.Matches("00:00:5[0-9]", Player.Text("MissionBoard/ItemList/Item(Clone)/Time"));
+        Player.Tap("UIMission(Clone)/CloseBtn");
+        // With the video's 50 they do: a tap on the building's overlay opens the countdown again,
+        // and the skip unlocks the bridge at once and plays the mission's end.
+        Player.Tap("UIHud/VideoAdsBtn");
+        Player.Frames(60);
+        Vector2 overlay = MapGlobal.MapCamera.WorldToScreenPoint(GameObject.Find("BuildAnim(Clone)").transform.position);
+        EasyTouch.FingerDown(overlay);
+        EasyTouch.FingerUp(overlay);
+        Player.Frames(5);
+        Player.Tap("UIBuildingUncount(Clone)/SpeedUpBtn");
+        Assert.Equal(7, LocalUser.Current.Coins);
+        Assert.Same(GameObject.Find("Bridge1").GetComponent<Building>(), BuildingManager.Singleton.BuildingGroups[Bridge].buidingComponent);
+        Assert.Equal("2-2-2F", StoryManager.Singleton.CurrentStory);
+        Player.FinishStory();
+
+        // Group 3 done, the cat comes onto the map; group 4's story has it named.
+        Assert.Null(MapGlobal.Cat);
+        Player.Tap("UIHud/MissionBtn");
+        Player.Tap("MissionBoard/ItemList/Item(Clone)");
+        Player.FinishStory();
+        Assert.NotNull(MapGlobal.Cat);
+        Player.Tap("UIHud/MissionBtn");
+        Player.Tap("MissionBoard/ItemList/Item(Clone)");
+        FsmChangeName name = new FsmChangeName();
+        name.isChangePetName = new FsmBool();
+        name.isChangePetName.Value = true;
+        Player.PlayStoryAction(name);
+        Assert.Null(Player.Find("UIChangeName(Clone)/CloseBtn"));
+        GameObject.Find("UIChangeName(Clone)/NameInput").GetComponent<UIInput>().value = "Tom";
+        Player.Tap("UIChangeName(Clone)/ConfirmBtn");
+        Assert.True(name.Finished);
+        Player.FinishStory();
+        Assert.Empty(Player.Errors);
+
+        // On the next start the cat is on the map, with its name.
+        Player.Start(false);
+        Player.Tap("UILogin(Clone)/LoginBtn");
+        Assert.NotNull(MapGlobal.Cat);
+        Assert.Equal("Tom", StoryManager.Singleton.CatName);
+        Assert.Empty(Player.Errors);
+    }
+
+    // Stage 2 from the map (the bomb its window's tutorial points at picked, then put back), won in
+    // five swaps on its fixed board and seeded drops; back on the map, the mission window up.
+    private static void WinStageTwo()
+    {
+        Player.Tap("UIHud/BottomRight/PlayBtn");
+        Player.Tap("UIStageInfo(Clone)/PreGameItem0");
+        Player.Tap("UIStageInfo(Clone)/PreGameItem0");
+        Player.Tap("UIStageInfo(Clone)/PlayBtn");
+        Player.Frames(300);
+        int[,] swaps = { { 5, 3, 5, 4 }, { 2, 2, 2, 3 }, { 4, 4, 5, 4 }, { 1, 1, 1, 2 }, { 4, 3, 5, 3 } };
+        for (int i = 0; i < swaps.GetLength(0); i++)
+        {
+            Player.Swap(swaps[i, 0], swaps[i, 1], swaps[i, 2], swaps[i, 3]);
+            Player.Frames(150);
+        }
+        Player.Until(() => Player.Find("UIStageWin(Clone)/CloseBtn") != null);
+        Player.Tap("UIStageWin(Clone)/CloseBtn");
+        Player.Until(() => UIWindowManager.Singleton.IsVisible<UIMission>());
+    }
+
+    // Stage 1 won from the start, back on the map, where the mission window pops up.
+    private static void WinStageOne()
+    {
+        Player.WinStageOne();
         Player.Until(() => UIWindowManager.Singleton.IsVisible<UIMission>());
     }
 
