@@ -63,7 +63,7 @@ public class UIGameMenu : UIWindow
 		}
         Util.PlaySound("Button");
         // Outside challenge mode, while a stage FTUE for this stage or later is pending, pausing
-        // is allowed only in normal mode and only when the current FTUE is not FTUE_NA.
+        // is allowed only in normal mode and only when the current FTUE is not a game (board) one.
         if (GlobalVars.CurAppFlow != TAppFlow.GameMode_Challenge &&
 		    FtueManager.Instance != null && FtueManager.Instance.HasFtue() &&
             LocalUser.Current.StageFTUEFinished < GlobalVars.CurStageNum)

@@ -1,5 +1,5 @@
 // Stand-in for HedgehogTeam.EasyTouch.EasyTouch (EasyTouch): keeps its settings and handlers. The device gives no touches;
-// a test moves the one finger (FingerDown/FingerMove/FingerUp/DoubleTap) and EasyTouch's events are raised as for a real
+// a test moves the one finger (FingerDown/FingerMove/FingerUp) and EasyTouch's events are raised as for a real
 // one: start and down, swipes, up, then a simple tap when the finger neither moved nor stayed for a long tap. No touch is
 // seen over the UI (there is no UI raycast).
 using System;
@@ -48,8 +48,6 @@ namespace HedgehogTeam.EasyTouch
             Raise(On_TouchUp, position);
             if (!s_moved && Time.time - s_downTime < s_longTapTime) Raise(On_SimpleTap, position);
         }
-
-        public static void DoubleTap(Vector2 position) { Raise(On_DoubleTap, position); }
 
         static void Raise(Action<Gesture> handlers, Vector2 position)
         {

@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine.Animator (Unity engine): keeps its parameters and the state played on each layer; Play/CrossFade
 // change the state at once and call the StateMachineBehaviours it holds (OnStateExit of the old state, OnStateEnter of the new).
 // The controller asset's part that code waits for comes from a plain prefab file: the state entered when the animator is
-// enabled, and the transitions of layer 0, taken each frame on a trigger, a bool or the end of the state's clip.
+// enabled, and the transitions of layer 0, taken each frame on a trigger or the end of the state's clip.
 using System;
 using System.Collections.Generic;
 
@@ -23,16 +23,14 @@ namespace UnityEngine
         internal List<Transition> transitions = new List<Transition>();
         float m_stateTime;
 
-        // From a state ("Any" for any state) to another, when the trigger is set, the bool has the value, or the clip of
-        // exitTime seconds has played (each condition given must hold).
+        // From a state to another, when the trigger is set or the clip of exitTime seconds has played (each condition
+        // given must hold).
         [Serializable]
         internal class Transition
         {
-            public string from = "Any";
+            public string from;
             public string to;
             public string trigger;
-            public string boolName;
-            public bool boolValue = true;
             public float exitTime = -1f;
         }
 
@@ -53,9 +51,8 @@ namespace UnityEngine
             foreach (Transition t in transitions)
             {
                 bool set;
-                if (t.from != "Any" && t.from != current) continue;
+                if (t.from != current) continue;
                 if (t.trigger != null && !(m_triggers.TryGetValue(t.trigger, out set) && set)) continue;
-                if (t.boolName != null && GetBool(t.boolName) != t.boolValue) continue;
                 if (t.exitTime >= 0f && m_stateTime < t.exitTime) continue;
                 if (t.trigger != null) m_triggers[t.trigger] = false;
                 Enter(t.to, 0);

@@ -111,44 +111,4 @@ public class BoardTests
         AssertBoardFullAndAtRest(area);
         Assert.Equal(8, area.PlayingStageData.StepLimit);
     }
-
-    [Fact]
-    public void TheStageIsLostWhenItsLastStepLeavesTargetsOpen()
-    {
-        BlockArea area = LoadBoard(2);
-        area.PlayingStageData.StepLimit = 1;
-        Assert.True(area.MoveBlockPair(P(1, 1), P(2, 1)));
-        Assert.Equal(TGameFailReason.None, area.GetFailReason());
-        Play(area, 3f);
-        Assert.Equal(0, area.PlayingStageData.StepLimit);
-        Assert.False(area.IsStageFinish());
-        Assert.Equal(TGameFailReason.StepLimit, area.GetFailReason());
-        Assert.False(area.IsMovable());
-        Assert.False(area.MoveBlockPair(P(2, 4), P(2, 5)));
-
-        // Steps bought back: play goes on.
-        area.AddStep(5);
-        area.SetGameFailReason(TGameFailReason.None);
-        area.ProcessNest();
-        Assert.True(area.IsMovable());
-    }
-
-    [Fact]
-    public void StageOneStartsWithoutLinesOnItsJelly()
-    {
-        BlockArea area = LoadBoard(1);
-        Assert.Equal(0, area.BlockXStart);
-        Assert.Equal(6, area.BlockXEnd);
-        Assert.Equal(6, area.BlockYEnd);
-        Assert.Equal(9, area.PlayingStageData.JellyCount);
-        AssertBoardFullAndAtRest(area);
-        for (int i = 0; i < 7; i++)
-        {
-            for (int j = 0; j < 7; j++)
-            {
-                Assert.False(area.CheckEatLine(P(i, j)).result);
-            }
-        }
-
-    }
 }

@@ -122,6 +122,19 @@ static class Player
         Frames(5);
     }
 
+    // Stage 1 won from a new save's start (or, start false, from the map of a start made where
+    // the first story runs): the story ended, the missions closed, the stage played; on the map.
+    public static void WinStageOne(bool start = true)
+    {
+        if (start)
+        {
+            Start();
+        }
+        FinishStory();
+        Tap("UIMission(Clone)/CloseBtn");
+        PlayStageOne();
+    }
+
     // From the map: stage 1 entered from the HUD and won as a new player wins it (its tutorial's
     // swap, then the hints), the win window closed, back on the map.
     public static void PlayStageOne()

@@ -22,7 +22,7 @@ public class RankingTests : IDisposable
     public void OnceStage1IsWonTheChallengeRanksThePlayerOnlineAndOffline()
     {
         StartOnline();
-        CloudTests.WinStage1();
+        Player.WinStageOne(false);
         Assert.Empty(Player.Errors);
 
         // The next start: stage 2 is reached, the challenge is open.
