@@ -118,6 +118,7 @@ public static class Program
         {
             BuildingLocked building = Child(terrain, "BuildingLocked" + group).AddComponent<BuildingLocked>();
             building.buildingGroup = group;
+            building.transform.localPosition = new Vector3((group - 2) * 250, 0, 0);
             building.buildingParts.Add(Child(building.gameObject, "Part").AddComponent<BuildingPart>());
             building.gameObject.AddComponent<PrefabRef>().prefabPath = "Map/BuildAnim";
             if (group == 0) building.gameObject.AddComponent<RoutingChange>().disableRouting = CastleWalls;

@@ -6,12 +6,17 @@ public class BuildingLocked : Building {
     public Vector3 buildAnimScale = Vector3.one;
 
     /// <summary>
-    /// Buildings already unlocking when loaded get their overlay and jump to the finish animation
-    /// state.
+    /// A group the save holds unlocked swaps in its chosen style; buildings already unlocking when
+    /// loaded get their overlay and jump to the finish animation state.
     /// </summary>
     void Start()
     {
         base.Start();
+        if (SingletonClass<BuildingManager>.Singleton.IsBuildingGroupUnlock(buildingGroup))
+        {
+            Unlock();
+            return;
+        }
         if (SingletonClass<BuildingManager>.Singleton.IsUnlocking(buildingGroup))
         {
             LoadUnlockAnim(0);

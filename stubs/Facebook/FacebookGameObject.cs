@@ -1,5 +1,6 @@
 // Stand-in for Facebook.Unity.FacebookGameObject as this project's Facebook/ads plug-in has it: the
-// in-game flag and the rewarded-video callback. No ad is filled, so the callback is kept and never run.
+// in-game flag and the rewarded-video callback. A reward video asked for (the Java bridge's mediaLoadVideo) plays to
+// its end at once, drawing nothing: the kept callback runs once with true and is dropped.
 using System;
 using UnityEngine;
 
@@ -17,6 +18,13 @@ namespace Facebook.Unity
         {
             Debug.Log("[FB] reward for video from " + from);
             m_rewardCallback = callback;
+        }
+
+        internal void PlayRewardVideo()
+        {
+            Action<bool> callback = m_rewardCallback;
+            m_rewardCallback = null;
+            if (callback != null) callback(true);
         }
     }
 }

@@ -76,11 +76,7 @@ public class CastleTests
         // style is for sale at the group's price.
         GameObject fountain = GameObject.Find("Fountain2");
         Assert.Same(fountain.GetComponent<Building>(), BuildingManager.Singleton.BuildingGroups[Fountain].buidingComponent);
-        Vector2 part = MapGlobal.MapCamera.WorldToScreenPoint(Part(fountain).transform.position);
-        EasyTouch.FingerDown(part);
-        Player.Frames(70);
-        EasyTouch.FingerUp(part);
-        Assert.True(Player.Find("UIChangeBuilding(Clone)/CloseBtn") != null);
+        LongPress(fountain);
         Assert.Equal("Fountain", Player.Text("UIChangeBuilding(Clone)/IntroBoard/Name"));
         Assert.Equal(Localization.Get("Purchased"), Player.Text("UIChangeBuilding(Clone)/IntroBoard/Purchased"));
         TapItem("UIChangeBuilding(Clone)", 0);
@@ -91,10 +87,23 @@ public class CastleTests
         Assert.False(Shown("Fountain2"));
         Assert.True(Shown("Fountain1"));
 
-        // Saved: on the next start the choice is read back.
+        // Saved: on the next start, and after a stage played, the map shows the choice in place of
+        // the locked fountain, and its long press opens the window.
         Player.Start(false);
-        Assert.Equal(0, BuildingManager.Singleton.GroupSelect[Fountain]);
+        Player.Tap("UILogin(Clone)/LoginBtn");
         Assert.True(BuildingManager.Singleton.IsBuildingUnlock(Fountain, 1));
+        for (int i = 0; i < 2; i++)
+        {
+            Assert.Null(GameObject.Find("BuildingLocked2"));
+            Assert.True(Shown("Fountain1"));
+            LongPress(GameObject.Find("Fountain1"));
+            Player.Tap("UIChangeBuilding(Clone)/CloseBtn");
+            if (i == 0)
+            {
+                WinStageTwo();
+                Player.Tap("UIMission(Clone)/CloseBtn");
+            }
+        }
         Assert.Empty(Player.Errors);
     }
 
@@ -305,9 +314,10 @@ public class CastleTests
         Player.FinishStory();
         Assert.Empty(Player.Errors);
 
-        // On the next start the cat is on the map, with its name.
+        // On the next start the cat is on the map, with its name, and so is the bridge.
         Player.Start(false);
         Player.Tap("UILogin(Clone)/LoginBtn");
+        Assert.True(Shown("Bridge1"));
         Assert.NotNull(MapGlobal.Cat);
         Assert.Equal("Tom", StoryManager.Singleton.CatName);
         Assert.Empty(Player.Errors);
@@ -338,6 +348,16 @@ public class CastleTests
     {
         Player.WinStageOne();
         Player.Until(() => UIWindowManager.Singleton.IsVisible<UIMission>());
+    }
+
+    // A long press on a building's part drawn on the map: its style window opens, with a close button.
+    private static void LongPress(GameObject building)
+    {
+        Vector2 part = MapGlobal.MapCamera.WorldToScreenPoint(Part(building).transform.position);
+        EasyTouch.FingerDown(part);
+        Player.Frames(70);
+        EasyTouch.FingerUp(part);
+        Assert.True(Player.Find("UIChangeBuilding(Clone)/CloseBtn") != null);
     }
 
     private static FsmUnlockBuilding Unlock(int group)

@@ -111,7 +111,7 @@ public class ShopTests
     }
 
     [Fact]
-    public void WithNoHeartsPlayOffersThemTooFewCoinsOpenTheStoreAndAHeartComesBackInItsTime()
+    public void WithNoHeartsEachVideoGivesAHeartUpToTheDaysLastTooFewCoinsOpenTheStoreAndHeartsComeBackInTheirTime()
     {
         Player.Start();
         Player.FinishStory();
@@ -123,18 +123,35 @@ public class ShopTests
         Player.Start(false);
         Assert.Equal("0", Player.Text("UIHud/TopLeft/HeartBoard/HeartNum"));
 
+        // Play offers hearts; each video gives one, the fifth fills them: the full board shows.
         Player.Tap("UIHud/BottomRight/PlayBtn");
         Player.Tap("UIStageInfo(Clone)/PlayBtn");
         Assert.True(UIWindowManager.Singleton.IsVisible<UINoMoreHearts>());
         Assert.Equal(TAppFlow.Map, GlobalVars.CurAppFlow);
-        Player.Tap("NoMoreHeartBoardAD/FullHeartBtnAD");
+        for (int i = 1; i <= 5; i++)
+        {
+            Player.Tap("NoMoreHeartBoardAD/ADBtn");
+            Player.Frames(60);
+            Assert.Equal(i.ToString(), Player.Text("UIHud/TopLeft/HeartBoard/HeartNum"));
+        }
+        Player.Tap("HeartFullBoard/PlayBtn");
+
+        // Three hearts spent: the day's videos are gone, and the coins too few for the refill.
+        for (int i = 0; i < 3; i++)
+        {
+            PlayAndQuit();
+        }
+        Player.Tap("UIHud/AddHeartBtn");
+        Assert.Null(GameObject.Find("NoMoreHeartBoardAD"));
+        Assert.True(GameObject.Find("NoMoreHeartBoard/NoVideoRewardTimes").activeInHierarchy);
+        Player.Tap("NoMoreHeartBoard/FullHeartBtn");
         Assert.True(UIWindowManager.Singleton.IsVisible<UIStore>());
         Assert.Equal("0", Player.Text("UIHud/TopLeft/CoinBoard/CoinNum"));
 
         // Two intervals and 630 s later: two hearts, and the next counts from the end of the two.
         UnbiasedTime.TestMoveClock(TimeSpan.FromSeconds(2 * 1800 + 630));
         Player.Frames(120);
-        Assert.Equal("2", Player.Text("UIHud/TopLeft/HeartBoard/HeartNum"));
+        Assert.Equal("4", Player.Text("UIHud/TopLeft/HeartBoard/HeartNum"));
         Assert.StartsWith("19:", Player.Text("UIHud/TopLeft/HeartBoard/HeartTime"));
         Assert.Empty(Player.Errors);
     }

@@ -52,15 +52,15 @@ public class StageTests
         Assert.Equal("9", Player.Text("Child0/CollectNum"));
         Player.Until(() => UIWindowManager.Singleton.IsVisible<UIStageWin>());
         Assert.Equal("33", Player.Text("UIStageWin(Clone)/GoldTxt"));
-        // No ad is filled: the video's double does not come.
+        // The video plays to its end: the coins double.
         Player.Tap("UIStageWin(Clone)/PlusRewardBtn");
         Player.Frames(60);
-        Assert.Equal("33", Player.Text("UIStageWin(Clone)/GoldTxt"));
+        Assert.Equal("66", Player.Text("UIStageWin(Clone)/GoldTxt"));
         Player.Tap("UIStageWin(Clone)/CloseBtn");
         Player.Until(() => CastleApplication.Singleton.CurStateEnum == StateEnum.Login);
         Player.Frames(60);
         Assert.NotNull(MapGlobal.Instance);
-        Assert.Equal("33", Player.Text("UIHud/TopLeft/CoinBoard/CoinNum"));
+        Assert.Equal("66", Player.Text("UIHud/TopLeft/CoinBoard/CoinNum"));
         Assert.Equal("1", Player.Text("UIHud/TopRight/StarBoard/StarNum"));
         Assert.Equal("5", Player.Text("UIHud/TopLeft/HeartBoard/HeartNum"));
         Assert.Equal("2", Player.Text("UIHud/BottomRight/PlayBtn/StageNum"));
