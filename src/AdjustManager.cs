@@ -310,6 +310,9 @@ public class AdjustManager : SingletonClass<AdjustManager> {
     }
 
     public void TrackEvent(string id) {
+        if (!m_enable || sdk == null) {
+            return;
+        }
         sdk.TrackEvent(id);
     }
 
@@ -382,6 +385,7 @@ public class AdjustManager : SingletonClass<AdjustManager> {
         for (int i = 0; i < m_times.Count; ++i) {
             if (m_times[i].type == type) {
                 m_times.RemoveAt(i);
+                --i;
             }
         }
     }
