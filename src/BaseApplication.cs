@@ -143,7 +143,8 @@ public abstract class BaseApplication {
 			thread.callback = threadEndCb;
 			thread.thread = new Thread(thread.Proc);
 			thread.thread.IsBackground = true;
-			m_threadBinds.Add(thread);
+			lock (m_threadBinds)
+				m_threadBinds.Add(thread);
 			thread.thread.Start();
 		}
 		else
@@ -162,7 +163,8 @@ public abstract class BaseApplication {
 			ThreadBind thread = new ThreadBind();
 			thread.callback = threadEndCb;
 			thread.isEnd = true;
-			m_threadBinds.Add(thread);
+			lock (m_threadBinds)
+				m_threadBinds.Add(thread);
 		}
 		else
 		{
@@ -201,11 +203,15 @@ public abstract class BaseApplication {
 
 	public void ChangeState(int changeToState) {
 
+		State newState = CreateState(changeToState);
 		if (mCurGameState != null) {
-			mOldGameState = mCurGameState;
+			if (mCurGameState == newState)
+				mCurGameState.DeInitState();
+			else
+				mOldGameState = mCurGameState;
 		}
 		
-		mCurGameState = CreateState(changeToState);
+		mCurGameState = newState;
 		mCurGameState.InitState();
 	}
 
@@ -328,6 +334,7 @@ public abstract class BaseApplication {
 				backKeyPress = false;
            }
 
+			lock (m_threadBinds)
 			if(m_threadBinds.Count > 0)
 			{
 				for(int i = m_threadBinds.Count - 1; i >= 0; --i)
