@@ -140,7 +140,15 @@ public class BlockAreaEditLayer
 		// Dictionary.Add throws if either cell already holds a portal end, so a cell can be the
 		// source or target of at most one portal.
 		playingStageData.PortalToMap.Add(portal.to.ToInt(), portal);
-		playingStageData.PortalFromMap.Add(portal.from.ToInt(), portal);
+		try
+		{
+			playingStageData.PortalFromMap.Add(portal.from.ToInt(), portal);
+		}
+		catch
+		{
+			playingStageData.PortalToMap.Remove(portal.to.ToInt());
+			throw;
+		}
 		playingStageData.AddFlag(portal.from.x, portal.from.y, GridFlag.Portal);
 		playingStageData.AddFlag(portal.from.x, portal.from.y, GridFlag.PortalStart);
 		playingStageData.AddFlag(portal.to.x, portal.to.y, GridFlag.Portal);
