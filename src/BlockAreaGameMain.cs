@@ -1301,6 +1301,8 @@ public class BlockAreaGameMain:BlockAreaGame
         SetBlockBoxOrCreamState(p.x, p.y, true);
 
         RefreshBackImageEditor(p);
+
+        editChanged = true;
     }
 
     void EditorDeleteSpecialLayerBox(Position p)
@@ -1313,6 +1315,8 @@ public class BlockAreaGameMain:BlockAreaGame
 
         m_editLayer.RefreshBoxHp(p.x,p.y,0);
         RefreshBackImageEditor(p);
+
+        editChanged = true;
     }
 
     void EditorSpecialLayerSelfGrowIce(Position p)
