@@ -500,7 +500,7 @@ public class BlockInGame : LogicBlock
             // depth is unchanged.
             sprites[(int)index] = Util.CopyObject(trans.gameObject, m_bodySprite.transform).GetComponent<UISprite>();
             sprites[(int)index].gameObject.SetActive(true);
-            sprites[(int)index].depth = m_currDepth + Depth[(int)index];
+            sprites[(int)index].depth = IsBGLayer[(int)index] ? Depth[(int)index] : m_currDepth + Depth[(int)index];
             sprites[(int)index].name = index.ToString();
         }
     }
