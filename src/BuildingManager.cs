@@ -183,8 +183,9 @@ public class BuildingManager : SingletonClass<BuildingManager>
         for (int i = 0; array != null && i < array.Length; i++)
         {
             // A server selection fills only empty local slots of unlocked groups; the local choice
-            // always wins. The index assumes the server array is no longer than GroupMax.
+            // always wins. Server entries beyond the local GroupMax are ignored.
             if (array[i] >= 0 &&
+                i < GroupSelect.Length &&
                 GroupSelect[i] < 0 &&
                 m_unlockedBuildingGroups.Contains(i))
             {
