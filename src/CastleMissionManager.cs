@@ -121,6 +121,7 @@ public class CastleMissionManager : SingletonClass<CastleMissionManager>
     public void ClearData()
     {
         m_currentChapter = 0;
+        m_majorProgress = 0;
         SingletonClass<MapMaskManager>.Singleton.Update();
         DB.SetInt("CastleMissionChapter", m_currentChapter);
         DB.SetInt("CastleMissionMajorProgress", m_majorProgress);
@@ -166,6 +167,12 @@ public class CastleMissionManager : SingletonClass<CastleMissionManager>
            (m_currentChapter == serverCurrentChapter && m_majorProgress < serverMajorProgress))
         {
             isChanged = true;
+            if (m_currentChapter < serverCurrentChapter)
+            {
+                m_finishedMissions.Clear();
+                m_unlockingMissions.Clear();
+                m_unlockedMissions.Clear();
+            }
             m_currentChapter = serverCurrentChapter;
             SingletonClass<MapMaskManager>.Singleton.Update();
             m_majorProgress = serverMajorProgress;
@@ -715,6 +722,7 @@ public class CastleMissionManager : SingletonClass<CastleMissionManager>
     /// </summary>
     public bool FinishTimedMission(int id)
     {
+        Mission m = m_chapters[m_currentChapter - 1].missions[id];
         _FinishMission(id);
         // remove from unlocking and unlocked items
         for (int i = 0; i < m_unlockingMissions.Count; i++)
@@ -735,7 +743,6 @@ public class CastleMissionManager : SingletonClass<CastleMissionManager>
         }
 
         bool hadStory = false;
-        Mission m = m_chapters[m_currentChapter - 1].missions[id];
         if (SingletonClass<StoryManager>.Singleton.TimedFinishStory(m.chapter, m.id, SaveAndUpload))
             hadStory = true;
         else 
@@ -901,9 +908,8 @@ public class CastleMissionManager : SingletonClass<CastleMissionManager>
             if (um.chapter == chapter && um.id == id)
             {
                 int finishTick = um.startTick + m_chapters[chapter - 1].missions[id].cd * 1000;
-                // startTick cancels out here, so this returns the full cooldown in seconds rather
-                // than the time left.
-                return (finishTick - um.startTick) / 1000;
+                // Returns the time left in seconds, measured against the current tick count.
+                return (finishTick - Environment.TickCount) / 1000;
             }
         }
         return 0;
