@@ -102,12 +102,12 @@ public class CastleNotification : SingletonClass<CastleNotification>
         int seconds = 0;
         if (HeartManager.HeartCount < HeartManager.MaxHeartCount)
         {
-            // Adds the elapsed time since GetHeartTime to one whole interval for each further
-            // missing heart. Example: max 5, count 2, interval 1800 gives elapsed + 1800*2.
-            seconds = (int)(GlobalVars.TimeUtcNow - HeartManager.GetHeartTime).TotalSeconds;
+            // Adds the time remaining for the current heart to one whole interval for each further
+            // missing heart. Example: max 5, count 2, interval 1800 gives remaining + 1800*2.
+            int interval = HeartManager.GetHeartInterval();
+            seconds = interval - (int)(GlobalVars.TimeUtcNow - HeartManager.GetHeartTime).TotalSeconds;
             if (HeartManager.HeartCount + 1 < HeartManager.MaxHeartCount)
             {
-                int interval = HeartManager.GetHeartInterval();
                 seconds += interval * (HeartManager.MaxHeartCount - HeartManager.HeartCount - 1);
             }
         }
