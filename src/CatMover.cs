@@ -72,7 +72,8 @@ public class CatMover : RoleMover
     {
         // Restores the move-end callback saved when the route was cut, so the original caller
         // still gets notified.
-        moveEndCallback = moveEndCallbackRerouting;
+        if (moveEndCallback == RoleToIdle)
+            moveEndCallback = moveEndCallbackRerouting;
         moveEndCallbackRerouting = null;
         Position src = Util.VectorToPosition(m_role.pos);
         Position dest = Util.VectorToPosition(target);
@@ -220,13 +221,12 @@ public class CatMover : RoleMover
             }
         }
 
-        // Keeps the first two points so the current step finishes, then stops and plans again.
+        // Keeps the route up to the current point and the next one so the current step finishes, then stops and plans again.
         if (findDirty && routing.Count >= 2)
         {
             //需要重新寻路径 路程保留最近的两个点
             List<Position> newRouting = new List<Position>();
-            newRouting.Add(routing[0]);
-            newRouting.Add(routing[1]);
+            newRouting.AddRange(routing.GetRange(0, Math.Min(routingIndex + 2, routing.Count)));
             routing = newRouting;
             needRerouting = true;
 
