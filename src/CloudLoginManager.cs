@@ -537,6 +537,17 @@ public class CloudLoginManager {
     public void DownLoadHead(string headurl, SocialHeadTexture headTexture) {
         if (m_downLoadHeadMap.ContainsKey(headurl)) {
             if (m_downLoadHeadMap[headurl].IsDownloading) {
+                headTexture.StartLoadingHead();
+                m_downLoadHeadMap[headurl].Waiters += img => {
+                    if (headTexture.hasDestroyed) {
+                        return;
+                    }
+                    if (img != null) {
+                        headTexture.EndLoadingHead(img);
+                    } else {
+                        headTexture.TryDisplayHead("Head1");
+                    }
+                };
                 return;
             }
             headTexture.EndLoadingHead(m_downLoadHeadMap[headurl].Img);
@@ -549,6 +560,11 @@ public class CloudLoginManager {
 
         var request = new BestHTTP.HTTPRequest(new Uri(headurl), (req, resp) => {
             if (headTexture.hasDestroyed) {  
+                Action<Texture2D> pending = m_downLoadHeadMap[headurl].Waiters;
+                m_downLoadHeadMap.Remove(headurl);
+                if (pending != null) {
+                    DownLoadHead(headurl, pending);
+                }
                 return;
             }
             if (resp != null) {
@@ -562,6 +578,7 @@ public class CloudLoginManager {
                                 m_downLoadHeadMap[headurl].Img = list[0].m_texture2d;
                                 m_downLoadHeadMap[headurl].IsDownloading = false;
                                 headTexture.EndLoadingHead(m_downLoadHeadMap[headurl].Img);
+                                NotifyWaiters(headurl, m_downLoadHeadMap[headurl].Img);
                                 if (headurl == CurrentUser.HeadUrl) {
                                     this.MyHeadImg = m_downLoadHeadMap[headurl].Img;
                                 }
@@ -574,16 +591,19 @@ public class CloudLoginManager {
                             headTexture.EndLoadingHead(resp.DataAsTexture2D);
                             m_downLoadHeadMap[headurl].Img = resp.DataAsTexture2D;
                             m_downLoadHeadMap[headurl].IsDownloading = false;
+                            NotifyWaiters(headurl, m_downLoadHeadMap[headurl].Img);
                             if (headurl == CurrentUser.HeadUrl) {
                                 this.MyHeadImg = m_downLoadHeadMap[headurl].Img;
                             }
                         }
                     }
                 } else {
+                    NotifyWaiters(headurl, null);
                     m_downLoadHeadMap.Remove(headurl);
                     headTexture.TryDisplayHead("Head1");
                 }
             } else {
+                NotifyWaiters(headurl, null);
                 m_downLoadHeadMap.Remove(headurl);
                 headTexture.TryDisplayHead("Head1");
             }
@@ -606,6 +626,9 @@ public class CloudLoginManager {
     public void DownLoadHead(string headurl, Action<Texture2D> callback) { 
         if (m_downLoadHeadMap.ContainsKey(headurl)) {
             if (m_downLoadHeadMap[headurl].IsDownloading) {
+                if (callback != null) {
+                    m_downLoadHeadMap[headurl].Waiters += callback;
+                }
                 return;
             }
             if (callback != null) {
@@ -624,6 +647,7 @@ public class CloudLoginManager {
                             {
                                 m_downLoadHeadMap[headurl].Img = list[0].m_texture2d;
                                 m_downLoadHeadMap[headurl].IsDownloading = false;
+                                NotifyWaiters(headurl, m_downLoadHeadMap[headurl].Img);
                                 if (callback != null)
                                 {
                                     callback(m_downLoadHeadMap[headurl].Img);
@@ -633,17 +657,20 @@ public class CloudLoginManager {
                     } else {
                         m_downLoadHeadMap[headurl].Img = resp.DataAsTexture2D;
                         m_downLoadHeadMap[headurl].IsDownloading = false;
+                        NotifyWaiters(headurl, resp.DataAsTexture2D);
                         if (callback != null) {
                             callback(resp.DataAsTexture2D);
                         }
                     }
                 } else {
+                    NotifyWaiters(headurl, null);
                     m_downLoadHeadMap.Remove(headurl);
                     if (callback != null) {
                         callback(null);
                     }
                 }
             } else {
+                NotifyWaiters(headurl, null);
                 m_downLoadHeadMap.Remove(headurl);
                 if (callback != null) {
                     callback(null);
@@ -656,6 +683,16 @@ public class CloudLoginManager {
     private class WebImg {
         public Texture2D Img;
         public bool IsDownloading;
+        public Action<Texture2D> Waiters;
+    }
+
+    private void NotifyWaiters(string headurl, Texture2D img) {
+        WebImg web;
+        if (m_downLoadHeadMap.TryGetValue(headurl, out web) && web.Waiters != null) {
+            Action<Texture2D> waiters = web.Waiters;
+            web.Waiters = null;
+            waiters(img);
+        }
     }
 
     public IEnumerator SaveHeadImg(string headUrl, Action callback = null) {
