@@ -146,6 +146,7 @@ public class FeedbackManager : SingletonClass<FeedbackManager>
     /// </summary>
     public void ClearRandomFeedback()
     {        
+        this.RemoveNextFeedback();
         this.feedbacks.Clear();
     }
 
