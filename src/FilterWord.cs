@@ -132,8 +132,8 @@ public class FilterWord
     bool IsIllegal(string source, int index, int length)
     {
         string input = source.Substring(index, length);
-        // Lowercases only when the first character is in the Latin-1 range.
-        if (input[0] <= 255) input = input.ToLower();
+        // Normalizes width and case the same way as the stored words.
+        input = ToDBC(input);
 
         if (m_wordSet.Contains(input))
             return false;
