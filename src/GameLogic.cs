@@ -627,7 +627,6 @@ public class GameLogic : BlockAreaGameMain
         // board starts from the same seed.
         GlobalVars.CurStageData = StageData.LoadStageData(GlobalVars.CurStageNum);
         Init(Singleton.PlayingStageData.Seed);
-        StartGame();
         if (UIWindowManager.Singleton.IsVisible<UIStageEditor>())
         {
             UIWindowManager.Singleton.GetUIWindow<UIStageEditor>().ResetStageData(PlayingStageData);
