@@ -178,12 +178,26 @@ public class GameObjectPool
         // The first instance caches the prefab. The extra clones come from that same prefab, so
         // all cacheCount + 1 land in the queue InstantiateResource draws from.
         GameObject obj = InstantiateResource(resourcepath, cacheLevel);
-        FreeToPool(obj);
+        if (obj == null)
+        {
+            return;
+        }
+        if (!IsCacheObject(obj))
+        {
+            Object.Destroy(obj);
+            return;
+        }
+        List<GameObject> clones = new List<GameObject>();
+        clones.Add(obj);
         for (int i = 0; i < cacheCount; ++i)
         {
             GameObject newObj = Instantiate(m_cacheResources[resourcepath].Cache, CacheLevel.Cache5min);
             newObj.transform.parent = parent;
-            FreeToPool(newObj);
+            clones.Add(newObj);
+        }
+        for (int i = 0; i < clones.Count; ++i)
+        {
+            FreeToPool(clones[i]);
         }
     }
 
