@@ -25,6 +25,8 @@ public class GameScreenshot : MonoBehaviour {
 		_Image.ReadPixels(region, 0, 0);
 		_Image.Apply();
 		
-		callback(_Image.EncodeToJPG());
+		byte[] bytes = _Image.EncodeToJPG();
+		Destroy(_Image);
+		callback(bytes);
 	}
 }
