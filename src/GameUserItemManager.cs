@@ -213,7 +213,7 @@ public class GameUserItemManager : BaseManager
 
     public int[] GetNormalItems()
     {
-        return m_normalItems.Select(p => p.Item.ToInt()).ToArray();
+        return m_normalItems.Select(p => p.Count).ToArray();
     }
 
     public void ClearTemporaryFreeBoxItem()
