@@ -195,6 +195,10 @@ public class HeartManager
         if (DB.HasKey("FreeHeartEndTime"))
         {
             freeHeartEndTime = DateTime.Parse(DB.GetString("FreeHeartEndTime"));
+            if (freeHeartEndTime < GlobalVars.TimeUtcNow)
+            {
+                freeHeartEndTime = GlobalVars.TimeUtcNow;
+            }
             freeHeartEndTime = freeHeartEndTime.AddHours(lastHours);
         }
         else
