@@ -22,10 +22,11 @@ namespace HutongGames.PlayMaker.Actions
 					Finish();
 				});  
             }
-            
-            // Finish runs right away without waiting for the unlock callback, which may call
-            // Finish a second time.
-            Finish();
+            else
+            {
+                // Finish runs right away when there is no locked component to wait for.
+                Finish();
+            }
         }
     }
 }

@@ -49,7 +49,6 @@ namespace HutongGames.PlayMaker.Actions
                 });  
 
 				BuildingManager.Singleton.SaveData();
-                Finish();
                 return;
             }
 
