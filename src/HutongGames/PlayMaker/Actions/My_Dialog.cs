@@ -85,8 +85,8 @@ namespace HutongGames.PlayMaker.Actions
             }
             else
             {
-                // Unlike name2, name1 is used as given without localization.
-                info.name = name1.Value;
+                // Like name2, name1 is localized.
+                info.name = Localization.Get(name1.Value);
             }
             if (string.IsNullOrEmpty(name2.Value))
             {
