@@ -47,9 +47,9 @@ namespace HutongGames.PlayMaker.Actions
 
             Vector2 dis = m_roleController.pos - target.Value;
             
-            // A target within 0.01 finishes at once, without changing speed or animation.
-            // OnMoveEnd then writes back originSpeed from any earlier run, which is 0 on first
-            // use.
+            // The original speed is saved so OnMoveEnd can restore it after the move. A target
+            // within 0.01 finishes at once, without changing speed or animation.
+            originSpeed = m_role.SPEED;
             if(dis.magnitude < 0.01f)
             {
                 OnMoveEnd();
@@ -60,8 +60,6 @@ namespace HutongGames.PlayMaker.Actions
             m_role.signalStartMove = true;
             m_role.moveEndCallback = OnMoveEnd;
             m_role.isRouting = isRouting.Value;
-            // The original speed is saved so OnMoveEnd can restore it after the move.
-            originSpeed = m_role.SPEED;
             m_role.SPEED = speed;
 
             m_roleController.ChangeAnimState(m_roleController.CommonToSpecifyAnimationValue(moveAnim));
@@ -88,13 +86,13 @@ namespace HutongGames.PlayMaker.Actions
         private void OnMoveEnd()
         {
             m_role.SPEED = originSpeed;
-            // Finish runs before the idle animation is set, so the next state's animation change
-            // can be overwritten by idle.
-            Finish();
+            // Finish runs after the idle animation is set, so the next state's animation change
+            // is not overwritten by idle.
             m_roleController.ChangeAnimState(m_roleController.CommonToSpecifyAnimationValue(ERoleAnimCommon.idle));
             if(m_roleController.m_animator != null) {
                 m_roleController.m_animator.speed = 1;
             }
+            Finish();
         }
     }
 }
