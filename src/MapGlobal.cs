@@ -475,7 +475,7 @@ public class MapGlobal : MonoBehaviour
         if (Instance != null)
             Instance.SetBlur(b);
 
-        if (CastleEnviroment.Instance.ExperimentalEffect)
+        if (CastleEnviroment.Instance.ExperimentalEffect && mapBlur != null)
         {
             mapBlur.enabled = !b;
         }
