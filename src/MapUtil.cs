@@ -92,8 +92,8 @@ public class MapUtil
 
     public static float GetDepthByTransform(Transform trans, Map map, int offsetX = 0, int offsetY = 0)
     {
-        // The offsets passed in are not used; the position is converted as it stands.
-        return GetDepthByPosition(trans.localPosition, map, 0, 0);
+        // The offsets passed in are applied to the position before it is converted.
+        return GetDepthByPosition(trans.localPosition, map, offsetX, offsetY);
     }
 
     public static float GetDepthByPosition(Vector3 pos, Map map, int offsetX = 0, int offsetY = 0)
