@@ -158,6 +158,7 @@ public class RankManager
 
     private void OnError()
     {
+        m_isLoadingRank = false;
         CurLoadingState = RankManager.LoadingState.Failed;
     }
 
