@@ -153,6 +153,8 @@ public class Role3DRenderSpace : MonoBehaviour {
 		for (int i = trans.childCount - 1; i >= 0; i --)
 		{
 			Transform child = trans.GetChild(i);
+			if (child.name.StartsWith ("Point_"))
+				continue;
 			child.parent = roleBonesRef[to].transform;
 			child.localPosition = Vector3.zero;
 			child.localScale = Vector3.one;
