@@ -19,6 +19,7 @@ public class SelectMission : SingletonClass<SelectMission>
         public List<string> answers = new List<string>();
     }
     Dictionary<int, Data> m_datas = new Dictionary<int, Data>();
+    Dictionary<int, string> m_dataNames = new Dictionary<int, string>();
 
     Dictionary<int, HashSet<int>> m_selected = new Dictionary<int, HashSet<int>>();
     public SelectMission()
@@ -78,23 +79,28 @@ public class SelectMission : SingletonClass<SelectMission>
 
     /// <summary>
     /// Question text is cached per id, and the file name uses the current chapter, so a cached
-    /// entry is not reloaded after the chapter changes.
+    /// entry is reloaded after the chapter changes.
     /// </summary>
     public Data Get(int id)
     {
-        if (m_datas.ContainsKey(id))
+        // Example: chapter 2, id 305 loads "QA2-3-5".
+        string name = string.Format("QA{0}-{1}-{2}", SingletonClass<CastleMissionManager>.Singleton.CurrentChapter, id / 100, id % 100);
+
+        if (m_datas.ContainsKey(id) && m_dataNames.ContainsKey(id) && m_dataNames[id] == name)
             return m_datas[id];
 
         Data d = new Data();
-
-        // Example: chapter 2, id 305 loads "QA2-3-5".
-        string name = string.Format("QA{0}-{1}-{2}", SingletonClass<CastleMissionManager>.Singleton.CurrentChapter, id / 100, id % 100);
         string s = ResourceManager.Singleton.LoadTextFile(name);
         using (StringReader sr = new StringReader(s))
         {
             string line = sr.ReadLine();
             while (line != null)
             {
+                if (line.Trim().Length == 0)
+                {
+                    line = sr.ReadLine();
+                    continue;
+                }
                 // Each line is key=value split at the first '='; a line without a value throws on
                 // pair[1].
                 string[] pair = line.Split(new string[] { "=" }, 2, System.StringSplitOptions.RemoveEmptyEntries);
@@ -126,7 +132,8 @@ public class SelectMission : SingletonClass<SelectMission>
                 line = sr.ReadLine();
             }
         }
-        m_datas.Add(id, d);
+        m_datas[id] = d;
+        m_dataNames[id] = name;
         return d;
     }
     public bool IsSelected(int missionId, int answerId)
