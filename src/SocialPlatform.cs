@@ -431,6 +431,7 @@ public abstract class SocialPlatform
         if (www.error != null) {
             Debug.LogError("[social] " + www.error);
             if (OnError != null) { OnError(); OnError = null; }
+            yield break;
         }
         try
         {
