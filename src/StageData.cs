@@ -64,6 +64,12 @@ public class StageData
         CopyPortal(ref PortalFromMap, copy.PortalFromMap);
         CopyPortal(ref TransporterToMap, copy.TransporterToMap);
         CopyPortal(ref TransporterFromMap, copy.TransporterFromMap);
+        BearSourceMap = new Dictionary<int, List<BearData>>();
+        foreach (KeyValuePair<int, List<BearData>> keyValuePair in copy.BearSourceMap)
+        {
+            BearSourceMap.Add(keyValuePair.Key, CopyList(keyValuePair.Value));
+        }
+
         StaticBlockMap = new Dictionary<int, StageBlock>();
 
         foreach (KeyValuePair<int, StageBlock> keyValuePair in copy.StaticBlockMap)
