@@ -18,9 +18,9 @@ public class StringHelper
 
     public static string GetTimeCountDownString(TimeSpan span)
     {
-        // Days are shown only when Hours is also nonzero, so 2d 0h 5m gives only the minutes text.
+        // Days are shown whenever nonzero, together with hours and minutes.
         // Under a minute gives "1Min", and zero gives empty.
-        if(span.Days>0&&span.Hours>0)
+        if(span.Days>0)
         {
             return span.Days + Localization.Get("TxtDays") + span.Hours + Localization.Get("TxtHours") + span.Minutes + Localization.Get("TxtMin");
         }
@@ -109,7 +109,7 @@ public class StringHelper
         int b = number % 10;
         if (number >= 100)
         {
-            if (number == 100)
+            if (s == 0 && b == 0)
             {
                 str = GetChineseSingleNumber(g) + "百";
             }
