@@ -230,6 +230,10 @@ namespace TiledMap
             }
 			// Higher on screen gives lower depth, so objects further up are placed first.
 			depth = MapUtil.GetDepthByTransform(transform, 0);
+			if (depthObject != null)
+			{
+				depthObject.depth = depth;
+			}
 		}
 
         public virtual void ResetDepth(Map map, int offset = 0)
@@ -239,6 +243,10 @@ namespace TiledMap
                 return;
             }
             depth = MapUtil.GetDepthByTransform(transform, map, 0, 0);
+            if (depthObject != null)
+            {
+                depthObject.depth = depth;
+            }
         }
 	}
 }
