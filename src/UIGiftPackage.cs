@@ -209,7 +209,7 @@ public class UIGiftPackage : UIWindow {
 
 		// discount is a fraction string, e.g. "0.3" displays as "30%"; a value that does not parse
 		// throws here.
-		float f=float.Parse (giftPackage.discount);
+		float f=float.Parse (giftPackage.discount, System.Globalization.CultureInfo.InvariantCulture);
 		// Payment index 9 supplies the undiscounted price shown beside the discounted one.
 		m_price.text = PaymentManager.GetInstance ().GetPaymentItemByIndex (9).GetMinOrderSubItem ().PriceStr;
 		m_discount.text = ((int)(f * 100)).ToString () + "%";
