@@ -202,6 +202,7 @@ public class UILoading : UIWindow
             HideLoading();
             UIMessageBox.Show(Localization.Get("ServerTimeOut"), true);
             m_timeOutTime = 0;
+            m_loadingCondition = null;
             if (m_timeOutCallBack != null)
             {
                 m_timeOutCallBack();
