@@ -55,9 +55,9 @@ public class UILogin : UIWindow
         {
             RefreshLoginUI(SocialLoginManager.Instance.CurrentLoginState);
         }
-		// This dereferences Instance without the null check above, so SocialLoginManager must
-		// exist here.
-		if (SocialLoginManager.Instance.HasLogined ()) {
+		// This checks Instance for null as well, so SocialLoginManager may be absent
+		// here.
+		if (SocialLoginManager.Instance != null && SocialLoginManager.Instance.HasLogined ()) {
 			
 			m_socialLoginBtn.gameObject.SetActive (false);
 
