@@ -233,9 +233,10 @@ public class UIMessageBox : UIWindow
     public override void OnHide()
     {
         base.OnHide();
-        if (m_finishedFunc != null)
-            m_finishedFunc();
+        var func = m_finishedFunc;
         m_finishedFunc = null;
+        if (func != null)
+            func();
     }
     
     public void OnMidButton()
