@@ -134,6 +134,7 @@ public class UIMission : UINarrowWindow
         {
             m_tabs[i].Refresh();
         }
+        m_closeBtn.isEnabled = true;
     }
 
     public override void OnHide()
