@@ -168,8 +168,8 @@ public class UISetting : UIWindow {
 
             UILogin.RefreshSocialLoginBtn(m_socialLoginBtn, SocialLoginManager.Instance.CurrentLoginState);
         }
-        // Unlike the check above, this call has no null guard on SocialLoginManager.Instance.
-        if(SocialLoginManager.Instance.HasLogined())
+        // Like the check above, this call guards against a null SocialLoginManager.Instance.
+        if(SocialLoginManager.Instance != null && SocialLoginManager.Instance.HasLogined())
         {
             Debug.Log("MyLog: UISetting_OnShow HasLogined");
             m_socialLoginBtn.gameObject.SetActive(false);
