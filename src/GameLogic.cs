@@ -358,7 +358,7 @@ public class GameLogic : BlockAreaGameMain
             m_gameHead.CollectFlyToDestination(collectIndex, spriteName);
         }
 
-        m_flyingAnimCount = Mathf.Max(0, m_flyingAnimCount = m_flyingAnimCount-1);
+        m_flyingAnimCount = Mathf.Max(0, m_flyingAnimCount - 1);
 
         if (IsStageFinish())
         {
