@@ -86,7 +86,7 @@ public class SelectMission : SingletonClass<SelectMission>
         // Example: chapter 2, id 305 loads "QA2-3-5".
         string name = string.Format("QA{0}-{1}-{2}", SingletonClass<CastleMissionManager>.Singleton.CurrentChapter, id / 100, id % 100);
 
-        if (m_datas.ContainsKey(id) && m_dataNames.ContainsKey(id) && m_dataNames[id] == name)
+        if (m_datas.ContainsKey(id) && m_dataNames[id] == name)
             return m_datas[id];
 
         Data d = new Data();

@@ -229,11 +229,7 @@ namespace TiledMap
                 return;
             }
 			// Higher on screen gives lower depth, so objects further up are placed first.
-			depth = MapUtil.GetDepthByTransform(transform, 0);
-			if (depthObject != null)
-			{
-				depthObject.depth = depth;
-			}
+			SetDepth(MapUtil.GetDepthByTransform(transform, 0));
 		}
 
         public virtual void ResetDepth(Map map, int offset = 0)
@@ -242,11 +238,7 @@ namespace TiledMap
             {
                 return;
             }
-            depth = MapUtil.GetDepthByTransform(transform, map, 0, 0);
-            if (depthObject != null)
-            {
-                depthObject.depth = depth;
-            }
+            SetDepth(MapUtil.GetDepthByTransform(transform, map, 0, 0));
         }
 	}
 }
