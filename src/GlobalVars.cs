@@ -222,8 +222,9 @@ public class GlobalVars
         // With 2 groups that is 0 or 1.
         int rlt = ran.Next() % ABTestGroupCount;
         ABTest = rlt;
-        // The group is stored so it stays fixed for this player.
+        // The group and this first step are stored, so the group stays fixed for this player.
         DB.SetInt("ABTest", rlt);
+        DB.SetInt("StarterStep", (int)step);
         Debug.Log("ABTest = " + rlt);
         if (GameEnviroment.Instance.EnableGA)
         {
@@ -263,17 +264,18 @@ public class GlobalVars
   }
 
   /// <summary>
-  /// Pushes the tutorial on toward StepEnd. InvokeStarterStep only accepts the next step in order.
+  /// Pushes the tutorial on to its last step, StartChallenge, a step at a time, since
+  /// InvokeStarterStep only accepts the next step in order.
   /// </summary>
   public static void FinishAllStarterStep()
   {
     if (m_curStarterStep < StarterStep.StartChallenge)
     {
       StarterStep step = m_curStarterStep + 1;
-      while (m_curStarterStep <= StarterStep.StartChallenge)
+      while (m_curStarterStep < StarterStep.StartChallenge)
       {
         InvokeStarterStep(step);
-        m_curStarterStep = m_curStarterStep + 1;
+        step = m_curStarterStep + 1;
       }
     }
   }

@@ -71,6 +71,8 @@ public class CloudTests : IDisposable
 
         Assert.Equal("2", Player.Text("UIHud/BottomRight/PlayBtn/StageNum"));
         Assert.Equal("Bob", LocalUser.Current.GetDisplayName());
+        // The progress downloaded puts the starter steps at their end, each step saved.
+        Assert.Equal((int)StarterStep.StartChallenge, DB.GetInt("StarterStep"));
         // Stage 2 opens the challenge: its notice (an empty window in the first commit) pops up.
         Player.Until(() => GameObject.Find("UIChallengeNotice(Clone)") != null);
         Assert.NotNull(GameObject.Find("UIChallengeNotice(Clone)"));
