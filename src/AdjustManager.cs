@@ -435,12 +435,12 @@ public class AdjustManager : SingletonClass<AdjustManager> {
         登录记录存放第一次登录的时间和最后登录的时间
          */
     public void OnLogin() {
-        var data = Now().ToShortDateString();
-        var dataTime = DateTime.Parse(data);
+        var data = Now().ToString("d", System.Globalization.CultureInfo.InvariantCulture);
+        var dataTime = DateTime.Parse(data, System.Globalization.CultureInfo.InvariantCulture);
         if (DB.HasKey("AdjustLoginInfo")) {
             var recordStr = DB.GetString("AdjustLoginInfo").Split('|');
-            var firstTime = DateTime.Parse(recordStr[0]);
-            var lastTime = DateTime.Parse(recordStr[1]);
+            var firstTime = DateTime.Parse(recordStr[0], System.Globalization.CultureInfo.InvariantCulture);
+            var lastTime = DateTime.Parse(recordStr[1], System.Globalization.CultureInfo.InvariantCulture);
             // Day gap from the last login: 0 does nothing, 1 extends the streak, anything else
             // starts a new streak today.
             var t = dataTime - lastTime;

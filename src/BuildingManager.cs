@@ -447,8 +447,8 @@ public class BuildingManager : SingletonClass<BuildingManager>
             bool isfirst = true;
             StringBuilder sb = new StringBuilder();
             // The format must match _AnalyseBuildingGroupData: groupId,chapter,missionId,endTime
-            // per entry, joined by '|'. endTime uses the culture's default DateTime format, so it
-            // must not contain ',' or '|'.
+            // per entry, joined by '|'. endTime uses the invariant culture's DateTime format, so
+            // another device reads it the same way; it must not contain ',' or '|'.
             foreach(KeyValuePair<int,UnlockingBuildingGroup> pair in m_unlockingBuildingGroup)
             {
                 if(!isfirst)
@@ -465,7 +465,7 @@ public class BuildingManager : SingletonClass<BuildingManager>
                 sb.Append(',');
                 sb.Append(pair.Value.missionId);
                 sb.Append(',');
-                sb.Append(pair.Value.endTime.ToString());
+                sb.Append(pair.Value.endTime.ToString(System.Globalization.CultureInfo.InvariantCulture));
             }
             LocalUser.Current.BuildingUnlockingBuildingGroup_Server = sb.ToString();
             DB.SetString("BuildingUnlockingBuildingGroup", LocalUser.Current.BuildingUnlockingBuildingGroup_Server);
@@ -533,7 +533,7 @@ public class BuildingManager : SingletonClass<BuildingManager>
 
             UnlockingBuildingGroup data = new UnlockingBuildingGroup(chapterId,
                 missionId,
-                DateTime.Parse(sArrayTemp[3]));
+                DateTime.Parse(sArrayTemp[3], System.Globalization.CultureInfo.InvariantCulture));
             newBuildingGroup.Add(groupId, data);
         }
         return newBuildingGroup;

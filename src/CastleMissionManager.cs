@@ -397,7 +397,7 @@ public class CastleMissionManager : SingletonClass<CastleMissionManager>
     }
 
     /// <summary>
-    /// Format is "chapter,id,time" records separated by '|'; the time is parsed with the current
+    /// Format is "chapter,id,time" records separated by '|'; the time is parsed with the invariant
     /// culture, matching how _GetUnlockingMissionDataString writes it.
     /// </summary>
     private List<UnlockingMission> _AnalyseUnlockingMissionData(string dataStr)
@@ -409,7 +409,7 @@ public class CastleMissionManager : SingletonClass<CastleMissionManager>
             for (int i = 0; i < data.Length; i++)
             {
                 string[] chapterMissionAndTime = data[i].Split(',');
-                DateTime time = DateTime.Parse(chapterMissionAndTime[2]);
+                DateTime time = DateTime.Parse(chapterMissionAndTime[2], System.Globalization.CultureInfo.InvariantCulture);
                 UnlockingMission um = new UnlockingMission(time);
                 um.chapter = int.Parse(chapterMissionAndTime[0]);
                 um.id = int.Parse(chapterMissionAndTime[1]);
@@ -814,7 +814,7 @@ public class CastleMissionManager : SingletonClass<CastleMissionManager>
             sb.Append(',');
             sb.Append(m_unlockingMissions[i].id);
             sb.Append(',');
-            sb.Append(m_unlockingMissions[i].startTime.ToString());
+            sb.Append(m_unlockingMissions[i].startTime.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
 
         for (int i = 0; i < m_unlockedMissions.Count; i++)
@@ -828,7 +828,7 @@ public class CastleMissionManager : SingletonClass<CastleMissionManager>
             sb.Append(',');
             sb.Append(m_unlockedMissions[i].id);
             sb.Append(',');
-            sb.Append(m_unlockedMissions[i].startTime.ToString());
+            sb.Append(m_unlockedMissions[i].startTime.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
         return sb.ToString();
     }

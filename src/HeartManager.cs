@@ -160,7 +160,7 @@ public class HeartManager
     {
         if (!isFreeHeartEndTimeLoaded && DB.HasKey("FreeHeartEndTime"))
         {
-            freeHeartEndTime = DateTime.Parse(DB.GetString("FreeHeartEndTime"));
+            freeHeartEndTime = DateTime.Parse(DB.GetString("FreeHeartEndTime"), System.Globalization.CultureInfo.InvariantCulture);
             isFreeHeartEndTimeLoaded = true;
         }
 
@@ -184,7 +184,7 @@ public class HeartManager
     {
         freeHeartEndTime = GlobalVars.TimeUtcNow.AddMinutes(lastMinute);
         HeartCount = MaxHeartCount;
-        DB.SetString("FreeHeartEndTime", freeHeartEndTime.ToString());
+        DB.SetString("FreeHeartEndTime", freeHeartEndTime.ToString(System.Globalization.CultureInfo.InvariantCulture));
     }
 
     /// <summary>
@@ -194,7 +194,7 @@ public class HeartManager
     {
         if (DB.HasKey("FreeHeartEndTime"))
         {
-            freeHeartEndTime = DateTime.Parse(DB.GetString("FreeHeartEndTime"));
+            freeHeartEndTime = DateTime.Parse(DB.GetString("FreeHeartEndTime"), System.Globalization.CultureInfo.InvariantCulture);
             if (freeHeartEndTime < GlobalVars.TimeUtcNow)
             {
                 freeHeartEndTime = GlobalVars.TimeUtcNow;
@@ -207,7 +207,7 @@ public class HeartManager
 
         }
         HeartCount = MaxHeartCount;
-        DB.SetString("FreeHeartEndTime", freeHeartEndTime.ToString());
+        DB.SetString("FreeHeartEndTime", freeHeartEndTime.ToString(System.Globalization.CultureInfo.InvariantCulture));
 
     }
 

@@ -944,7 +944,7 @@ public class HudManager : SingletonClass<HudManager>
             string lastDate = DB.GetString("LastPopGiftTime");
             // The popup shows when it has never been saved or when more than three hours have
             // passed. The time is saved only when the popup is queued.
-            if (lastDate == string.Empty || Util.Now() - DateTime.Parse(lastDate) > TimeSpan.FromHours(3))
+            if (lastDate == string.Empty || Util.Now() - DateTime.Parse(lastDate, System.Globalization.CultureInfo.InvariantCulture) > TimeSpan.FromHours(3))
             {
                 if (GameEnviroment.Instance.OffLineMode && CloudLoginManager.Instance.CurrLoginState != KiiLoginState.LoginSuccess)
                 {
@@ -952,7 +952,7 @@ public class HudManager : SingletonClass<HudManager>
                 }
                 //间隔三小时，弹窗
                 GlobalVars.SetPopWindowInMap(UIWindowManager.Singleton.GetUIWindow<UIGiftPackage>());
-                DB.SetString("LastPopGiftTime", Util.Now().ToString());
+                DB.SetString("LastPopGiftTime", Util.Now().ToString(System.Globalization.CultureInfo.InvariantCulture));
             }
         }
     }

@@ -268,7 +268,7 @@ public class UINoMoreHearts : UIWindow {
         // the counter.
         if (lastTime != string.Empty)
         {
-            prevTime = DateTime.Parse(lastTime);
+            prevTime = DateTime.Parse(lastTime, System.Globalization.CultureInfo.InvariantCulture);
         }
         else
         {
@@ -282,7 +282,7 @@ public class UINoMoreHearts : UIWindow {
         if (now.Date != prevTime.Date)
         {
             DB.SetInt("TodayVideoRewardTimes", 0);
-            DB.SetString("LastRecoveryVideoRewardTime", Util.Now().ToString());
+            DB.SetString("LastRecoveryVideoRewardTime", Util.Now().ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
     }
 

@@ -281,6 +281,23 @@ public class CastleTests
         Player.Tap("UIHud/MissionBtn");
         Assert.Matches("00:00:5[0-9]", Player.Text("MissionBoard/ItemList/Item(Clone)/Time"));
         Player.Tap("UIMission(Clone)/CloseBtn");
+        // The next start, on a device now writing dates the German way, reads the saved times.
+        Player.WithGermanDates(() =>
+        {
+            Player.Start(false);
+            Player.Tap("UILogin(Clone)/LoginBtn");
+            Player.Tap("UIHud/MissionBtn");
+            Assert.Matches("00:00:[45][0-9]", Player.Text("MissionBoard/ItemList/Item(Clone)/Time"));
+            Player.Tap("UIMission(Clone)/CloseBtn");
+            Player.CloseDailyReward();
+        });
+        // The view is centred on the role again: the map is dragged to the bridge.
+        Vector2 finger = new Vector2(Screen.width / 2f, Screen.height / 2f);
+        EasyTouch.FingerDown(finger);
+        FrameLoop.RunFrame();
+        EasyTouch.FingerMove(finger - new Vector2(600, 0));
+        FrameLoop.RunFrame();
+        EasyTouch.FingerUp(finger - new Vector2(600, 0));
         // With the video's 50 they do: a tap on the building's overlay opens the countdown again,
         // and the skip unlocks the bridge at once and plays the mission's end.
         Player.Tap("UIHud/VideoAdsBtn");

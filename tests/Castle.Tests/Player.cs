@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Reflection;
 using System.Threading;
 using HedgehogTeam.EasyTouch;
@@ -39,6 +40,21 @@ static class Player
         Until(() => Match3Application.Singleton != null && Match3Application.Singleton.LoadingFinished);
         Assert.True(Match3Application.Singleton.LoadingFinished);
         Frames(60);
+    }
+
+    // The steps on a device whose language now writes dates the German way (17.12.2026).
+    public static void WithGermanDates(Action steps)
+    {
+        CultureInfo culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            steps();
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 
     public static void Frames(int count)

@@ -141,9 +141,14 @@ public class ShopTests
         {
             PlayAndQuit();
         }
-        Player.Tap("UIHud/AddHeartBtn");
-        Assert.Null(GameObject.Find("NoMoreHeartBoardAD"));
-        Assert.True(GameObject.Find("NoMoreHeartBoard/NoVideoRewardTimes").activeInHierarchy);
+        // The next start, on a device now writing dates the German way, reads the last video's day.
+        Player.WithGermanDates(() =>
+        {
+            Player.Start(false);
+            Player.Tap("UIHud/AddHeartBtn");
+            Assert.Null(GameObject.Find("NoMoreHeartBoardAD"));
+            Assert.True(GameObject.Find("NoMoreHeartBoard/NoVideoRewardTimes").activeInHierarchy);
+        });
         Player.Tap("NoMoreHeartBoard/FullHeartBtn");
         Assert.True(UIWindowManager.Singleton.IsVisible<UIStore>());
         Assert.Equal("0", Player.Text("UIHud/TopLeft/CoinBoard/CoinNum"));
