@@ -425,8 +425,8 @@ public class HudManager : SingletonClass<HudManager>
 			attractor.startAttractWaitTime = UnityEngine.Random.Range(0.2f, 0.4f);
 			attractor.startSpeed = new Vector2((-150.0f - 20.0f * i) * scaleX, scaleY);
 
-			// Every icon that lands replays the play-button bounce. endCb therefore runs once per
-			// landed icon of this item.
+			// Every icon that lands replays the play-button bounce; endCb runs once, when the first
+			// icon of this item lands.
 			CastleFlyEffectManager.Singleton.AddFlyEffectWithAttractor(attractor, EffectSprite.UIBoardSpriteOnUI, item.ToString(), () =>
 			{
 				TweenScale ts = m_playBtn.GetComponent<TweenScale>();
@@ -438,7 +438,9 @@ public class HudManager : SingletonClass<HudManager>
 				});
 				if (endCb != null)
 				{
-					endCb.Invoke();
+					Action once = endCb;
+					endCb = null;
+					once.Invoke();
 				}
 			});
             CastleFlyEffectManager.Singleton.AddFlyPartileWithAttractor(attractor, "CoinsFly", null);
@@ -1031,7 +1033,7 @@ public class HudManager : SingletonClass<HudManager>
 
         if (giftPackageObj.timeOpen)
         {
-            if (Util.Now() < giftPackageObj.startTime + giftPackageObj.duration)
+            if (!giftPackageObj.noTimeLimited && Util.Now() >= giftPackageObj.startTime + giftPackageObj.duration)
             {
                 return false;
             }
