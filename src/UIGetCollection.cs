@@ -29,11 +29,15 @@ public class UIGetCollection : UIWindow
         m_getBtn.isEnabled = true;
     }
     /// <summary>
-    /// Back acts as the get button, so the collectible is still granted and the fly animation runs.
+    /// Back acts as the get button, so the collectible is still granted and the fly animation runs;
+    /// once the button is pressed, back does nothing.
     /// </summary>
     public override void OnBackKey()
     {
-        OnGetBtn();
+        if (m_getBtn.isEnabled)
+        {
+            OnGetBtn();
+        }
     }
     /// <summary>
     /// The window is shared, so its id and callback are set before ShowWindow, and OnShow reads

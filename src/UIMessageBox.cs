@@ -271,7 +271,7 @@ public class UIMessageBox : UIWindow
         }
     }
 
-    public void OnBackKey()
+    public override void OnBackKey()
     {
 		BaseApplication.BaseSingleton.mCurGameState.ClosePopUpWindow();
     }
