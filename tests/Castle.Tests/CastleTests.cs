@@ -292,12 +292,7 @@ public class CastleTests
             Player.CloseDailyReward();
         });
         // The view is centred on the role again: the map is dragged to the bridge.
-        Vector2 finger = new Vector2(Screen.width / 2f, Screen.height / 2f);
-        EasyTouch.FingerDown(finger);
-        FrameLoop.RunFrame();
-        EasyTouch.FingerMove(finger - new Vector2(600, 0));
-        FrameLoop.RunFrame();
-        EasyTouch.FingerUp(finger - new Vector2(600, 0));
+        Player.Drag(new Vector2(Screen.width / 2f, Screen.height / 2f), new Vector2(-600, 0));
         // With the video's 50 they do: a tap on the building's overlay opens the countdown again,
         // and the skip unlocks the bridge at once and plays the mission's end.
         Player.Tap("UIHud/VideoAdsBtn");

@@ -57,6 +57,16 @@ static class Player
         }
     }
 
+    // A finger dragged over the screen from one point by the offset given, a frame a step.
+    public static void Drag(Vector2 from, Vector2 by)
+    {
+        EasyTouch.FingerDown(from);
+        FrameLoop.RunFrame();
+        EasyTouch.FingerMove(from + by);
+        FrameLoop.RunFrame();
+        EasyTouch.FingerUp(from + by);
+    }
+
     public static void Frames(int count)
     {
         for (int i = 0; i < count; i++)

@@ -1,4 +1,3 @@
-using HedgehogTeam.EasyTouch;
 using UnityEngine;
 using Xunit;
 
@@ -25,12 +24,7 @@ public class StartTests
         Player.FinishStory();
         Player.Tap("UIMission(Clone)/CloseBtn");
         Vector3 view = MapGlobal.MapTerrain.localPosition;
-        Vector2 finger = new Vector2(Screen.width / 2f, Screen.height / 2f);
-        EasyTouch.FingerDown(finger);
-        FrameLoop.RunFrame();
-        EasyTouch.FingerMove(finger + new Vector2(200, -100));
-        FrameLoop.RunFrame();
-        EasyTouch.FingerUp(finger + new Vector2(200, -100));
+        Player.Drag(new Vector2(Screen.width / 2f, Screen.height / 2f), new Vector2(200, -100));
         float scale = (float)CastleApplication.Singleton.Height / Screen.height;
         Assert.Equal(view.x + 200 * scale, MapGlobal.MapTerrain.localPosition.x, 1);
         Assert.Equal(view.y - 100 * scale, MapGlobal.MapTerrain.localPosition.y, 1);
