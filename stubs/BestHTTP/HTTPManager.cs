@@ -1,6 +1,7 @@
 // Stand-in for BestHTTP.HTTPManager (BestHTTP plug-in): SendRequest makes the real request over
 // System.Net.Http on a worker thread; OnUpdate, called each frame by HTTPUpdateDelegator, runs the
-// callbacks of the requests finished since, on the main thread.
+// callbacks of the requests finished since, on the main thread. A request sent under an earlier
+// delegator (a run of the game that has ended) is dropped, as its process would be gone.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -24,12 +25,13 @@ namespace BestHTTP
         public static HTTPRequest SendRequest(HTTPRequest request)
         {
             HTTPUpdateDelegator.CheckInstance();
+            request.m_delegator = HTTPUpdateDelegator.s_instance;
             request.State = HTTPRequestStates.Processing;
             Task.Run(() => Process(request));
             return request;
         }
 
-        internal static void OnUpdate()
+        internal static void OnUpdate(HTTPUpdateDelegator delegator)
         {
             HTTPRequest[] finished;
             lock (s_finished)
@@ -39,6 +41,8 @@ namespace BestHTTP
             }
             foreach (HTTPRequest request in finished)
             {
+                if (!ReferenceEquals(request.m_delegator, delegator))
+                    continue;
                 try
                 {
                     request.CallCallback();

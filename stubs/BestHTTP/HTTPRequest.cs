@@ -12,6 +12,7 @@ namespace BestHTTP
     {
         internal readonly Dictionary<string, string> m_headers = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
         readonly OnRequestFinishedDelegate m_callback;
+        internal HTTPUpdateDelegator m_delegator;
 
         public HTTPRequest(Uri uri, OnRequestFinishedDelegate callback)
             : this(uri, HTTPMethods.Get, callback)

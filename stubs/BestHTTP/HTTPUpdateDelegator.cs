@@ -7,7 +7,7 @@ namespace BestHTTP
 {
     public sealed class HTTPUpdateDelegator : MonoBehaviour
     {
-        static HTTPUpdateDelegator s_instance;
+        internal static HTTPUpdateDelegator s_instance;
 
         public static void CheckInstance()
         {
@@ -21,7 +21,7 @@ namespace BestHTTP
 
         void Update()
         {
-            HTTPManager.OnUpdate();
+            HTTPManager.OnUpdate(this);
         }
     }
 }
